@@ -1,0 +1,256 @@
+using System;
+using System.Linq;
+
+namespace TalraNia.Multitouch.core
+{
+    /// <summary>
+    /// Moves the view from CellStart to CellDest by zooming out to the nearest shared ancestor
+    /// grid, then stepping down one level at a time until the destination is reached.
+    /// </summary>
+    public class GridAnimationToCell : GridAnimation
+    {
+        private const double FramesCellToCellStart = 15.0;
+
+        private const double FramesCellToCellEnd = 15.0;
+
+        private const double FramesCellToCell = 10.0;
+
+        private const double FramesCellToCellBack = 25.0;
+
+        private const double FramesChildVisible = 10.0;
+
+        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCellStart = new System.Windows.Media.Animation.ExponentialEase
+        {
+            Exponent = 5.0,
+            EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn
+        };
+
+        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCellEnd = new System.Windows.Media.Animation.ExponentialEase
+        {
+            Exponent = 5.0,
+            EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut
+        };
+
+        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCell = null;
+
+        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCellBack = new System.Windows.Media.Animation.ExponentialEase
+        {
+            Exponent = 5.0,
+            EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut
+        };
+
+        private static System.Windows.Media.Animation.EasingFunctionBase EasingChildVisible = new System.Windows.Media.Animation.ExponentialEase
+        {
+            Exponent = 5.0,
+            EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut
+        };
+
+        public ICell CellStart;
+
+        public ICell CellDest;
+
+        public bool ZoomOnlyForPreview;
+
+        public TangibleGrid ZoomLastGrid;
+
+        public bool ZoomInCell;
+
+        public bool PanInCenter;
+
+        private int LoopFoward = 0;
+
+        public bool ZoomHaveBorder = true;
+
+        private bool First = true;
+
+        public override void Start(TangibleGrid grid)
+        {
+            TangibleGrid tangibleGrid = this.CellStart as TangibleGrid;
+            TangibleGrid tangibleGrid2 = this.CellDest as TangibleGrid;
+            // Per-run state is reset so that a reused instance gets the ease-in first step and an
+            // empty retry count again.
+            this.First = true;
+            this.ZoomLastGrid = null;
+            this.LoopFoward = 0;
+            // A missing destination, or one equal to the start, still completes through the
+            // callback so callers are never left waiting.
+            if (this.CellDest == null || this.CellStart == this.CellDest)
+            {
+                if (this.CallBackToEnd != null)
+                {
+                    this.CallBackToEnd();
+                }
+                return;
+            }
+            else
+            {
+                if (this.CellStart == null)
+                {
+                    this.Foward(tangibleGrid, this.CellDest, this.CallBackToEnd);
+                    return;
+                }
+                // A destination with no parent grid is the root, so the view is reset to its zero
+                // position instead of animated.
+                if (this.CellDest.ParentGrid == null && tangibleGrid2 != null)
+                {
+                    tangibleGrid2.GotoCallBackEnd = this.CallBackToEnd;
+                    tangibleGrid2.GotoZeroPosition();
+                    return;
+                }
+                // The destination contains the start, so zooming back out to it is the whole move.
+                if (tangibleGrid2 != null && tangibleGrid2.HaveDescendant(this.CellStart) > 0)
+                {
+                    this.Back(grid, this.CellDest, this.CallBackToEnd);
+                    return;
+                }
+                // The start contains the destination, so only the downward walk is needed.
+                if (tangibleGrid != null && tangibleGrid.HaveDescendant(this.CellDest) > 0)
+                {
+                    this.Foward(tangibleGrid, this.CellDest, this.CallBackToEnd);
+                    return;
+                }
+                if (tangibleGrid == null)
+                {
+                    tangibleGrid = this.CellStart.ParentGrid;
+                }
+                // When neither cell contains the other, the move zooms back out to the common
+                // ancestor first, and only then walks down to the destination.
+                ICell commonCell = tangibleGrid.GetCellCommon(this.CellDest);
+                System.Action callBackToEnd = delegate
+                {
+                    this.Foward(commonCell as TangibleGrid, this.CellDest, this.CallBackToEnd);
+                };
+                this.Back(grid, commonCell, callBackToEnd);
+                return;
+            }
+        }
+
+        private void Back(TangibleGrid grid, ICell end, System.Action callback)
+        {
+            TangibleGrid tangibleGrid = end as TangibleGrid;
+            if (tangibleGrid == null)
+            {
+                return;
+            }
+            this.ZoomLastGrid = tangibleGrid;
+            // The zoom-out uses 25 frames with ease-in-out, and it calls back once the ancestor is
+            // centred.
+            tangibleGrid.GridScale.GotoEasing = GridAnimationToCell.EasingCellToCellBack;
+            tangibleGrid.GridScale.GotoAnimationFrames = 25.0;
+            tangibleGrid.GridScale.GotoCallBackEnd = callback;
+            tangibleGrid.GridScale.GotoCell(end, true, true, TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER, TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER);
+        }
+
+        private void Foward(TangibleGrid grid, ICell cell, System.Action callback)
+        {
+            ICell cell2 = null;
+            TangibleGrid tgNext = null;
+            double framerate = 10.0;
+            System.Windows.Media.Animation.EasingFunctionBase easing = GridAnimationToCell.EasingCellToCell;
+            System.Action cellContent = delegate
+            {
+                // A zoom into cell content starts a new level, so the retry count for the previous
+                // level is cleared.
+                this.LoopFoward = 0;
+                this.ZoomLastGrid = grid;
+                grid.ParentGrid.GetCellContentRelative(grid, out int column, out int row);
+                grid.GridScale.GotoAnimationFrames = framerate;
+                grid.GridScale.GotoEasing = easing;
+                grid.GridScale.GotoCell(grid, column, row, true, true, TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER, TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER, this.ZoomHaveBorder);
+            };
+            if (grid == null)
+            {
+                if (callback != null)
+                {
+                    callback();
+                }
+                return;
+            }
+            if (grid == cell)
+            {
+                TangibleGrid tangibleGrid = cell as TangibleGrid;
+                // In preview-only mode, the final zoom happens only if the target grid is showing
+                // its preview. Otherwise the move ends at once.
+                if (!this.ZoomOnlyForPreview || (tangibleGrid != null && tangibleGrid.PreviewState == TangibleGrid.PREVIEW_STATE.SHOW))
+                {
+                    grid.GridScale.GotoCallBackEnd = callback;
+                    cellContent();
+                }
+                else if (callback != null)
+                {
+                    callback();
+                }
+                return;
+            }
+            ICell[] cellDescendant = grid.GetCellDescendant(cell, true);
+            // A null path ends the walk without calling back.
+            if (cellDescendant == null)
+            {
+                return;
+            }
+            // An empty path means there is nothing left to descend into, so the move is complete.
+            if (cellDescendant.Length == 0)
+            {
+                if (callback != null)
+                {
+                    callback();
+                }
+                return;
+            }
+            // The first descendant on the path is the next level down. It is null as a grid when
+            // that level is a plain cell.
+            cell2 = cellDescendant[0];
+            tgNext = cell2 as TangibleGrid;
+            // Only the first downward step gets the slower ease-in (15 frames). Later steps use 10
+            // frames with no easing.
+            if (this.First)
+            {
+                framerate = 15.0;
+                easing = GridAnimationToCell.EasingCellToCellStart;
+                this.First = false;
+            }
+            if (grid == cell)
+            {
+                framerate = 15.0;
+                easing = GridAnimationToCell.EasingCellToCellEnd;
+            }
+            // A grid that is showing its preview is zoomed into as content before the walk carries
+            // on from the next level.
+            if (grid.PreviewState == TangibleGrid.PREVIEW_STATE.SHOW)
+            {
+                grid.GridScale.GotoCallBackEnd = delegate
+                {
+                    this.Foward(tgNext, cell, callback);
+                };
+                cellContent();
+                return;
+            }
+            // If the child cannot be brought into view, or the retries are used up, the code steps
+            // straight down a level. The completion delegate retries this same level at most twice
+            // more, while LoopFoward is 1 or 2.
+            if (!grid.GotoCellChildVisible(cell2, delegate
+            {
+                this.LoopFoward++;
+                if (this.LoopFoward <= 2)
+                {
+                    this.Foward(grid, cell, callback);
+                }
+            }, this.PanInCenter) || this.LoopFoward > 2)
+            {
+                this.LoopFoward = 0;
+                // When the next step is the destination itself and ZoomInCell is set, its parent
+                // zooms onto it, and the callback fires when that zoom ends.
+                if (cell == cell2 && this.ZoomInCell)
+                {
+                    cell.ParentGrid.GetCellContentRelative(cell, out int column, out int row);
+                    cell.ParentGrid.GridScale.GotoAnimationFrames = framerate;
+                    cell.ParentGrid.GridScale.GotoEasing = easing;
+                    cell.ParentGrid.GridScale.GotoCallBackEnd = callback;
+                    cell.ParentGrid.GridScale.GotoCell(cell, column, row, true, true, TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER, TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER, this.ZoomHaveBorder);
+                    return;
+                }
+                this.Foward(tgNext, cell, callback);
+            }
+        }
+    }
+}

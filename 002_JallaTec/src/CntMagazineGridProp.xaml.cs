@@ -1,0 +1,105 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using TalraNia.Multitouch.settings;
+using TalraNia.util;
+
+namespace JallaTec
+{
+    public partial class CntMagazineGridProp : UserControl, INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void NotifyPropertyChanged(String info)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
+            }
+        }
+
+        private MagazineGrid Grid
+        {
+            get {
+                return DataContext as MagazineGrid; 
+            }
+            set
+            {
+                DataContext = value;
+            }
+        }
+
+
+        /// <summary>
+        /// The three media editors hide their own stretch selectors; the overlay stretch comes from
+        /// this panel's combo box instead.
+        /// </summary>
+        public CntMagazineGridProp()
+        {
+            InitializeComponent();
+
+            ItemMediaPrewiew.CmbStretch.Visibility = Visibility.Hidden;
+            ItemMediaOverlay.CmbStretch.Visibility = Visibility.Hidden;
+            ItemMediaBackground.CmbStretch.Visibility = Visibility.Hidden;
+
+            CntOverPosition.ChangePosition += ChangePosition;
+            CntBackPosition.ChangePosition += ChangePosition;
+
+            Loaded += CntMagazineGridProp_Loaded;
+        }
+
+        private void CntMagazineGridProp_Loaded(object sender, RoutedEventArgs e)
+        {
+            // In design mode the designer never subscribes to Project.Instance.
+            if (App.IsInDesignMode) { return; }
+
+            Project.Instance.PropertyChanged += Instance_PropertyChanged;
+            // Runs the handler once, so the preview section matches the current grid before any
+            // change is raised.
+            Instance_PropertyChanged(null, new PropertyChangedEventArgs("GridInEdit"));
+        }
+
+        void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case "GridInEdit":
+                    // Previews are edited only when the grid in edit is not the main grid.
+                    Boolean IsPreview = Project.Instance.GridInEdit != Project.Instance.GridMain;
+                    GrdPreview.Visibility = (IsPreview) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                    break;
+            }
+        }
+
+
+        private void ChangePosition()
+        {
+            // Any position change flags the main grid, not the grid in edit, to refresh its child
+            // content.
+            Project.Instance.GridMain.InvalidateUpdateContentChild = true;
+        }
+
+        private void OnChangeStretchOverlay(object sender, SelectionChangedEventArgs e)
+        {
+            Project.Instance.GridMain.InvalidateUpdateContentChild = true;
+        }
+
+        private void ToggleStartPositionClick(object sender, RoutedEventArgs e)
+        {
+            // A stored start position is cleared; otherwise the current content transform is
+            // captured as the start.
+            if (Grid.ContentStartPosition != null)
+            {
+                Grid.ContentStartPosition = null;
+            }
+            else 
+            { 
+                Grid.ContentStartPosition = Grid.GetTransformContent(); 
+            }
+
+            // Marked handled so the click does not bubble to parent controls.
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,491 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TalraNia.Multitouch.core;
+using System.Windows.Controls;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using System.Xml.Serialization;
+using System.Windows.Threading;
+using TalraNia.Multitouch.util.component;
+using TalraNia.util;
+using log4net;
+
+namespace JallaTec
+{
+    public class GestureGridMagazine : TalraNia.Multitouch.core.GestureGrid
+    {
+        #region =========  ENENT  =========
+        public event Action OnStartPersistence;
+        public event Action OnStopPersistence;
+        public event Action OnPersistence;
+        #endregion
+
+        #region =========  PROPERTY  =========
+        #region IsTapEnabled
+        private bool _IsTapEnabled = true;
+        public bool IsTapEnabled { 
+            get { return _IsTapEnabled; }
+            set { _IsTapEnabled = value; NotifyPropertyChanged("IsTapEnabled"); }
+        }
+        #endregion
+        #region TolleranceTap
+        private double _TolleranceTap = GestureEvent.DEFAULT_TAP_TOLLERANCE;
+        public double TolleranceTap {
+            get { return _TolleranceTap; }
+            set { _TolleranceTap = value; NotifyPropertyChanged("TolleranceTap"); }
+        }
+        #endregion
+        #region TapValidMillisecMax
+        private double _TapValidMillisecMax = GestureEvent.DEFAULT_TAP_TIMER_MAX;
+        public double TapValidMillisecMax {
+            get { return _TapValidMillisecMax; }
+            set { _TapValidMillisecMax = value; NotifyPropertyChanged("TapValidMillisecMax"); }
+        }
+        #endregion
+        #region TapValidMillisecMin
+        private double _TapValidMillisecMin = GestureEvent.DEFAULT_TAP_TIMER_MIN;
+        public double TapValidMillisecMin {
+            get { return _TapValidMillisecMin; }
+            set { _TapValidMillisecMin = value; NotifyPropertyChanged("TapValidMillisecMin"); }
+        }
+        #endregion
+
+        #region IsPersistenceEnabled
+        private bool _IsPersistenceEnabled = true;
+        public bool IsPersistenceEnabled { 
+            get { return _IsPersistenceEnabled; }
+            set { _IsPersistenceEnabled = value; NotifyPropertyChanged("IsPersistenceEnabled"); }
+        }
+        #endregion
+        #region PersistanceTimeMillisec
+        private double _PersistanceTimeMillisec = GestureEvent.DEFAULT_PERSISTENCE_TIMER_DELAY;
+        public double PersistanceTimeMillisec {
+            get { return _PersistanceTimeMillisec; }
+            set { _PersistanceTimeMillisec = value; NotifyPropertyChanged("PersistanceTimeMillisec"); }
+        }
+        #endregion
+        #region PersistenceError
+        private int _PersistenceError = GestureEvent.DEFAULT_PERSISTENCE_TOLLERANCE_ERROR;
+        public int PersistenceError {
+            get { return _PersistenceError; }
+            set { _PersistenceError = value; NotifyPropertyChanged("PersistenceError"); }
+        }
+        #endregion
+        #region PersistenceMaxDist
+        private int _PersistenceMaxDist = GestureEvent.DEFAULT_PERSISTENCE_MAX_PATH_LENGTH;
+        public int PersistenceMaxDist {
+            get { return _PersistenceMaxDist; }
+            set { _PersistenceMaxDist = value; NotifyPropertyChanged("PersistenceMaxDist"); }
+        }
+        #endregion
+        #region InactivityTimeSec
+        private double _InactivityTimeSec = 60;
+        private DispatcherTimer _DtInactivity;
+        /// <summary>
+        /// Created on first use. Setting InactivityTimeSec here calls this getter again, but the
+        /// field is already assigned, so no second timer is built.
+        /// </summary>
+        private DispatcherTimer DtInactivity { get {
+            if (_DtInactivity == null) {
+                _DtInactivity = new DispatcherTimer();
+                // Applies the stored interval, 60 seconds unless changed, to the new timer.
+                InactivityTimeSec = _InactivityTimeSec;
+            }
+            return _DtInactivity; } }
+        private bool _IsInactivityEnabled;
+        public bool IsInactivityEnabled {
+            get { return _IsInactivityEnabled; }
+            set { _IsInactivityEnabled = value;
+            // Setting IsEnabled starts or stops the timer directly, independent of any touch.
+            DtInactivity.IsEnabled = _IsInactivityEnabled; NotifyPropertyChanged("IsInactivityEnabled"); }
+        }
+        public double InactivityTimeSec {
+            get { return _InactivityTimeSec; }
+            set { _InactivityTimeSec = value;
+            DtInactivity.Interval = TimeSpan.FromSeconds(_InactivityTimeSec);
+                NotifyPropertyChanged("InactivityTimeSec"); }
+        }
+        /// <summary>
+        /// Stop then Start restarts the countdown from the full interval, so every touch down or up
+        /// delays the return home.
+        /// </summary>
+        private void InactivityReset()
+        {
+            // When inactivity is disabled, touches never start, stop or restart the timer.
+            if (!IsInactivityEnabled) return;
+            DtInactivity.Stop();
+            DtInactivity.Start();
+        }
+
+        private void InactivityStart()
+        {
+            if (!IsInactivityEnabled) return;
+            DtInactivity.Start();
+        }
+
+        private void InactivityStop()
+        {
+            if (!IsInactivityEnabled) return;
+            DtInactivity.Stop();
+        }
+        
+        private void InactivityCreate()
+        {
+            DtInactivity.Tick += DtInactivity_Tick;
+        }
+
+        private void InactivityRemove()
+        {
+            _DtInactivity.Stop();
+            DtInactivity.Tick -= DtInactivity_Tick;
+            // Clearing the field makes the next access build a new timer without a Tick handler,
+            // so InactivityCreate must run again before ticks do anything.
+            _DtInactivity = null;
+        }
+
+        /// <summary>
+        /// Goes home and stops, so it fires once per idle period until a touch restarts it.
+        /// </summary>
+        void DtInactivity_Tick(object sender, EventArgs e)
+        {
+            Project.Instance.ShowHome();
+            InactivityStop();
+        }
+        #endregion
+        #endregion
+
+        #region =========  PRIVATE FILED  =========
+        private MagazineGrid MagazineGrid
+        {
+            get { return ParentGrid as MagazineGrid; }
+        }
+        #endregion
+
+        #region =========  PUBLIC FUNCTION =========
+        /// <summary>
+        /// Handlers and settings are attached only when a parent exists. OnRemove detaches under
+        /// the same condition.
+        /// </summary>
+        public override void OnAdd()
+        {
+            base.OnAdd();
+            if (Parent != null)
+            {
+                Parent.GestureEvent.OnTap += GestureEvent_OnTap;
+                Parent.GestureEvent.OnPersistence += GestureEvent_OnPersistence;
+
+                GestureEvent.PersistanceTimeMillisec = this.PersistanceTimeMillisec;
+                GestureEvent.PersistenceError = this.PersistenceError;
+                GestureEvent.PersistenceMaxDist = this.PersistenceMaxDist;
+
+                Parent.GestureEvent.TolleranceTap = this.TolleranceTap;
+                Parent.GestureEvent.TapValidMillisecMax = this.TapValidMillisecMax;
+                Parent.GestureEvent.TapValidMillisecMin = this.TapValidMillisecMin;
+
+                InactivityCreate();
+            }
+        }
+
+        void Manager_OnAddCursor(TangiblePoint tpoint, TangibleBase tangible)
+        {
+            InactivityStart();
+        }
+
+        public override void OnRemove()
+        {
+            base.OnRemove();
+            if (Parent != null)
+            {
+                Parent.GestureEvent.OnTap -= this.GestureEvent_OnTap;
+                Parent.GestureEvent.OnPersistence -= this.GestureEvent_OnPersistence;
+                InactivityRemove();
+            }
+        }
+
+        GridTransform? LastGridTransform = null;
+        Point? LastPoint = null;
+
+        public override void FiredEvent(EventGestureBase e)
+        {
+            base.FiredEvent(e);
+            if (e is EventGestureCursor)
+            {
+                EventGestureCursor c = e as EventGestureCursor;
+                if (c.Param == EventGestureCursor.PARAM.BLOB || c.Param == EventGestureCursor.PARAM.OBJECT)
+                    return;                                                  
+                switch (c.Type)
+                {
+                    case EventGestureCursor.TYPE.ADD:
+                        {                           
+                            // Every ADD overwrites the captured transform, so with two fingers the
+                            // baseline is the transform at the moment the second finger lands.
+                            LastGridTransform = Project.Instance.GridMain.GetTransformContent();
+                        }
+                        break;
+                    case EventGestureCursor.TYPE.DOWN:
+                        {
+                            InactivityReset();
+                        }break;
+                    case EventGestureCursor.TYPE.UP:
+                        {
+                            InactivityReset();
+                        }break;
+                    case EventGestureCursor.TYPE.MOVE:
+                        {
+                            // Only moves made while more than one point is down are recorded. A
+                            // single-finger touch therefore leaves LastPoint null, and its REMOVE
+                            // does nothing.
+                            if (c.Source.TangiblePoints.Count <= 1)
+                                break;
+                            LastPoint = c.TangiblePoint.PointCurrent.Location;
+                        }
+                        break;
+                    case EventGestureCursor.TYPE.REMOVE:
+                        {
+                            if (LastPoint == null || LastGridTransform == null)
+                                break;
+                            Point pend = c.TangiblePoint.PointCurrent.Location;
+                            Point ppress = LastPoint.Value;
+                            // Midpoint between the last moved point and the point being lifted,
+                            // used as the zoom target. For example, (100,200) and (300,120) give
+                            // (200,160).
+                            Point pz = new Point(Math.Min(pend.X, ppress.X) + Math.Abs(pend.X - ppress.X) / 2, 
+                                Math.Min(pend.Y, ppress.Y) + Math.Abs(pend.Y - ppress.Y) / 2);
+                            GridTransform gt = Project.Instance.GridMain.GetTransformContent();
+                            // Ratio of the content scale now to the scale captured at the last
+                            // ADD. For example, a scale of 1.5 at touch down and 2.4 at release
+                            // gives z = 1.6, which counts as a zoom in; 1.5 to 1.05 gives 0.7, a
+                            // zoom out.
+                            double z = gt.Scale.Value / LastGridTransform.Value.Scale.Value;
+                            // A ratio strictly between 0.8 and 1.2 is treated as no pinch at all,
+                            // and the current cell is shown again.
+                            if(z > 0.8 && z < 1.2)
+                            {
+                                Project.Instance.ShowCell();                               
+                            }
+                            else if (z < 1.0)
+                            {
+                                Project.Instance.ShowBack(false);
+                                e.IsHandled = true;
+                            }
+                            else
+                            {
+                                CellAvatar ca = Project.Instance.CellInShow as CellAvatar;
+                                if(ca != null)
+                                {
+                                    Project.Instance.ShowCell();
+                                }
+
+                                TangibleGrid tg = Project.Instance.CellInShow as TangibleGrid;
+                                if (tg != null)
+                                {
+                                    // When zooming in on a grid, the cell at the pinch midpoint is
+                                    // opened. If that reports false, the current cell is shown
+                                    // again.
+                                    if (OnPointShowCell(pz, false) == false)
+                                    {
+                                        Project.Instance.ShowCell();
+                                    }
+                                }
+
+                                e.IsHandled = true;
+                            }
+                            // Clearing both values makes only the first finger lifted after a
+                            // pinch act on it. The remaining finger's REMOVE finds LastPoint null
+                            // and stops.
+                            LastGridTransform = null;
+                            LastPoint = null;
+                        }
+                        break;
+                } //end switch 
+
+                // Cursor events never fall through to the persistence handling below.
+                return;            
+            } //end cursor            
+            else if (e is EventGestureCursorPinch)
+            {
+            }
+
+            //Persistance
+            else if (e is EventGesturePersistance)
+            {
+                EventGesturePersistance c = e as EventGesturePersistance;
+                switch(c.Type)
+                {
+                    case EventGesturePersistance.GESTURE_TYPE.MOVING:
+                        {
+                            // MOVING raises OnStopPersistence unless it arrives during a long
+                            // press being handled. SIMPLE always raises OnStartPersistence.
+                            if (IgnorePersistenceEvent == false)
+                                if (OnStopPersistence != null)
+                                    OnStopPersistence();
+                        }break;
+                    case EventGesturePersistance.GESTURE_TYPE.SIMPLE:
+                        {
+                            if(OnStartPersistence != null)
+                            {
+                                OnStartPersistence();
+                            }
+                        }break;
+                }
+                return;    
+            } //end persitance            
+        }
+
+        bool IgnorePersistenceEvent = false;
+        void GestureEvent_OnTap(TangibleBase source, TangibleBase dest, TangiblePoint tpoint)
+        {
+            // Taps are dropped while IsTapEnabled is false.
+            if (IsTapEnabled == false) return;
+
+            OnPointFire(tpoint);
+        }
+
+        
+
+        void GestureEvent_OnPersistence(TangibleBase source, TangibleBase dest, TangiblePoint tpoint)
+        {
+            if (IsPersistenceEnabled == false) return;
+            // While this handler runs, a MOVING persistence event reaching FiredEvent does not
+            // raise OnStopPersistence. The flag is cleared again at the end.
+            IgnorePersistenceEvent = true;
+
+            OnPointFire(tpoint);
+
+            if (OnPersistence != null)
+                OnPersistence();
+
+            IgnorePersistenceEvent = false;
+        }
+
+        private void OnPointFire(TangiblePoint tpoint)
+        {
+            // While an editable avatar is shown, any tap or long press goes back instead of
+            // selecting a cell.
+            CellAvatarEditable ce = Project.Instance.CellInShow as CellAvatarEditable;
+            if(ce != null)
+            {                
+                Project.Instance.ShowBack(true);
+                return;
+            }
+
+            MagazineGrid m = Project.Instance.CellInShow as MagazineGrid;
+            if (m != null)
+            {                              
+                ICell c = null; int mx = 0; int my = 0;
+
+                m.ForAllCell(tpoint.PointCurrent.Location, ref mx, ref my, ref c,
+                    (ICell c_) => {
+                        ICellMagazine cm = c_ as ICellMagazine;
+                      return cm != null && cm.IsSelectable == false;
+                    });
+                CellAvatarEditable ca_ = c as CellAvatarEditable;
+                if (ca_ != null)
+                {
+                    // An editable avatar without media ignores the tap. Otherwise the checks run
+                    // in this order: tap action cell, then selectable, then tab cycling, then
+                    // back.
+                    if(ca_ .Media!= null)
+                    {                      
+                        if (ca_.ActionCellTap != null)
+                        {
+                            GridAnimationToCell anim = new GridAnimationToCell() { CellStart = Project.Instance.CellInShow, CellDest = ca_.ActionCellTap, ZoomOnlyForPreview = true, ZoomHaveBorder = false, PanInCenter = true };
+                            anim.CallBackToEnd = () =>
+                            {
+                                // CellInShow changes only if the animation ended on a grid.
+                                if (anim.ZoomLastGrid != null)
+                                {
+                                    Project.Instance.CellInShow = anim.ZoomLastGrid;
+                                }
+                            };
+                            anim.Start(Project.Instance.GridMain);
+                        }
+                        else if(ca_.IsSelectable)
+                        {
+                            OnPointShowCell(tpoint.PointCurrent.Location, true);
+                        }
+                        else if (ca_.Media.TabsData.Count > 1)
+                        {
+                            // With more than one tab, each tap advances to the next tab.
+                            ca_.Media.IndexTabDataSelect += 1;
+                        }
+                        else
+                        {
+                            Project.Instance.ShowBack(true);
+                        }
+                        
+                    }   
+                }
+                else
+                {
+                    TabsCellGrid tg = c as TabsCellGrid;
+                    if(tg != null )
+                    {
+                        OnPointShowCell(tpoint.PointCurrent.Location, true);
+                    }
+                }
+            }
+        }
+        #endregion
+
+
+        #region ==============  HELPER FUNCTION  ==============
+        /// <summary>
+        /// return true if the clicked cell is a Grid
+        /// </summary>
+        private bool OnPointShowCell(Point point, bool isClick)
+        {
+            // After the cell is shown, an editable avatar with at least two tabs advances one tab.
+            // With fewer tabs, no media or no tab data it is left as is.
+            return Project.Instance.ShowCell(point, isClick, () => {
+                CellAvatarEditable ce_ = Project.Instance.CellInShow as CellAvatarEditable;
+                if (ce_ == null || ce_.Media == null || ce_.Media.TabsData == null || ce_.Media.TabsData.Count < 2) return;
+                ce_.Media.IndexTabDataSelect += 1;
+            });
+        }
+        #endregion
+    }
+
+    [ValueConversion(typeof(bool), typeof(Visibility))]
+    public class BooleanToVisibilityConverter : IValueConverter
+    {
+        /// <summary>
+        /// The parameter must be a string, since any other type fails the cast. Any comma-separated
+        /// entry equal to "inv", ignoring case, inverts the result.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            //Test if converter have been instructed to invert the functionality
+            //Multiple parameters are comma delimited
+            bool invert = false;
+            if (parameter != null)
+            {
+                string[] parameters = ((string)parameter).Split(',');
+                if (parameters.FirstOrDefault(s => s.Equals("inv", StringComparison.InvariantCultureIgnoreCase)) != null)
+                {
+                    invert = true;
+                }
+            }
+            if (value is bool)
+            {
+                // XOR with invert: true gives Visible and false gives Collapsed. With "inv", true
+                // gives Collapsed.
+                return ((bool)value ^ invert) ? Visibility.Visible : Visibility.Collapsed;
+            }
+            else if (value is bool?)
+            {
+                //Normalize Nullbooleans
+                return ((bool?)value).GetValueOrDefault(false) ^ invert ? Visibility.Visible : Visibility.Collapsed;
+            }
+            return invert;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Only one-way bindings can use this converter. Converting back always throws.
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace TalraNia
+{
+  public class Collector<T> where T : class, ICollectable, new()
+  {
+    private Dictionary<string, T> Library = new Dictionary<string, T>();
+
+    public T Get(string id)
+    {
+      T item;
+      // Yields null when the id is missing.
+      Library.TryGetValue(id, out item);
+      return item;
+    }
+
+    public T GetOrCreate(string id)
+    {
+      T item;
+      GetOrCreate(id, out item);
+      return item;
+    }
+
+    public bool GetOrCreate(string id, out T item)
+    {
+      return GetOrCreate<T>(id, out item);
+    }
+
+    /// <summary>
+    /// Returns true only when a new U was made and stored; a null id stores nothing and returns
+    /// false.
+    /// </summary>
+    public bool GetOrCreate<U>(string id, out T item) where U : T, new()
+    {
+      if (id == null)
+      {
+        item = null;
+        return false;
+      }
+      
+      T item2;
+      if (Library.TryGetValue(id, out item2))
+      {
+        item = item2;
+        return false;
+      }
+      
+      var newItem = new U();
+      // The key is set on the new item before storing, so the item's Id and its key match.
+      newItem.Id = id;
+      item2 = newItem;
+      Library.Add(item2.Id, item2);
+      item = item2;
+      return true;
+    }
+    
+    public T AddOrReplace(T item)
+    {
+      if (item == null) return null;
+      T item2;
+      
+      if (Library.TryGetValue(item.Id, out item2))
+        Library.Remove(item.Id);
+      Library.Add(item.Id, item);
+      // Returns the item it replaced, or null when the id was not stored yet.
+      return item2;
+    }
+    
+    public void Remove(string id)
+    {
+      Library.Remove(id);
+    }
+    
+    public IEnumerable<T> GetEnumerable()
+    {
+      return Library.Values.AsEnumerable();
+    }
+  }
+}

@@ -1,0 +1,7 @@
+namespace TalraNia
+{
+  public interface ICollectable
+  {
+    string Id { get; set; }
+  }
+}
