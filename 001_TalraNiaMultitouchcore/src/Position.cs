@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
+using TalraNia.util;
 
 namespace TalraNia.Multitouch.core {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using TalraNia.Misc;
 
 namespace TalraNia.Multitouch.core
 {

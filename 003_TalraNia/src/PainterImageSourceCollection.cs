@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Linq;
 using TalraNia.Multitouch.WPF;
 using System.Windows.Media.Imaging;
-using TalraNia.Multitouch.TUIO;
 
 #endregion USING_DIRECTIVES
 

@@ -3,7 +3,6 @@ using TalraNia.Multitouch.WPF;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TalraNia.Multitouch.Service;
 using System.Windows.Controls.Primitives;
 
 namespace TalraNia.util

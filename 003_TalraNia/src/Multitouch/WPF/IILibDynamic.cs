@@ -5,7 +5,6 @@ using System.Windows.Media.Media3D;
 
 using System.IO;
 
-using HelixToolkit.Wpf;
 
 namespace TalraNia.Multitouch.WPF
 {

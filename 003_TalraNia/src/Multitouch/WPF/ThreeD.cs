@@ -1,7 +1,6 @@
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using HelixToolkit.Wpf;
 
 namespace TalraNia.Multitouch.WPF
 {
