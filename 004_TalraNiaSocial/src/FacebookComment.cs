@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using TalraNia.Core;
 
 namespace TalraNia.Social
 {

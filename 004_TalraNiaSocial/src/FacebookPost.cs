@@ -134,7 +134,7 @@ namespace TalraNia.Social
             #region Get object media (img or video id)
             if (this.FacebookType == FACEBOOK_POST_TYPE.VIDEO || this.FacebookType == FACEBOOK_POST_TYPE.PHOTO)
             {
-                FacebookMedia.TYPE mediatype = (this.FacebookType == FACEBOOK_POST_TYPE.VIDEO) ? FacebookMedia.TYPE.VIDEO : FacebookMedia.TYPE.IMAGE;
+                FacebookMedia.TYPE mediatype = (this.FacebookType == FACEBOOK_POST_TYPE.VIDEO) ? FacebookMedia.TYPE.VIDEO : FacebookMedia.TYPE.PHOTO;
                 bool monoMedia = true;
                 string mediaId = data.object_id;
                 if (string.IsNullOrWhiteSpace(mediaId))
@@ -142,7 +142,7 @@ namespace TalraNia.Social
                     mediaId = "@" + this.Id;
                     monoMedia = false;
                 }
-                if (mediatype == FacebookMedia.TYPE.IMAGE)
+                if (mediatype == FacebookMedia.TYPE.PHOTO)
                 {
                     FacebookMedia.Collector.GetOrCreate<FacebookImage>(mediaId, out Media);
                     FacebookImage _img = Media as FacebookImage;
@@ -251,7 +251,7 @@ namespace TalraNia.Social
                         return false;
                     }
                 }
-                else if (Media.Type == FacebookMedia.TYPE.IMAGE)
+                else if (Media.Type == FacebookMedia.TYPE.PHOTO)
                 {
                     DisplayMedia = Picture;
                     MediaType = Post.MEDIA_TYPE.IMAGE;
