@@ -220,7 +220,7 @@ namespace TalraNia.Social
                         url += "&autoplay=0";
                         DisplayMedia = new Uri(url);
                         MediaType = Post.MEDIA_TYPE.WEB;
-                        return false;
+                        return true;
                     }
                     if (Media.Source.DnsSafeHost.Equals("www.youtube.com", StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -236,13 +236,13 @@ namespace TalraNia.Social
                         }
                         DisplayMedia = new Uri(url);
                         MediaType = Post.MEDIA_TYPE.WEB;
-                        return false;
+                        return true;
                     }
                     if (Media.Source.DnsSafeHost.Equals("player.soundcloud.com", StringComparison.InvariantCultureIgnoreCase))
                     {
                         DisplayMedia = Media.Source;
                         MediaType = Post.MEDIA_TYPE.AUDIO;
-                        return false;
+                        return true;
                     }
                     DisplayMedia = Media.Source;
                     MediaType = Post.MEDIA_TYPE.VIDEO;

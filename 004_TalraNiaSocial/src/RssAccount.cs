@@ -102,6 +102,7 @@ namespace TalraNia.Social
       catch (Exception ex)
       {
         nPost = dPost = cPost = (Post[]) null;
+        return;
       }
       foreach (Post post in list2)
         this.RemovePost(post.Id);

@@ -43,7 +43,7 @@ namespace TalraNia.Social
         this.DisplayMedia = syndicationLink.Uri;
         this.MediaType = Post.MEDIA_TYPE.IMAGE;
       }
-      this.OriginalMessage = item.Summary.Text;
+      this.OriginalMessage = item.Summary != null ? item.Summary.Text : null;
       try
       {
         XmlDocument xmlDocument = new XmlDocument();
@@ -70,7 +70,7 @@ namespace TalraNia.Social
         return false;
       RssPost rssPost = obj as RssPost;
       if (rssPost != null)
-        flag = this.OriginalMessage.Equals(rssPost.OriginalMessage, StringComparison.InvariantCultureIgnoreCase);
+        flag = string.Equals(this.OriginalMessage, rssPost.OriginalMessage, StringComparison.InvariantCultureIgnoreCase);
       return flag;
     }
 
