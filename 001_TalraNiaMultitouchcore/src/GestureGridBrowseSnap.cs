@@ -1,6 +1,5 @@
 namespace TalraNia.Multitouch.core
 {
-    using TalraNiaBP;
     using System;
     using System.Windows;
     using System.Windows.Media.Animation;

@@ -1,6 +1,5 @@
 namespace TalraNia.Multitouch.core
 {
-    using TalraNiaBP;
     using System.Collections.Generic;
     using System.Windows;
 

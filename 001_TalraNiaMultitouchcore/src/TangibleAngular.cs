@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
+using TalraNia.util;
 
 namespace TalraNia.Multitouch.core
 {
