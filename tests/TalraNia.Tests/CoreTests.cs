@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows;
+using System.Windows.Threading;
+using TalraNia.Multitouch.core;
+using Xunit;
+
+namespace TalraNia.Tests
+{
+	/// <summary>
+	/// Cursors go through the manager as the input services send them; the tangible turns them
+	/// into the cursor events that its GestureEvent reads.
+	/// </summary>
+	public class CoreGestureTests
+	{
+		class Manager : CursorsManagerBase
+		{
+			public override object AddDebugShape(DEBUG_TYPE type, Point point) { return null; }
+			public override object AddDebugShape(DEBUG_TYPE type, Rect rect) { return null; }
+			public override object AddDebugShape(DEBUG_TYPE type, Point p1, Point p2) { return null; }
+			public override void UpdateDebugShape(object id, System.Windows.Media.Matrix matrix) { }
+			public override void UpdateDebugShape(object id, Rect rect, System.Windows.Media.Matrix matrix) { }
+			public override void UpdateDebugShape(object id, Point p1, Point p2) { }
+			public override void RemoveDebugShape(object id) { }
+		}
+
+		/// <summary>
+		/// Hit inside its area, then through its children.
+		/// </summary>
+		class Area : TangibleBase
+		{
+			public Rect Bounds = new Rect(0, 0, 1000, 1000);
+			public override TangibleBase HitTest(Point point, bool ignoreUntouchable = false)
+			{
+				return base.HitTest(point, ignoreUntouchable) ?? (Bounds.Contains(point) ? this : null);
+			}
+		}
+
+		readonly Manager Mgr = new Manager();
+		readonly Area Tangible = new Area();
+		readonly List<string> Fired = new List<string>();
+
+		// GestureEvent's release path (tap, flip) tests "Parent is TangibleGrid", a type Mono cannot
+		// load (PresentationCore), so these tests touch but never lift.
+		public CoreGestureTests()
+		{
+			Mgr.AddTangible(Tangible);
+			GestureEvent g = Tangible.GestureEvent;
+			g.OnFirstTouch += (s, d, p) => Fired.Add("first " + p.IDCursor);
+			g.OnAddTouch += (s, d, p) => Fired.Add("add " + p.IDCursor);
+			g.OnPersistence += (s, d, p) => Fired.Add("persistence " + p.IDCursor);
+		}
+
+		void Move(int id, params Point[] path)
+		{
+			foreach (Point p in path)
+			{
+				Mgr.UpdateTangiblePointNoRefresh(id, p);
+				Mgr.RefreshAllTangiblePoints();
+			}
+		}
+
+		[Fact]
+		public void TouchHeldStillIsALongPress()
+		{
+			double delay = GestureEvent.PersistanceTimeMillisec;
+			GestureEvent.PersistanceTimeMillisec = 40;
+			try
+			{
+				Mgr.AddTangiblePoint(new TangiblePoint(7, new Point(100, 100)));
+				Assert.Same(Tangible, Mgr.GetTangiblePoint(7).TangibleTouched);
+				DispatcherFrame frame = new DispatcherFrame();
+				DispatcherTimer stop = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
+				stop.Tick += (s, e) => { stop.Stop(); frame.Continue = false; };
+				stop.Start();
+				Dispatcher.PushFrame(frame);
+				Assert.Equal(new[] { "first 7", "add 7", "persistence 7" }, Fired);
+			}
+			finally
+			{
+				GestureEvent.PersistanceTimeMillisec = delay;
+			}
+		}
+
+		[Fact]
+		public void ChildEventsReachTheParentUntilAGestureHandlesThem()
+		{
+			Area child = new Area { Bounds = new Rect(0, 0, 50, 50) };
+			Tangible.Child.Add(child);
+			Assert.Same(Tangible, child.ParentTangible);
+			Assert.Same(Mgr, child.Manager);
+
+			Mgr.AddTangiblePoint(new TangiblePoint(1, new Point(10, 10)));
+			Assert.Same(child, Mgr.GetTangiblePoint(1).TangibleTouched);
+			Assert.Equal(new[] { "first 1", "add 1" }, Fired);
+
+			child.AddGesture(new Handler(), 0);
+			Mgr.AddTangiblePoint(new TangiblePoint(2, new Point(20, 20)));
+			Assert.Equal(new[] { "first 1", "add 1" }, Fired);
+			Assert.Equal(2, child.TangiblePoints.Count);
+		}
+
+		class Handler : GestureBase
+		{
+			public override void FiredEvent(EventGestureBase e) { e.IsHandled = true; }
+		}
+
+		[Fact]
+		public void UpdateDroppedWhenAFilterSaysNoMovement()
+		{
+			int updates = 0;
+			Tangible.GestureEvent.OnUpdateTouch += (s, d) => updates++;
+			Tangible.AddGesture(new GestureFilterMinMovement { TolleranceMinMovement = 3 });
+			Mgr.AddTangiblePoint(new TangiblePoint(1, new Point(100, 100)));
+			Move(1, new Point(101, 101), new Point(110, 100));
+			Assert.Equal(1, updates);
+		}
+	}
+
+	public class TangiblePointTests
+	{
+		[Fact]
+		public void FlipIsAFastStrokeOfBoundedLength()
+		{
+			TangiblePoint fast = new TangiblePoint(1, new Point(400, 100));
+			TangiblePoint slow = new TangiblePoint(2, new Point(400, 100));
+			TangiblePoint shortStroke = new TangiblePoint(3, new Point(400, 100));
+			Thread.Sleep(30);
+			fast.CurrentLocation(new Point(300, 100));
+			shortStroke.CurrentLocation(new Point(380, 100));
+			Thread.Sleep(300);
+			slow.CurrentLocation(new Point(300, 100));
+
+			Assert.True(fast.Flip(out Vector v, 0.6, 50, 350));
+			// From the current location back to the first: a right-to-left stroke points along +X.
+			Assert.Equal(new Vector(100, 0), v);
+			Assert.False(slow.Flip(out v, 0.6, 50, 350));
+			Assert.False(shortStroke.Flip(out v, 0.6, 50, 350));
+		}
+
+		[Fact]
+		public void TwoPointsGiveTranslationScaleAndRotationAboutTheirOldCenter()
+		{
+			TangiblePoint a = new TangiblePoint(1, new Point(0, 0));
+			TangiblePoint b = new TangiblePoint(2, new Point(100, 0));
+			a.Computate();
+			b.Computate();
+			// Turned 90 degrees clockwise on screen, spread twice as wide, centroid moved by (20, 30).
+			a.CurrentLocation(new Point(70, -70));
+			b.CurrentLocation(new Point(70, 130));
+
+			TangiblePoint.GetTranformation(new[] { a, b }, out Vector translate, out double scale, out double rotate, out Point? center);
+			Assert.Equal(new Vector(20, 30), translate);
+			Assert.Equal(2, scale, 6);
+			Assert.Equal(-Math.PI / 2, rotate, 6);
+			Assert.Equal(new Point(50, 0), center);
+
+			a.Computate();
+			TangiblePoint.GetTranformation(new[] { a }, out translate, out scale, out rotate, out center);
+			Assert.Equal(new Vector(0, 0), translate);
+			Assert.Null(center);
+		}
+	}
+
+	public class ManagerAtomActionsTests
+	{
+		class Step : AtomAction
+		{
+			readonly string Name;
+			readonly List<string> Log;
+			public Step(string name, List<string> log) { Name = name; Log = log; }
+			public override void Execute() { Log.Add("do " + Name); }
+			public override void ExecuteUndo() { Log.Add("undo " + Name); }
+			public override void Dispose() { Log.Add("dispose " + Name); }
+		}
+
+		[Fact]
+		public void UndoGoesBackRedoForwardAndANewActionDropsTheRedo()
+		{
+			List<string> log = new List<string>();
+			ManagerAtomActions.Clear();
+			foreach (string n in new[] { "a", "b", "c" }) ManagerAtomActions.AddAction(new Step(n, log));
+			log.Clear();
+			ManagerAtomActions.Undo();
+			ManagerAtomActions.Undo();
+			ManagerAtomActions.Foward();
+			ManagerAtomActions.Undo();
+			ManagerAtomActions.AddAction(new Step("d", log));
+			ManagerAtomActions.Foward();
+			ManagerAtomActions.Undo();
+			ManagerAtomActions.Undo();
+			ManagerAtomActions.Undo();
+			ManagerAtomActions.Undo();
+			Assert.Equal(new[] { "undo c", "undo b", "do b", "undo b", "dispose b", "dispose c", "do d", "undo d", "undo a" }, log);
+		}
+
+		[Fact]
+		public void HistoryKeepsOnlyMaxUndoActions()
+		{
+			List<string> log = new List<string>();
+			int max = ManagerAtomActions.MaxUndo;
+			ManagerAtomActions.Clear();
+			ManagerAtomActions.MaxUndo = 2;
+			try
+			{
+				foreach (string n in new[] { "a", "b", "c" }) ManagerAtomActions.AddAction(new Step(n, log));
+				ManagerAtomActions.Undo();
+				ManagerAtomActions.Undo();
+				ManagerAtomActions.Undo();
+				Assert.Equal(new[] { "do a", "do b", "do c", "dispose a", "undo c", "undo b" }, log);
+			}
+			finally
+			{
+				ManagerAtomActions.MaxUndo = max;
+			}
+		}
+	}
+}
