@@ -45,12 +45,7 @@ namespace TalraNia.Multitouch.core
 		public int PositionRow { get; set; }
 		public bool VisibilityTemp { get; set; }
 
-		Position _PositionInit = Position.GetIdentity();
-		public Position PositionInit
-		{
-			get { return _PositionInit; }
-			set { _PositionInit = value; }
-		}
+		public Position PositionInit { get; set; } = Position.GetIdentity();
 
 		public virtual Size Size
 		{

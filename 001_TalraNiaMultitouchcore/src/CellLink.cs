@@ -43,12 +43,7 @@ namespace TalraNia.Multitouch.core
 		public int Depth { get; set; }
 		public Size Size { get; set; }
 
-		Position _PositionInit = Position.GetIdentity();
-		public Position PositionInit
-		{
-			get { return _PositionInit; }
-			set { _PositionInit = value; }
-		}
+		public Position PositionInit { get; set; } = Position.GetIdentity();
 
 		public void Update(Matrix matrix)
 		{
