@@ -5,7 +5,6 @@ using System.Linq;
 using System.Management;
 using System.Windows;
 using System.Windows.Threading;
-using JallaTec.IO;
 using log4net;
 using log4net.Config;
 using JallaTec.Dialog;
