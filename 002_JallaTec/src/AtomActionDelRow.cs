@@ -1,4 +1,3 @@
-using TalraNia.HDKAWindows.Contents;
 using TalraNia.Multitouch.core;
 
 namespace JallaTec

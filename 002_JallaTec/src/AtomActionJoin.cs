@@ -1,6 +1,4 @@
-using TalraNia.HDKAWindows.Contents;
 using TalraNia.Multitouch.core;
-using TalraNia.MVC;
 using System.Linq;
 
 namespace JallaTec

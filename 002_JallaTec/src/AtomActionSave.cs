@@ -1,8 +1,5 @@
 using System;
-using TalraNia.HDKAWindows.Contents;
 using TalraNia.Multitouch.core;
-using TalraNia.MVC;
-using TalraNia.Controls;
 namespace JallaTec
 {
     public class AtomActionSave : AtomAction

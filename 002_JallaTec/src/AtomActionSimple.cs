@@ -1,5 +1,4 @@
 using TalraNia.Multitouch.core;
-using TalraNia.MVC;
 using System;
 
 namespace JallaTec

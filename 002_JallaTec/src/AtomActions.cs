@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TalraNia.HDKAWindows.Contents;
 using TalraNia.Multitouch.core;
-using TalraNia.MVC;
 
 namespace JallaTec
 {
@@ -100,12 +98,5 @@ namespace JallaTec
 
             PushCells(grid);
         }
-    }
-
-    public class MemGridPartial
-    {
-        public string XmlCell;
-        public int Col;
-        public int Row;
     }
 }

@@ -1,4 +1,3 @@
-using TalraNia.designer;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

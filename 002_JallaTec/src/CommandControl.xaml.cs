@@ -7,7 +7,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml;
 using TalraNia.util;
-using JallaTec.Multitouch;
 using TalraNia.Multitouch.WPF;
 using System.Windows.Media;
 using TalraNia.Multitouch.core;

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Xml.Serialization;
 using System.Windows.Threading;
-using TalraNia.Multitouch.util.component;
 using TalraNia.util;
 using log4net;
 

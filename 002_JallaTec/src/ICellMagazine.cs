@@ -1,4 +1,3 @@
-using JallaTec.Project.Cell.Editors;
 using TalraNia.Multitouch.core;
 using System;
 using System.Windows;

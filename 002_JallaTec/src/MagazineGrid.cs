@@ -1,5 +1,3 @@
-using TalraNia.core.collection;
-using TalraNia.core.Text;
 using TalraNia.Multitouch.core;
 using TalraNia.Multitouch.WPF;
 using TalraNia.util;

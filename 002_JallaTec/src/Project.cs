@@ -12,9 +12,7 @@ using JallaTec.Properties;
 using System.Windows.Media;
 using TalraNia.util;
 using System.Xml.Serialization;
-using JallaTec.Interfaces;
 using Microsoft.Win32;
-using TalraNia.File;
 using System.Diagnostics;
 using System.Threading;
 
