@@ -58,7 +58,7 @@ namespace JallaTec
                 {
                     MagazineGrid mg = cm as MagazineGrid;
                     Project.Instance.GridMain.ClearAllCell(true);
-                    foreach (var mgCell in mg.CellsEnumerable)
+                    foreach (ICell mgCell in mg.CellsEnumerable)
                     {
                         Project.Instance.GridMain.SetCell(mgCell.PositionCol, mgCell.PositionRow, mgCell);
                     }

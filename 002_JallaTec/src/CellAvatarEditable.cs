@@ -282,7 +282,7 @@ namespace JallaTec
                 // Setting the link overwrites any earlier state, including TRY.
                 if (_CellActionTap == null) { ActionStateTap = ACTION_STATE.NONE; }
                 else { ActionStateTap = ACTION_STATE.LINKED; }
-                NotifyPropertyChanged("CellActionTap");
+                NotifyPropertyChanged("ActionCellTap");
             }
         }
 

@@ -41,9 +41,6 @@ namespace JallaTec
                 case "State":
                     switch (Project.Instance.State)
                     {
-                        case EnumAppState.CellMedia:
-
-                            break;
                         default:
 
                             break;

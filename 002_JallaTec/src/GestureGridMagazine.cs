@@ -212,7 +212,7 @@ namespace JallaTec
             if (e is EventGestureCursor)
             {
                 EventGestureCursor c = e as EventGestureCursor;
-                if (c.Param == EventGestureCursor.PARAM.BLOB || c.Param == EventGestureCursor.PARAM.OBJECT)
+                if (c.Param == EventGestureCursor.PARAM.FROM_TRANFERT || c.Param == EventGestureCursor.PARAM.FROM_REMOVE_ALL)
                     return;                                                  
                 switch (c.Type)
                 {
@@ -223,22 +223,22 @@ namespace JallaTec
                             LastGridTransform = Project.Instance.GridMain.GetTransformContent();
                         }
                         break;
-                    case EventGestureCursor.TYPE.DOWN:
+                    case EventGestureCursor.TYPE.FIRST_TOUCH:
                         {
                             InactivityReset();
                         }break;
-                    case EventGestureCursor.TYPE.UP:
+                    case EventGestureCursor.TYPE.LAST_TOUCH:
                         {
                             InactivityReset();
                         }break;
-                    case EventGestureCursor.TYPE.MOVE:
+                    case EventGestureCursor.TYPE.UPDATE:
                         {
                             // Only moves made while more than one point is down are recorded. A
                             // single-finger touch therefore leaves LastPoint null, and its REMOVE
-                            // does nothing.
+                            // does nothing. UPDATE carries no point, so the last one down is taken.
                             if (c.Source.TangiblePoints.Count <= 1)
                                 break;
-                            LastPoint = c.TangiblePoint.PointCurrent.Location;
+                            LastPoint = c.Source.TangiblePoints.Values.Last().PointCurrent.Location;
                         }
                         break;
                     case EventGestureCursor.TYPE.REMOVE:
@@ -313,15 +313,15 @@ namespace JallaTec
                 EventGesturePersistance c = e as EventGesturePersistance;
                 switch(c.Type)
                 {
-                    case EventGesturePersistance.GESTURE_TYPE.MOVING:
+                    case EventGesturePersistance.GESTURE_TYPE.ABORT:
                         {
-                            // MOVING raises OnStopPersistence unless it arrives during a long
-                            // press being handled. SIMPLE always raises OnStartPersistence.
+                            // ABORT raises OnStopPersistence unless it arrives during a long
+                            // press being handled. START always raises OnStartPersistence.
                             if (IgnorePersistenceEvent == false)
                                 if (OnStopPersistence != null)
                                     OnStopPersistence();
                         }break;
-                    case EventGesturePersistance.GESTURE_TYPE.SIMPLE:
+                    case EventGesturePersistance.GESTURE_TYPE.START:
                         {
                             if(OnStartPersistence != null)
                             {
@@ -375,7 +375,7 @@ namespace JallaTec
             {                              
                 ICell c = null; int mx = 0; int my = 0;
 
-                m.ForAllCell(tpoint.PointCurrent.Location, ref mx, ref my, ref c,
+                m.ForAllCell(tpoint.PointCurrent.Location, out mx, out my, out c,
                     (ICell c_) => {
                         ICellMagazine cm = c_ as ICellMagazine;
                       return cm != null && cm.IsSelectable == false;

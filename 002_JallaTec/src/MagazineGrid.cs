@@ -77,10 +77,10 @@ namespace JallaTec
                     ChainsTranslation.Add(data);
                     TypeChain = TYPE_CHAIN.CHAINED;
 
-                    // Inversion is decided only when neither grid scrolls by Strafe or Zoom; two
-                    // grids with different scrolling types then swap axes in the chain factor.
-                    if ((value.TypeScrolling != TangibleGrid.TYPE_SCROLLING.Strafe && value.TypeScrolling != TangibleGrid.TYPE_SCROLLING.Zoom) &&
-                        (TypeScrolling != TangibleGrid.TYPE_SCROLLING.Strafe && TypeScrolling != TangibleGrid.TYPE_SCROLLING.Zoom))
+                    // Inversion is decided only when each grid scrolls along one axis (neither FREE
+                    // nor BLOCK); two grids with different axes then swap them in the chain factor.
+                    if ((value.TypeScrolling != TangibleGrid.TYPE_SCROLLING.FREE && value.TypeScrolling != TangibleGrid.TYPE_SCROLLING.BLOCK) &&
+                        (TypeScrolling != TangibleGrid.TYPE_SCROLLING.FREE && TypeScrolling != TangibleGrid.TYPE_SCROLLING.BLOCK))
                     {
                         if (value.TypeScrolling != TypeScrolling)
                             data.IsInverted = true;
@@ -492,7 +492,7 @@ namespace JallaTec
                     {
                         if (size.Height / Project.Instance.WorkAreaSize.Height > 0.9)
                         {
-                            PreviewMode = TangibleGrid.PREVIEW_MODE.OVERLAY;
+                            PreviewMode = TangibleGrid.PREVIEW_MODE.FLAG_AND_SCALE;
                         }
                     }
 
@@ -847,8 +847,7 @@ namespace JallaTec
             {
                 MagazineGrid link = c.LinkedGrid as MagazineGrid;
                 XMLHelper.IntWrite("chain_id", link.Id, writer);
-                // This writes the linked grid's invert flag, not this grid's own flag.
-                XMLHelper.BoolWrite("chain_invert", link.IsChainInvert, writer);
+                XMLHelper.BoolWrite("chain_invert", IsChainInvert, writer);
             }
 
             XMLHelper.IntWrite("autoscroll_type", (int)GestureAutoScroll.Type, writer);
@@ -1087,7 +1086,7 @@ namespace JallaTec
             get
             {
                 List<ICell> l = new List<ICell>();
-                foreach (var c in this.CellsEnumerable)
+                foreach (ICell c in this.CellsEnumerable)
                 {
                     if (c is CellLink)
                         continue;
@@ -1235,7 +1234,7 @@ namespace JallaTec
                 _GestureAutoscroll = value;
                 if (_GestureAutoscroll != null)
                     AddGesture(_GestureAutoscroll);
-                NotifyPropertyChanged("GestureAutoscroll");
+                NotifyPropertyChanged("GestureAutoScroll");
             }
         }
 
@@ -1321,8 +1320,8 @@ namespace JallaTec
                 {
                     SnapEnable = true;
                     SnapSmooth = 0.05;
-                    SnapHorizzontalAllign = TangibleGrid.CELL_HORIZZONTAL_ALLIGN.NONE;
-                    SnapVerticalAllign = TangibleGrid.CELL_VERTICAL_ALLIGN.NONE;
+                    SnapHorizzontalAllign = TangibleGrid.CELL_HORIZZONTAL_ALLIGN.UNKNOW;
+                    SnapVerticalAllign = TangibleGrid.CELL_VERTICAL_ALLIGN.UNKNOW;
 
                     InertiaSmooth = 0.6;
                     GestureFlip.IsEnabled = true;
@@ -1377,10 +1376,10 @@ namespace JallaTec
             
             IsCrop = true;
 
-            ModeHorizontal = JallaTec.MagazineGrid.MODE.PERIODIC;
-            ModeVertical = JallaTec.MagazineGrid.MODE.PERIODIC;
+            ModeHorizontal = JallaTec.MagazineGrid.MODE.LOOP;
+            ModeVertical = JallaTec.MagazineGrid.MODE.LOOP;
 
-            PreviewMode = TangibleGrid.PREVIEW_MODE.OVERLAY;
+            PreviewMode = TangibleGrid.PREVIEW_MODE.FLAG_AND_SCALE;
 
 
             IsUpdateOutLimitTrasmitParent = true;
@@ -1389,7 +1388,7 @@ namespace JallaTec
             //flipbook
             GestureFlip = new GestureGridBrowseSnap()
             {
-                Mode = GestureGridBrowseSnap.MODE.CONTINUOUS,
+                Mode = GestureGridBrowseSnap.MODE.PIXELS,
                 ToBrowseX = 30,
                 ToBrowseY = 30
             };

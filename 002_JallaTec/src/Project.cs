@@ -929,7 +929,7 @@ namespace JallaTec
 
             switch (dialog.Response)
             {
-                case DialogConfirm.RESPONSE.OK:
+                case DialogConfirm.RESPONSE.YES:
                     // Saving with clear also empties resources and undo history.
                     Save(true);
                     return true;
@@ -1012,7 +1012,7 @@ namespace JallaTec
                 return cm != null && !cm.IsSelectable;
             };
 
-            mg.ForAllCell(point, ref col, ref row, ref cell,
+            mg.ForAllCell(point, out col, out row, out cell,
                 onlyNotUnselectable
                 );
 
@@ -1053,9 +1053,9 @@ namespace JallaTec
 
           
             // The lambda above captures the locals cell, col and row, not their values.
-            // GotoCellForVisible receives them by ref, so whatever it writes into them is what the
-            // action sees when it runs.
-            mg.GotoCellForVisible(point, ref col, ref row, ref cell, action
+            // GotoCellForVisible receives them as out arguments, so whatever it writes into them
+            // is what the action sees when it runs.
+            mg.GotoCellForVisible(point, out col, out row, out cell, action
                 , onlyNotUnselectable
                 );
 

@@ -58,7 +58,7 @@ namespace JallaTec
 		}
 		private void SaveCanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = Project.Instance.PlayMode == Project.PLAY_MODE.EDITOR && Project.Instance.State != Project.STATE.NONE && Project.Instance.State != Project.STATE.LOADING;
+			e.CanExecute = Project.Instance.PlayMode == Project.PLAY_MODE.EDITOR && Project.Instance.State != Project.STATE.NULL && Project.Instance.State != Project.STATE.LOADING;
 			e.Handled = true;
 		}
 		private void OpenExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -617,9 +617,9 @@ namespace JallaTec
 					break;
 				case "State":
 					BttExp.IsEnabled = BttPlay.IsEnabled =
-						Project.Instance.State == Project.STATE.NONE ||
+						Project.Instance.State == Project.STATE.NULL ||
 						Project.Instance.State == Project.STATE.LOADING ? false : true;
-					GrdSlpash.Visibility = Project.Instance.State == Project.STATE.NONE ? Visibility.Visible : Visibility.Collapsed;
+					GrdSlpash.Visibility = Project.Instance.State == Project.STATE.NULL ? Visibility.Visible : Visibility.Collapsed;
 					break;
 				case "GridMain":
 					TreeTest.GetBindingExpression(System.Windows.Controls.ItemsControl.ItemsSourceProperty).UpdateTarget();
