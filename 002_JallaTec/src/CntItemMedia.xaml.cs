@@ -77,8 +77,6 @@ namespace JallaTec
             string _path = _array[0];
 
             AddMedia(_path);
-
-            if (EvnAddItemMedia != null) { EvnAddItemMedia(); }
         }
 
         /// <summary>

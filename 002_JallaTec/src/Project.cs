@@ -68,7 +68,7 @@ namespace JallaTec
         public static EasingFunctionBase EasingPlayeResetCell = new CircleEase() { EasingMode = EasingMode.EaseInOut };
         public static EasingFunctionBase EasingEditorDefault = new CircleEase() { EasingMode = EasingMode.EaseInOut };
 
-        public static string DIALOG_FILE_FILTER_MEDIA = "all|*.jpg;*.png;*.tif;*.tiff;*.xaml;*.svg;*.avi;*.mov;*.mp4;*.wmv;*.swf;*.3ds;*.obj;*.objz;*.lwo;*.stl;*.off\r\n            |images|*.jpg;*.png;*.tif;*.tiff\r\n            |vector|*.xaml,*.svg\r\n            |video|*.avi;*.mov;*.mp4;*.wmv\r\n            |flash|*.swf\r\n            |3d|*.3ds;*.obj;*.objz;*.lwo;*.stl;*.off";
+        public static string DIALOG_FILE_FILTER_MEDIA = "all|*.jpg;*.png;*.tif;*.tiff;*.xaml;*.svg;*.avi;*.mov;*.mp4;*.wmv;*.swf;*.3ds;*.obj;*.objz;*.lwo;*.stl;*.off|images|*.jpg;*.png;*.tif;*.tiff|vector|*.xaml;*.svg|video|*.avi;*.mov;*.mp4;*.wmv|flash|*.swf|3d|*.3ds;*.obj;*.objz;*.lwo;*.stl;*.off";
         public static string DIALOG_FILE_FILTER_IMAGES = "all|*.jpg;*.png;*.tif";
         private static string DIALOG_MESSAGE_CONFIRM_CLEAR_PROJECT = "Do you want to save changes before close?";
 
@@ -664,7 +664,7 @@ namespace JallaTec
         public void New()
         {
             // Cancelling Close or the file dialog leaves the current project unchanged.
-            if (State == STATE.SAVED && !Close())
+            if (!Close())
                 return;
             SaveFileDialog dialog = new SaveFileDialog();
             dialog.FileName = "Project";
@@ -796,9 +796,8 @@ namespace JallaTec
             if (!fileInfo.Exists)
                 return false;
 
-            // Only a SAVED project goes through Close, so a NEW one is replaced without asking.
             // Returning false here leaves the current project untouched.
-            if (State == STATE.SAVED && !Close())
+            if (!Close())
                 return false;
 
             // The current project is discarded here, before the file is parsed, so a failed load
@@ -896,9 +895,9 @@ namespace JallaTec
                 GridMain.ForAllCell<ICellMagazine>(mg=> mg.OnEndReadAllXML() , true);
 
             }
-            catch (IOException)
+            catch (Exception)
             {
-                // Only IOException is handled here. It marks the project SAVED and returns false
+                // A file that cannot be read or parsed marks the project SAVED and returns false
                 // without storing the path.
                 State = STATE.SAVED;
                 return false;
