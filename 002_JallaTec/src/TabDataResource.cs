@@ -1,0 +1,40 @@
+using System.Xml;
+using TalraNia.util;
+
+namespace JallaTec
+{
+    /// <summary>
+    /// A tab that shows a resource of the project (image, vector xaml/svg, flash, 3-D model; a
+    /// video or a folder of frames in TabDataAnimation) through the media that MediaBase makes
+    /// for its file type. Saved as DATA_RES with the resource id.
+    /// </summary>
+    public class TabDataResource : TabData
+    {
+        public Resource Resource { get; set; }
+
+        protected override MediaBase CreateMedia()
+        {
+            return MediaBase.CreateFromResource(Resource);
+        }
+
+        protected override void WriteCreationXML(XmlWriter writer)
+        {
+            writer.WriteStartElement("DATA_RES");
+        }
+
+        /// <summary>
+        /// Writing the id also marks the resource used, so that Save keeps its file.
+        /// </summary>
+        protected override void WriteAttributeXML(XmlWriter writer)
+        {
+            Project.Instance.Resources.WriteAttributeId(Resource, "res", writer);
+            base.WriteAttributeXML(writer);
+        }
+
+        protected override void ReadAttributeXML(XmlReader reader)
+        {
+            base.ReadAttributeXML(reader);
+            Resource = Project.Instance.Resources.ReadAttributeId("res", reader);
+        }
+    }
+}
