@@ -751,7 +751,8 @@ namespace TalraNia.util
             NONE,
             PROBABILITY_AND_RESOLUTION,
             PROBABILITY,
-            NO_CACHE
+            NO_CACHE,
+            RESOLUTION
         }
 
     }

@@ -1,7 +1,5 @@
 namespace TalraNia.util {
-    using TalraNia.com.rbnb.utility;
     using TalraNia.Multitouch.WPF;
-    using TalraNia.ViewModel;
     using System;
     using System.Collections;
     using System.Collections.Generic;

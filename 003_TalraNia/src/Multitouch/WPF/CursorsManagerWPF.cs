@@ -163,7 +163,7 @@ namespace TalraNia.Multitouch.WPF
             Ellipse shape = null;
             switch (type)
             {
-                case DEBUG_TYPE.TangiblePointMarker:
+                case DEBUG_TYPE.POINT_RED:
                     shape = new Ellipse()
                     {
                         Width = 5,
@@ -197,7 +197,7 @@ namespace TalraNia.Multitouch.WPF
             Rectangle shape;
             switch (type)
             {
-                case DEBUG_TYPE.TangibleAvatarAreaOriginal:
+                case DEBUG_TYPE.RECTANGLE_RED:
                     shape = new Rectangle()
                     {
                         Fill = null,
@@ -207,7 +207,7 @@ namespace TalraNia.Multitouch.WPF
                         Height = rect.Height
                     };
                     break;
-                case DEBUG_TYPE.TangibleAvatarAreaNext:
+                case DEBUG_TYPE.RECTANGLE_GREEN:
                     shape = new Rectangle()
                     {
                         Fill = null,
@@ -216,7 +216,7 @@ namespace TalraNia.Multitouch.WPF
                         Height = rect.Height
                     };
                     break;
-                case DEBUG_TYPE.TangibleAvatarAreaAggregate:
+                case DEBUG_TYPE.RECTANGLE_BLU:
                     shape = new Rectangle()
                     {
                         Fill = null,

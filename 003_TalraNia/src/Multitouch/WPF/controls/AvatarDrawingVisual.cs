@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Media3D;
 
 using TalraNia.Multitouch.core;
-using TalraNia.Data;
 
 using System.Windows.Ink;
 using System.Windows.Media.Animation;

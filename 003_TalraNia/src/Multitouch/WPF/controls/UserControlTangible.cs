@@ -9,7 +9,7 @@ namespace TalraNia.Multitouch.WPF.controls
     /// <summary>
     /// Classe che estende un UserControl e la trasforma in un elemento avatar con l'aggiunta del concetto di IsTouched
     /// </summary>
-    public class UserControlTangible : UserControl, ITouchable
+    public class UserControlTangible : UserControl, ITouchable, ITangibleElement
     {
         /// <summary>
         /// Maps a cursor id to the touchable it pressed, so the release goes to that same element
