@@ -63,6 +63,12 @@ namespace TalraNia.util
 
         #region Constructors
 
+        static CntFile()
+        {
+            // The default template, holding "_PART_BttFile", is in Themes/Generic.xaml.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(CntFile), new FrameworkPropertyMetadata(typeof(CntFile)));
+        }
+
         /// <summary>
         /// Constructor for the CntFile class.
         /// </summary>

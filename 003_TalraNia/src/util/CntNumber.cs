@@ -77,6 +77,13 @@ namespace TalraNia.util
 
         #region Constructors
 
+        static CntNumber()
+        {
+            // The default template, holding the parts that OnApplyTemplate looks up, is in
+            // Themes/Generic.xaml; CntDouble and CntInteger inherit this key.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(CntNumber), new FrameworkPropertyMetadata(typeof(CntNumber)));
+        }
+
         /// <summary>
         /// Constructor for the CntNumber class.
         /// </summary>
