@@ -241,6 +241,12 @@ namespace TalraNia {
             byte* pData = (byte*)((IntPtr)WriteableBitmap.BackBuffer + (yStart * outStride) + (xStart * 4));
             byte* pStart = pData;
             for (int k = 0, x = 0; k < totalSize; x += 4) {
+                // At the end of a brush row, pData moves on to the same column of the next target
+                // row.
+                if (x == stride) {
+                    x = 0;
+                    pData += (outStride - stride);
+                }
                 // Blend weight per pixel: brush alpha times AMMONTARE_SU_PRECEDENTE, so
                 // transparent brush pixels leave the canvas unchanged.
                 float v = ((float)ImageBrushData[k + 3] / 255f) * AMMONTARE_SU_PRECEDENTE;
@@ -257,15 +263,8 @@ namespace TalraNia {
                 if (db_a > 255) db_a = 255;
                 *(pData + 3) = (byte)db_a;
 
-                // At the end of a brush row, pData moves on to the same column of the next target
-                // row.
-                if (x > stride) {
-                    x = 0;
-                    pData += (outStride - stride);
-                } else {
-                    pData += 4;
-                    k += 4;
-                }
+                pData += 4;
+                k += 4;
             }
             // Only the stamped rectangle is marked dirty, so WPF redraws just that area.
             WriteableBitmap.AddDirtyRect(new Int32Rect(xStart, yStart, ImageBrush.PixelWidth, ImageBrush.PixelHeight));
@@ -282,6 +281,10 @@ namespace TalraNia {
             byte* pData = (byte*)((IntPtr)WriteableBitmap.BackBuffer + (yStart * outStride) + (xStart * 4));
             byte* pStart = pData;
             for (int k = 0, x = 0; k < totalSize; x += 4) {
+                if (x == stride) {
+                    x = 0;
+                    pData += (outStride - stride);
+                }
                 // Erasing only lowers alpha by the brush alpha, clamped at 0; colour bytes are
                 // left as they were.
                 int db_a = (int)((*(pData + 3)) - (ImageBrushData[k + 3]));
@@ -291,13 +294,8 @@ namespace TalraNia {
 
                 *(pData + 3) = (byte)db_a;
 
-                if (x > stride) {
-                    x = 0;
-                    pData += (outStride - stride);
-                } else {
-                    pData += 4;
-                    k += 4;
-                }
+                pData += 4;
+                k += 4;
             }
             WriteableBitmap.AddDirtyRect(new Int32Rect(xStart, yStart, ImageBrush.PixelWidth, ImageBrush.PixelHeight));
             WriteableBitmap.Unlock();

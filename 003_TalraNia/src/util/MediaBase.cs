@@ -41,7 +41,7 @@ namespace TalraNia.util
         {
             if (uri.IsFile)
             {
-                Resource res = new Resource(uri);
+                Resource res = new Resource(uri) { SourceWork = uri };
                 return CreateFromResource(res);
             }
             else

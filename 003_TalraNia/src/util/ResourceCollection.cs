@@ -58,8 +58,7 @@ namespace TalraNia.util {
                 return FILE_MEDIA_TYPE.SWF;
             if(EXT_VECTOR.FirstOrDefault(s => s == ext) != null)
                 return FILE_MEDIA_TYPE.XAML;
-            FileAttributes attr = File.GetAttributes(path);
-            if((attr & FileAttributes.Directory) == FileAttributes.Directory)
+            if(Directory.Exists(path))
                 return FILE_MEDIA_TYPE.DIRECTORY;
             if(Uri.IsWellFormedUriString(path, UriKind.RelativeOrAbsolute))
                 return FILE_MEDIA_TYPE.WEB;
@@ -313,7 +312,7 @@ namespace TalraNia.util {
                 // Any entry in the working folder that no resource claims is deleted.
                 Resource r = Get(new Uri(info.FullName));
                 if(r == null) {
-                    if(info.Attributes == FileAttributes.Directory) {
+                    if((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory) {
                         DirectoryInfo infoDir2 = info as DirectoryInfo;
                         if(infoDir2 != null)
                             infoDir2.Delete(true);
