@@ -238,7 +238,7 @@ namespace JallaTec
                 if (Media != null) { Media.TabsData.CollectionChanged -= TabsData_CollectionChanged; Media.ParentCell = null; }
                 // Slot 0 is replaced in place, so the editor stays at index 1.
                 Avatars.Children.RemoveAt(0);
-                AvatarVisual path = (value != null ? new AvatarVisual(value, AvatarVisual.CLONE_MODE.ASYNC) : null);
+                AvatarVisual path = (value != null ? new AvatarVisual(value, AvatarVisual.CLONE_MODE.DEFAULT) : null);
                 Avatars.Children.Insert(0, path);
                 if (Media != null) { Media.ParentCell = this; Media.TabsData.CollectionChanged += TabsData_CollectionChanged; }
                 NotifyPropertyChanged("Media");
@@ -313,7 +313,7 @@ namespace JallaTec
             // The null entry reserves slot 0 for media, so the Media setter can always remove
             // index 0.
             Avatars.Children.Add(null);
-            Avatars.Children.Add(new AvatarVisual(Editor,AvatarVisual.CLONE_MODE.SYNC));
+            Avatars.Children.Add(new AvatarVisual(Editor,AvatarVisual.CLONE_MODE.DEFAULT));
         }
 
         #endregion

@@ -72,7 +72,7 @@ namespace JallaTec
         {
             if (ResImage != null)
             {
-                Img.Source = ResImage.LoadSource() as ImageSource;
+                Img.Source = ResImage.LoadSource(ResImage.MediaType) as ImageSource;
             }
             else
             { Img.Source = null; }
@@ -95,7 +95,7 @@ namespace JallaTec
 
             AllowDrop = true;
 
-            Tangible = new TalraNia.Multitouch.core.TangibleAvatar(new AvatarVisual(this, AvatarVisual.CLONE_MODE.TRANSLATE));
+            Tangible = new TalraNia.Multitouch.core.TangibleAvatar(new AvatarVisual(this, AvatarVisual.CLONE_MODE.DEFAULT));
 
             DataContextChanged += CommandControl_DataContextChanged;
             Loaded += CommandControl_Loaded;

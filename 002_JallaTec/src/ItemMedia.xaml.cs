@@ -249,17 +249,17 @@ namespace JallaTec
             media.Source = im.ResourceMedia.ResourceData as ImageSource;
             media.Width = Width;
             media.Height = Height;
-            // Maps the media stretch modes to the WPF Stretch values, e.g. FT to Uniform and FTOC
-            // to UniformToFill.
+            // Maps the media stretch modes to the WPF Stretch values, e.g. BORDER to Uniform and
+            // NO_BORDER to UniformToFill.
             switch (MediaStretch)
             {
                 case MediaBase.STRETCH.FILL:
                     media.Stretch = System.Windows.Media.Stretch.Fill;
                     break;
-                case MediaBase.STRETCH.FT:
+                case MediaBase.STRETCH.BORDER:
                     media.Stretch = System.Windows.Media.Stretch.Uniform;
                     break;
-                case MediaBase.STRETCH.FTOC:
+                case MediaBase.STRETCH.NO_BORDER:
                     media.Stretch = System.Windows.Media.Stretch.UniformToFill;
                     break;
                 case MediaBase.STRETCH.NONE:

@@ -336,7 +336,7 @@ namespace JallaTec
             if (AvatarOverlay2 == null)
             {
                 c = new Canvas();
-                AvatarOverlay2 = new AvatarVisual(c, AvatarVisual.CLONE_MODE.DEEP);
+                AvatarOverlay2 = new AvatarVisual(c, AvatarVisual.CLONE_MODE.DEFAULT);
             }
             else
             {
@@ -634,7 +634,7 @@ namespace JallaTec
                 DataContext = this
             };
 
-            var a = new AvatarVisual(Editor, AvatarVisual.CLONE_MODE.DEEP);
+            var a = new AvatarVisual(Editor, AvatarVisual.CLONE_MODE.DEFAULT);
             TabEditor = new Tab(a);
             (this.ParentGrid as TangibleBase).Child.Add(TabEditor);
         }
@@ -718,7 +718,7 @@ namespace JallaTec
         {
             ShapeGrid g = new ShapeGrid();
             g.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF000000"));
-            AvatarVisual a = new AvatarVisual(g, AvatarVisual.CLONE_MODE.DEEP);
+            AvatarVisual a = new AvatarVisual(g, AvatarVisual.CLONE_MODE.DEFAULT);
             TabRuler1 = new Tab(a);
             TabRuler1.Avatar.IsDisplayable = false;
             this.Child.Add(TabRuler1);
@@ -727,14 +727,14 @@ namespace JallaTec
             g.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFFFF"));
             g.StrokeDashArray.Add(4);
             g.StrokeDashArray.Add(4);
-            a = new AvatarVisual(g, AvatarVisual.CLONE_MODE.DEEP);
+            a = new AvatarVisual(g, AvatarVisual.CLONE_MODE.DEFAULT);
             TabRuler2 = new Tab(a);
             TabRuler2.Avatar.IsDisplayable = false;
             this.Child.Add(TabRuler2);
 
             Rectangle r = new Rectangle();
             r.Stroke = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#4C000000"));
-            a = new AvatarVisual(r, AvatarVisual.CLONE_MODE.DEEP);
+            a = new AvatarVisual(r, AvatarVisual.CLONE_MODE.DEFAULT);
             TabBorder = new Tab(a);
             TabBorder.Avatar.IsDisplayable = false;
             this.Child.Add(TabBorder);

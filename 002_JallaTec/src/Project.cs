@@ -80,7 +80,7 @@ namespace JallaTec
         /// </summary>
         public Project()
         {
-            AvatarVisual.CloneMode = AvatarVisual.CLONE_MODE.VISUAL_BRUSH;
+            AvatarVisual.CloneMode = AvatarVisual.CLONE_MODE.BORDER_VISUAL_BRUSH;
             TangibleGrid.DEFAULT_SMOOTH_TRANSLATE = Settings.Default.SmoothTranslate;
             TangibleGrid.DEFAULT_SMOOTH_SCALE = Settings.Default.SmoothScale;
             Instance = this;
@@ -511,7 +511,7 @@ namespace JallaTec
                 // re-load
             }
 
-            return Resources.Create(uri, TalraNia.util.ResourceCollection.FILE_TYPE.UNKNOW);
+            return Resources.Create(uri, TalraNia.util.ResourceCollection.FILE_TYPE.DEFAULT);
         }
 
 

@@ -100,7 +100,7 @@ namespace JallaTec
 			}
 			else if (TmpActionTapCell == null)
 			{
-				TmpActionTapTreeViewItem = (e.OriginalSource as DependencyObject).FindVisualParent<System.Windows.Controls.TreeViewItem>();
+				TmpActionTapTreeViewItem = IIUtilWPF.FindVisualParent<System.Windows.Controls.TreeViewItem>(e.OriginalSource as DependencyObject);
 				TmpActionTapCell = cell;
 			}
 			else
