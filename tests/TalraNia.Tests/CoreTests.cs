@@ -70,8 +70,11 @@ namespace TalraNia.Tests
 			{
 				Mgr.AddTangiblePoint(new TangiblePoint(7, new Point(100, 100)));
 				Assert.Same(Tangible, Mgr.GetTangiblePoint(7).TangibleTouched);
+				// The frame ends at the first long press (Mono's timer may tick again after Stop),
+				// or after a second without one.
 				DispatcherFrame frame = new DispatcherFrame();
-				DispatcherTimer stop = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
+				Tangible.GestureEvent.OnPersistence += (s, d, p) => frame.Continue = false;
+				DispatcherTimer stop = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
 				stop.Tick += (s, e) => { stop.Stop(); frame.Continue = false; };
 				stop.Start();
 				Dispatcher.PushFrame(frame);
