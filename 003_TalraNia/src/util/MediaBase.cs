@@ -28,6 +28,7 @@ namespace TalraNia.util
                 case ResourceCollection.FILE_MEDIA_TYPE.VIDEO:     mb = new MediaVideo() { ResourceMedia = res }; break;
                 case ResourceCollection.FILE_MEDIA_TYPE.SWF:       mb = new MediaSwf() { ResourceMedia = res }; break;
                 case ResourceCollection.FILE_MEDIA_TYPE.XAML:      mb = new MediaXAML() { ResourceMedia = res }; break;
+                case ResourceCollection.FILE_MEDIA_TYPE.MODEL3D:   mb = new MediaModel3D() { ResourceMedia = res }; break;
             }
             return mb;
 
