@@ -286,6 +286,7 @@ namespace JallaTec
 			{
 				Clipboard.SetText(Project.ConvertCellToXMLString(cell));
 			}
+			e.Handled = true;
 		}
 
 		private void CopyCanExecute(object sender, CanExecuteRoutedEventArgs e)
