@@ -17,7 +17,8 @@ namespace JallaTec
         public ItemMedia Media
         {
             get { return DataContext as ItemMedia; }
-            set { DataContext = value; }
+            // SetCurrentValue keeps the binding of DataContext to the media of a cell or grid.
+            set { SetCurrentValue(DataContextProperty, value); }
         }
 
 
@@ -36,6 +37,7 @@ namespace JallaTec
         public CntItemMedia()
         {
             InitializeComponent();
+            CmbStretch.ItemsSource = Enum.GetValues(typeof(TalraNia.util.MediaBase.STRETCH));
 
             DataContextChanged += CntItemMedia_DataContextChanged;
 
