@@ -41,6 +41,13 @@ namespace JallaTec
             ItemMediaPrewiew.CmbStretch.Visibility = Visibility.Hidden;
             ItemMediaOverlay.CmbStretch.Visibility = Visibility.Hidden;
             ItemMediaBackground.CmbStretch.Visibility = Visibility.Hidden;
+            CmbOverStretch.ItemsSource = Enum.GetValues(typeof(MagazineGrid.CELL_STRETCH));
+
+            // A media made by a media editor that had none becomes the grid's; tabs added to or
+            // removed from a media the grid already has reach it through that media.
+            ItemMediaPrewiew.EvnAddItemMedia += () => { Grid.MediaPreview = ItemMediaPrewiew.Media; };
+            ItemMediaOverlay.EvnAddItemMedia += () => { Grid.MediaOverlay = ItemMediaOverlay.Media; };
+            ItemMediaBackground.EvnAddItemMedia += () => { Grid.MediaBackground = ItemMediaBackground.Media; };
 
             CntOverPosition.ChangePosition += ChangePosition;
             CntBackPosition.ChangePosition += ChangePosition;

@@ -5,11 +5,12 @@ namespace JallaTec
     public partial class CntProjectProp : UserControl
     {
         /// <summary>
-        /// No logic of its own; the content comes from the XAML.
+        /// The settings of the project and of its player gesture, bound in the XAML.
         /// </summary>
         public CntProjectProp()
         {
             InitializeComponent();
+            CmbInput.ItemsSource = System.Enum.GetValues(typeof(Project.INPUT_TYPE));
         }
     }
 }
