@@ -545,6 +545,15 @@ namespace JallaTec
 			GrdButtonOverlay.DataContext = Project.Instance;
 			CurrentProject.CntBack = CmmBack;
 			CurrentProject.PropertyChanged += CurrentProject_PropertyChanged;
+			// A media that the Media expander makes for a selected cell without one becomes the
+			// cell's; tabs added to or removed from the cell's media reach it through that media.
+			CntCellMedia.EvnAddItemMedia += () =>
+			{
+				CellAvatarEditable cell = Project.Instance.CellSelect as CellAvatarEditable;
+				if (cell == null || cell.Media == CntCellMedia.Media) { return; }
+				cell.Media = CntCellMedia.Media;
+				cell.ParentMagazine.UpdateGrid();
+			};
 			// Replays the handler once for each property so the splash, panels, buttons and back
 			// button match the project state before any change event fires. Properties not
 			// replayed here (work area size, background colour, main file title) are applied only
