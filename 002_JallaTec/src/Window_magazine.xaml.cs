@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -545,6 +546,11 @@ namespace JallaTec
 			GrdButtonOverlay.DataContext = Project.Instance;
 			CurrentProject.CntBack = CmmBack;
 			CurrentProject.PropertyChanged += CurrentProject_PropertyChanged;
+			// In the player the touchless cursor shows a long press: green at the touch while it
+			// is held, red when it fires, hidden when it is aborted or ends.
+			CurrentProject.GestureInPlay.OnStartPersistence += TouchlessCursorStart;
+			CurrentProject.GestureInPlay.OnStopPersistence += CntTouchlessCursor.ActionStopPersistence;
+			CurrentProject.GestureInPlay.OnPersistence += CntTouchlessCursor.ActionSelect;
 			// A media that the Media expander makes for a selected cell without one becomes the
 			// cell's; tabs added to or removed from the cell's media reach it through that media.
 			CntCellMedia.EvnAddItemMedia += () =>
@@ -562,6 +568,20 @@ namespace JallaTec
 			CurrentProject_PropertyChanged(null, new PropertyChangedEventArgs("GridInEdit"));
 			CurrentProject_PropertyChanged(null, new PropertyChangedEventArgs("CellSelect"));
 			CurrentProject_PropertyChanged(null, new PropertyChangedEventArgs("PlayMode"));
+		}
+
+		/// <summary>
+		/// The long press starts on the last touch of the main grid; the cursor is centred on it.
+		/// </summary>
+		private void TouchlessCursorStart()
+		{
+			TangiblePoint tp = Project.Instance.GridMain.TangiblePoints.Values.LastOrDefault();
+			if (tp != null)
+			{
+				System.Windows.Controls.Canvas.SetLeft(CntTouchlessCursor, tp.PointCurrent.Location.X - CntTouchlessCursor.Width / 2);
+				System.Windows.Controls.Canvas.SetTop(CntTouchlessCursor, tp.PointCurrent.Location.Y - CntTouchlessCursor.Height / 2);
+			}
+			CntTouchlessCursor.ActionStartPersistence();
 		}
 
 		private MouseDragElementBehavior _CmmBackMouseDrag;
