@@ -1126,7 +1126,7 @@ namespace JallaTec
                 {
                     // Leaving an avatar in player mode drops its media tab data.
                     CellAvatarEditable cae = _CellInShow as CellAvatarEditable;
-                    if (cae != null)
+                    if (cae != null && cae.Media != null)
                         if (PlayMode == PLAY_MODE.PLAYER)
                             cae.Media.ResetTabData();
                 }
