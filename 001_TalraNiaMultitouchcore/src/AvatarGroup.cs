@@ -7,7 +7,7 @@ namespace TalraNia.Multitouch.core
 {
 	/// <summary>
 	/// Several avatars shown as one, at the same position and size. Children may hold null entries
-	/// (reserved slots); they are skipped.
+	/// (reserved slots); they are skipped. A child taken out of Children is destroyed.
 	/// </summary>
 	public class AvatarGroup : AvatarBase
 	{
@@ -21,6 +21,9 @@ namespace TalraNia.Multitouch.core
 
 		void Children_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			if (e.OldItems != null)
+				foreach (AvatarBase a in e.OldItems)
+					if (a != null) a.Destroy();
 			if (e.NewItems == null) return;
 			foreach (AvatarBase a in e.NewItems)
 			{

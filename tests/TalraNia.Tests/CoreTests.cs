@@ -166,6 +166,27 @@ namespace TalraNia.Tests
 		}
 	}
 
+	public class AvatarGroupTests
+	{
+		class Avatar : AvatarBase
+		{
+		}
+
+		[Fact]
+		public void ReplacingAChildDestroysTheOldOneAndCreatesTheNew()
+		{
+			// As a cell replaces its media avatar (slot 0) while the group is shown.
+			AvatarGroup group = new AvatarGroup();
+			Avatar old = new Avatar(), media = new Avatar();
+			group.Children.Add(old);
+			group.Create();
+			group.Children.RemoveAt(0);
+			group.Children.Insert(0, media);
+			Assert.False(old.IsCreate);
+			Assert.True(media.IsCreate);
+		}
+	}
+
 	public class ManagerAtomActionsTests
 	{
 		class Step : AtomAction
