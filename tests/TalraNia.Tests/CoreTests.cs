@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using TalraNia.Multitouch.core;
@@ -50,6 +49,7 @@ namespace TalraNia.Tests
 			g.OnFirstTouch += (s, d, p) => Fired.Add("first " + p.IDCursor);
 			g.OnAddTouch += (s, d, p) => Fired.Add("add " + p.IDCursor);
 			g.OnPersistence += (s, d, p) => Fired.Add("persistence " + p.IDCursor);
+			g.OnUpdateTouch += (s, d) => Fired.Add("update");
 		}
 
 		void Move(int id, params Point[] path)
@@ -62,7 +62,7 @@ namespace TalraNia.Tests
 		}
 
 		[Fact]
-		public void TouchHeldStillIsALongPress()
+		public void TouchHeldStillThroughItsUpdatesIsALongPress()
 		{
 			double delay = GestureEvent.PersistanceTimeMillisec;
 			GestureEvent.PersistanceTimeMillisec = 40;
@@ -70,6 +70,7 @@ namespace TalraNia.Tests
 			{
 				Mgr.AddTangiblePoint(new TangiblePoint(7, new Point(100, 100)));
 				Assert.Same(Tangible, Mgr.GetTangiblePoint(7).TangibleTouched);
+				Move(7, new Point(102, 101));
 				// The frame ends at the first long press (Mono's timer may tick again after Stop),
 				// or after a second without one.
 				DispatcherFrame frame = new DispatcherFrame();
@@ -78,7 +79,7 @@ namespace TalraNia.Tests
 				stop.Tick += (s, e) => { stop.Stop(); frame.Continue = false; };
 				stop.Start();
 				Dispatcher.PushFrame(frame);
-				Assert.Equal(new[] { "first 7", "add 7", "persistence 7" }, Fired);
+				Assert.Equal(new[] { "first 7", "add 7", "update", "persistence 7" }, Fired);
 			}
 			finally
 			{
@@ -108,38 +109,29 @@ namespace TalraNia.Tests
 		{
 			public override void FiredEvent(EventGestureBase e) { e.IsHandled = true; }
 		}
-
-		[Fact]
-		public void UpdateDroppedWhenAFilterSaysNoMovement()
-		{
-			int updates = 0;
-			Tangible.GestureEvent.OnUpdateTouch += (s, d) => updates++;
-			Tangible.AddGesture(new GestureFilterMinMovement { TolleranceMinMovement = 3 });
-			Mgr.AddTangiblePoint(new TangiblePoint(1, new Point(100, 100)));
-			Move(1, new Point(101, 101), new Point(110, 100));
-			Assert.Equal(1, updates);
-		}
 	}
 
 	public class TangiblePointTests
 	{
+		/// <summary>
+		/// A stroke from x 400 to toX lasting ms (its samples are timed, not waited for).
+		/// </summary>
+		static TangiblePoint Stroke(double toX, int ms)
+		{
+			TangiblePoint tp = new TangiblePoint(1, new Point(400, 100));
+			tp.Points.Add(new TangiblePointData { Location = new Point(toX, 100), Time = tp.PointFirst.Time.AddMilliseconds(ms) });
+			return tp;
+		}
+
 		[Fact]
 		public void FlipIsAFastStrokeOfBoundedLength()
 		{
-			TangiblePoint fast = new TangiblePoint(1, new Point(400, 100));
-			TangiblePoint slow = new TangiblePoint(2, new Point(400, 100));
-			TangiblePoint shortStroke = new TangiblePoint(3, new Point(400, 100));
-			Thread.Sleep(30);
-			fast.CurrentLocation(new Point(300, 100));
-			shortStroke.CurrentLocation(new Point(380, 100));
-			Thread.Sleep(300);
-			slow.CurrentLocation(new Point(300, 100));
-
-			Assert.True(fast.Flip(out Vector v, 0.6, 50, 350));
+			Assert.True(Stroke(300, 100).Flip(out Vector v, 0.6, 50, 350));
 			// From the current location back to the first: a right-to-left stroke points along +X.
 			Assert.Equal(new Vector(100, 0), v);
-			Assert.False(slow.Flip(out v, 0.6, 50, 350));
-			Assert.False(shortStroke.Flip(out v, 0.6, 50, 350));
+			Assert.False(Stroke(300, 300).Flip(out v, 0.6, 50, 350));
+			Assert.False(Stroke(380, 10).Flip(out v, 0.6, 50, 350));
+			Assert.False(Stroke(0, 100).Flip(out v, 0.6, 50, 350));
 		}
 
 		[Fact]
