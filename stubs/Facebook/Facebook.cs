@@ -52,7 +52,7 @@ namespace Facebook
 
 	public class FacebookBatchParameter
 	{
-		public string Path;
+		internal readonly string Path;
 
 		public FacebookBatchParameter(string path)
 		{
@@ -96,7 +96,7 @@ namespace Facebook
 	/// A JSON object read through dynamic: a missing member reads null, [n] is the n-th member's value;
 	/// arrays are lists, other values plain .NET values (strings, long, double, bool).
 	/// </summary>
-	public class JsonObject : DynamicObject
+	internal class JsonObject : DynamicObject
 	{
 		private readonly JObject json;
 

@@ -41,7 +41,7 @@ namespace Microsoft.Multipoint.Sdk
 
     public class MultipointMouseEventArgs : InputEventArgs
     {
-        public MultipointMouseEventArgs(InputDevice device, int timestamp) : base(device, timestamp) { }
+        private MultipointMouseEventArgs() : base(null, 0) { }
 
         public Interop.RawMouseButtons Buttons { get; }
         public DeviceInfo DeviceInfo { get; }

@@ -45,7 +45,7 @@ namespace TUIO
     {
         readonly float x, y;
 
-        public TuioPoint(float x, float y)
+        internal TuioPoint(float x, float y)
         {
             this.x = x;
             this.y = y;
@@ -60,7 +60,7 @@ namespace TUIO
         readonly long sessionId;
         internal TuioPoint Position;
 
-        public TuioCursor(long sessionId, TuioPoint position)
+        internal TuioCursor(long sessionId, TuioPoint position)
         {
             this.sessionId = sessionId;
             Position = position;

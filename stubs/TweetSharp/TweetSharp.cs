@@ -103,7 +103,7 @@ namespace TweetSharp
 
 	public class OAuthRequestToken
 	{
-		public string Token, TokenSecret;
+		internal string Token, TokenSecret;
 	}
 
 	public class OAuthAccessToken
