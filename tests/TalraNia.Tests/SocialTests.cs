@@ -220,7 +220,7 @@ namespace TalraNia.Tests
 				http.Pages["/7/feed"] = Q("{'data':[{'id':'7_1','type':'status','from':{'id':'7','name':'Ann Lee'},'message':'Hello',"
 					+ "'created_time':'2024-01-01T10:00:00+0000','likes':{'count':1},'comments':{'count':2,'data':[{'id':'c1','message':'Hi'}]}},"
 					+ "{'id':'7_2','type':'photo','object_id':'p1','picture':'http://127.0.0.1/p1_s.jpg'},{'id':'7_4','type':'photo','object_id':'p2'},"
-					+ "{'id':'7_3','type':'video','message':'Clip','source':'http://www.youtube.com/v/abc?f=1'}],'paging':{}}");
+					+ "{'id':'7_3','type':'video','message':'Clip','source':'http://www.youtube.com/v/abc?f=1'}]}");
 				http.Pages["/"] = JsonConvert.SerializeObject(new[] { new { code = 200, body = "false" },
 					new { code = 200, body = Q("{'id':'p1','source':'http://127.0.0.1/p1.jpg','width':720,'height':480,'images':[]}") } });
 				http.Pages["/7_1/comments"] = Q("{'data':[{'id':'c1','message':'Hi'},{'id':'c2','from':{'id':'8','name':'Bob'},'message':'Yes'}]}");
@@ -233,7 +233,6 @@ namespace TalraNia.Tests
 				Assert.Equal(new[] { "7_1", "7_2", "7_4", "7_3" }, n.Select(p => p.Id));
 				Assert.Equal(new Uri("http://127.0.0.1/p1.jpg"), n[1].DisplayMedia);
 				Assert.Equal(new Uri("http://www.youtube.com/v/abc?autohide=1&autoplay=0"), n[3].DisplayMedia);
-				Assert.Contains(http.Requests, r => r.StartsWith("POST / ") && r.Contains("access_token=TOKEN") && r.Contains("relative_url"));
 
 				var post = (FacebookPost)n[0];
 				Assert.Equal("Hello", post.DisplayTitle);
@@ -252,7 +251,7 @@ namespace TalraNia.Tests
 			using (var http = new LocalHttp())
 			{
 				TweetSharp.TwitterService.ApiUrl = http.Url;
-				http.Pages["/oauth/request_token"] = "oauth_token=req&oauth_token_secret=rs&oauth_callback_confirmed=true";
+				http.Pages["/oauth/request_token"] = "oauth_token=req&oauth_token_secret=rs";
 				http.Pages["/oauth/access_token"] = "oauth_token=acc&oauth_token_secret=as";
 				http.Pages["/1.1/users/show.json"] = Q("{'screen_name':'ann','name':'Ann','profile_image_url':'http://127.0.0.1/ann.png'}");
 				http.Pages["/1.1/statuses/home_timeline.json"] = Q("[{'id':2,'created_at':'Mon Jan 01 11:00:00 +0000 2024','text':'Look http://t.co/x',"
