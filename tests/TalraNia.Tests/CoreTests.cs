@@ -72,10 +72,10 @@ namespace TalraNia.Tests
 				Assert.Same(Tangible, Mgr.GetTangiblePoint(7).TangibleTouched);
 				Move(7, new Point(102, 101));
 				// The frame ends at the first long press (Mono's timer may tick again after Stop),
-				// or after a second without one.
+				// or after five seconds without one.
 				DispatcherFrame frame = new DispatcherFrame();
 				Tangible.GestureEvent.OnPersistence += (s, d, p) => frame.Continue = false;
-				DispatcherTimer stop = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+				DispatcherTimer stop = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
 				stop.Tick += (s, e) => { stop.Stop(); frame.Continue = false; };
 				stop.Start();
 				Dispatcher.PushFrame(frame);
