@@ -3831,6 +3831,9 @@ namespace TalraNia.Multitouch.core
             ContentTransform = grdTransform;
             if (ContentTransform.Rotation == null) ContentTransform.Rotation = 0;
             if (ContentTransform.Scale == null) ContentTransform.Scale = 1;
+            // Scale and rotation offsets compose with the pending values, so those start from here.
+            ContentTransformNew.Scale = ContentTransform.Scale;
+            ContentTransformNew.Rotation = ContentTransform.Rotation;
             this.ValidateGridMatrix();
 
             UpdateChainsGrids();
