@@ -3,9 +3,9 @@
   SVG to XAML, run by ResourceCollection.Create on an imported .svg; MediaXAML loads the result with
   XamlReader and paints it through a VisualBrush, so the root is a Canvas. Plain SVG only: svg and g
   become Canvases; rect, circle, ellipse and path become Paths, line, polyline and polygon their
-  shapes. Read: fill, stroke, stroke-width and fill-rule (attributes or style, inherited), opacity
-  and transform. Paints other than colours (gradients, rgb()) are dropped; text, images, use, defs
-  and every other element are left out.
+  shapes. Read: fill, stroke, stroke-width, fill-rule and color (attributes or style, inherited;
+  currentColor is the color), opacity and transform. Paints other than colours (gradients, rgb())
+  are dropped; text, images, use, defs and every other element are left out.
 -->
 <xsl:stylesheet version="1.0"
     xmlns:xsl="http://www.w3.org/1999/XSL/Transform"
@@ -75,8 +75,8 @@
   <!-- Fill (black when unset, as in SVG), Stroke, StrokeThickness, Opacity, then RenderTransform. -->
   <xsl:template name="shape">
     <xsl:param name="type"/>
-    <xsl:variable name="fill"><xsl:call-template name="inherited"><xsl:with-param name="p" select="'fill'"/></xsl:call-template></xsl:variable>
-    <xsl:variable name="stroke"><xsl:call-template name="inherited"><xsl:with-param name="p" select="'stroke'"/></xsl:call-template></xsl:variable>
+    <xsl:variable name="fill"><xsl:call-template name="paint"><xsl:with-param name="p" select="'fill'"/></xsl:call-template></xsl:variable>
+    <xsl:variable name="stroke"><xsl:call-template name="paint"><xsl:with-param name="p" select="'stroke'"/></xsl:call-template></xsl:variable>
     <xsl:variable name="width"><xsl:call-template name="inherited"><xsl:with-param name="p" select="'stroke-width'"/></xsl:call-template></xsl:variable>
     <xsl:choose>
       <xsl:when test="$fill = ''"><xsl:attribute name="Fill">Black</xsl:attribute></xsl:when>
@@ -102,6 +102,25 @@
     <xsl:choose>
       <xsl:when test="$style != ''"><xsl:value-of select="$style"/></xsl:when>
       <xsl:otherwise><xsl:value-of select="normalize-space($e/@*[local-name()=$p])"/></xsl:otherwise>
+    </xsl:choose>
+  </xsl:template>
+
+  <!-- Paint p as WPF reads it: currentColor (any case) is the inherited color, black when none is
+       set, and SVG's grey names are WPF's gray ones. -->
+  <xsl:template name="paint">
+    <xsl:param name="p"/>
+    <xsl:variable name="value"><xsl:call-template name="inherited"><xsl:with-param name="p" select="$p"/></xsl:call-template></xsl:variable>
+    <xsl:variable name="color">
+      <xsl:if test="translate($value, 'ABCDEFGHIJKLMNOPQRSTUVWXYZ', 'abcdefghijklmnopqrstuvwxyz') = 'currentcolor'">
+        <xsl:call-template name="inherited"><xsl:with-param name="p" select="'color'"/></xsl:call-template>
+      </xsl:if>
+    </xsl:variable>
+    <xsl:variable name="c" select="concat($color, substring($value, 1, not(string($color)) * string-length($value)))"/>
+    <xsl:variable name="lc" select="translate($c, 'ABCDEFGHIJKLMNOPQRSTUVWXYZ', 'abcdefghijklmnopqrstuvwxyz')"/>
+    <xsl:choose>
+      <xsl:when test="$lc = 'currentcolor'">Black</xsl:when>
+      <xsl:when test="contains($lc, 'grey')"><xsl:value-of select="concat(substring-before($lc, 'grey'), 'gray', substring-after($lc, 'grey'))"/></xsl:when>
+      <xsl:otherwise><xsl:value-of select="$c"/></xsl:otherwise>
     </xsl:choose>
   </xsl:template>
 
