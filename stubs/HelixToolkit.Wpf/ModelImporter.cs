@@ -1,13 +1,15 @@
 // Replacement for HelixToolkit.Wpf, which no package registry serves, written from this project's
 // callers: ResourceCollection.Create and Resource.LoadSourceCore call ModelImporter.Load(path) and
 // nothing else. It reads Wavefront OBJ (v, vn, vt and f, polygons fan-triangulated, negative
-// indices relative to the end) and ASCII STL into a Model3DGroup of one mesh with a grey material;
-// OBJ materials (mtllib, usemtl) are not read. Every other format (.3ds, .lwo, .objz, .off, binary
-// STL) is refused with a NotSupportedException.
+// indices relative to the end), OBJZ (a zip holding an .obj), binary and ASCII STL and OFF into a
+// Model3DGroup of one mesh with a grey material; OBJ materials (mtllib, usemtl) are not read. Every
+// other format (.3ds, .lwo) is refused with a NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -21,12 +23,17 @@ namespace HelixToolkit.Wpf
             string ext = Path.GetExtension(path).ToLowerInvariant();
             Mesh mesh = new Mesh();
             if (ext == ".obj")
-                ReadObj(path, mesh);
+                using (TextReader reader = File.OpenText(path))
+                    ReadObj(reader, mesh);
+            else if (ext == ".objz")
+                ReadObjz(path, mesh);
             else if (ext == ".stl")
                 ReadStl(path, mesh);
+            else if (ext == ".off")
+                ReadOff(path, mesh);
             else
                 throw new NotSupportedException(String.Format(
-                    "Cannot import '{0}': only Wavefront .obj and ASCII .stl models are read; .3ds, .lwo, .objz, .off and other formats are refused.", path));
+                    "Cannot import '{0}': only .obj, .objz, .stl and .off models are read; .3ds, .lwo and other formats are refused.", path));
 
             Model3DGroup group = new Model3DGroup();
             group.Children.Add(new GeometryModel3D(mesh.ToGeometry(), new DiffuseMaterial(Brushes.Gray)));
@@ -59,6 +66,11 @@ namespace HelixToolkit.Wpf
             return double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
+        static int Integer(string s)
+        {
+            return int.Parse(s, CultureInfo.InvariantCulture);
+        }
+
         static string[] Words(string line)
         {
             return line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -69,11 +81,11 @@ namespace HelixToolkit.Wpf
         /// </summary>
         static int Index(string s, int count)
         {
-            int i = int.Parse(s, CultureInfo.InvariantCulture);
+            int i = Integer(s);
             return i < 0 ? count + i : i - 1;
         }
 
-        static void ReadObj(string path, Mesh mesh)
+        static void ReadObj(TextReader reader, Mesh mesh)
         {
             List<Point3D> v = new List<Point3D>();
             List<Vector3D> vn = new List<Vector3D>();
@@ -81,7 +93,8 @@ namespace HelixToolkit.Wpf
             // One mesh vertex per distinct (position, texture, normal) triple.
             Dictionary<string, int> vertices = new Dictionary<string, int>();
 
-            foreach (string line in File.ReadLines(path))
+            string line;
+            while ((line = reader.ReadLine()) != null)
             {
                 string[] w = Words(line);
                 if (w.Length == 0) continue;
@@ -120,8 +133,43 @@ namespace HelixToolkit.Wpf
             }
         }
 
+        static void ReadObjz(string path, Mesh mesh)
+        {
+            using (ZipArchive zip = new ZipArchive(File.OpenRead(path)))
+            {
+                ZipArchiveEntry entry = zip.Entries.FirstOrDefault(e => e.Name.EndsWith(".obj", StringComparison.OrdinalIgnoreCase));
+                if (entry == null)
+                    throw new NotSupportedException(String.Format("Cannot import '{0}': the archive holds no .obj file.", path));
+                using (TextReader reader = new StreamReader(entry.Open()))
+                    ReadObj(reader, mesh);
+            }
+        }
+
+        /// <summary>
+        /// A binary STL is an 80-byte header, the triangle count, then 50 bytes a triangle: its normal
+        /// and three vertices as little-endian floats, and two attribute bytes. A file of exactly that
+        /// size is read as binary, any other as ASCII.
+        /// </summary>
         static void ReadStl(string path, Mesh mesh)
         {
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
+            {
+                byte[] header = reader.ReadBytes(84);
+                if (header.Length == 84 && reader.BaseStream.Length == 84 + 50L * BitConverter.ToUInt32(header, 80))
+                {
+                    for (long n = BitConverter.ToUInt32(header, 80); n > 0; n--)
+                    {
+                        reader.ReadBytes(12);
+                        for (int i = 0; i < 3; i++)
+                        {
+                            mesh.Indices.Add(mesh.Positions.Count);
+                            mesh.Positions.Add(new Point3D(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle()));
+                        }
+                        reader.ReadUInt16();
+                    }
+                    return;
+                }
+            }
             foreach (string line in File.ReadLines(path))
             {
                 string[] w = Words(line);
@@ -132,7 +180,33 @@ namespace HelixToolkit.Wpf
                 }
             }
             if (mesh.Positions.Count == 0 || mesh.Positions.Count % 3 != 0)
-                throw new NotSupportedException(String.Format("Cannot import '{0}': not an ASCII STL file (binary STL is refused).", path));
+                throw new NotSupportedException(String.Format("Cannot import '{0}': neither a binary nor an ASCII STL file.", path));
+        }
+
+        /// <summary>
+        /// OFF: the keyword, the vertex, face and edge counts (on its line or the next), the vertices,
+        /// then each face as its number of vertices and their indices from 0, a polygon
+        /// fan-triangulated like OBJ's; colours after a vertex or face and # comments are not read.
+        /// </summary>
+        static void ReadOff(string path, Mesh mesh)
+        {
+            List<string[]> lines = File.ReadLines(path).Select(l => Words(l.Split('#')[0])).Where(w => w.Length > 0).ToList();
+            if (lines.Count == 0 || lines[0][0] != "OFF")
+                throw new NotSupportedException(String.Format("Cannot import '{0}': not an OFF file.", path));
+            if (lines[0].Length == 1)
+                lines.RemoveAt(0);
+            else
+                lines[0] = lines[0].Skip(1).ToArray();
+
+            int vertices = Integer(lines[0][0]), faces = Integer(lines[0][1]);
+            for (int i = 1; i <= vertices; i++)
+                mesh.Positions.Add(new Point3D(Number(lines[i][0]), Number(lines[i][1]), Number(lines[i][2])));
+            for (int i = vertices + 1; i <= vertices + faces; i++)
+            {
+                int[] face = lines[i].Skip(1).Take(Integer(lines[i][0])).Select(Integer).ToArray();
+                for (int j = 2; j < face.Length; j++)
+                    mesh.Indices.AddRange(new int[] { face[0], face[j - 1], face[j] });
+            }
         }
     }
 }
