@@ -146,10 +146,18 @@ namespace JallaTec
 
             // Its result is not used. It runs before the action captures (col, row).
             parent.GetCellNormalizedNoLink(col, row);
+            // Writing the cell gives it and the cells inside it their ids, so that the cell of
+            // every run has the same ones and the steps after this one find them again.
+            string xml = ConvertCellToXMLString(newCell);
             ManagerAtomActions.AddAction(new AtomActionSavePartialBase(parent, col, row, c =>
             {
-                parent.SetCell(col, row, newCell);
-                parent.UpdateGrid();
+                // The first run sets newCell. Undo destroys it, so each later run sets a cell read
+                // again from its XML, in the grid that holds the cell now (Undo may have rebuilt
+                // the one given).
+                MagazineGrid grid = c.ParentGrid as MagazineGrid;
+                grid.SetCell(col, row, newCell ?? ConvertXMLStringToCell(xml));
+                newCell = null;
+                grid.UpdateGrid();
             }));
         }
 
