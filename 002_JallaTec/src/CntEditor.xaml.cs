@@ -83,6 +83,14 @@ namespace JallaTec
         }
 
         /// <summary>
+        /// The cell becomes a new empty sub-grid at its column and row.
+        /// </summary>
+        private void BttGrid_Click(object sender, RoutedEventArgs e)
+        {
+            Project.ActionSetCell(CellGrid, Cell.PositionCol, Cell.PositionRow, new MagazineGrid());
+        }
+
+        /// <summary>
         /// The new row or column goes before the cell's own, so it never splits the cell.
         /// </summary>
         private void BttAddRow_Click(object sender, RoutedEventArgs e)
