@@ -22,19 +22,19 @@ namespace TalraNia.Multitouch.core
 		public enum SCROLL_DIRECTION_VERT { NONE, TOP_TO_BOTTOM, BOTTOM_TO_TOP }
 		public enum SCROLL_DIRECTION_HORIZ { NONE, LEFT_TO_RIGHT, RIGHT_TO_LEFT }
 
-		public TYPE Type;
-		public SCROLL_DIRECTION_VERT ScrollDirectionVert;
-		public SCROLL_DIRECTION_HORIZ ScrollDirectionHoriz;
+		public TYPE Type { get; set; }
+		public SCROLL_DIRECTION_VERT ScrollDirectionVert { get; set; }
+		public SCROLL_DIRECTION_HORIZ ScrollDirectionHoriz { get; set; }
 		/// <summary>
 		/// Seconds without touches before it starts.
 		/// </summary>
-		public int Delay = 5;
+		public int Delay { get; set; } = 5;
 		/// <summary>
 		/// Seconds between two pages, or the pause at the end of a scroll.
 		/// </summary>
-		public int DelayRepeat = 5;
-		public double Acceleration = 1;
-		public double MaxVelocity = 5;
+		public int DelayRepeat { get; set; } = 5;
+		public double Acceleration { get; set; } = 1;
+		public double MaxVelocity { get; set; } = 5;
 
 		DispatcherTimer Timer;
 		/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using TalraNia.Multitouch.core;
 using TalraNia.util;
 
 namespace JallaTec
@@ -42,6 +43,9 @@ namespace JallaTec
             ItemMediaOverlay.CmbStretch.Visibility = Visibility.Hidden;
             ItemMediaBackground.CmbStretch.Visibility = Visibility.Hidden;
             CmbOverStretch.ItemsSource = Enum.GetValues(typeof(MagazineGrid.CELL_STRETCH));
+            CmbAutoscrollType.ItemsSource = Enum.GetValues(typeof(GestureAutoScroll.TYPE));
+            CmbAutoscrollHoriz.ItemsSource = Enum.GetValues(typeof(GestureAutoScroll.SCROLL_DIRECTION_HORIZ));
+            CmbAutoscrollVert.ItemsSource = Enum.GetValues(typeof(GestureAutoScroll.SCROLL_DIRECTION_VERT));
 
             // A media made by a media editor that had none becomes the grid's; tabs added to or
             // removed from a media the grid already has reach it through that media.
@@ -89,6 +93,16 @@ namespace JallaTec
         private void OnChangeStretchOverlay(object sender, SelectionChangedEventArgs e)
         {
             Project.Instance.GridMain.InvalidateUpdateContentChild = true;
+        }
+
+        /// <summary>
+        /// PAGE shows the time between pages, SCROLL the acceleration and top speed.
+        /// </summary>
+        private void OnChangeAutoscrollType(object sender, SelectionChangedEventArgs e)
+        {
+            Boolean isPage = GestureAutoScroll.TYPE.PAGE.Equals(CmbAutoscrollType.SelectedItem);
+            GrdAutopage.Visibility = isPage ? Visibility.Visible : Visibility.Collapsed;
+            GrdAutoscroll.Visibility = isPage ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void ToggleStartPositionClick(object sender, RoutedEventArgs e)
