@@ -663,6 +663,8 @@ namespace JallaTec
             // Mag_resources.
             Resources = new ResourceCollection(Path.Combine(MainFile.Directory.FullName, name + "_resources\\"));
             Resources.OnManageMemLoadingError += Resources_OnManageMemLoadingError;
+            // The Back button starts empty: its image is a resource of the previous project.
+            CntBack.ResImage = null;
 
             // Undo history is cleared so no action can reach cells of the previous project.
             ManagerAtomActions.Clear();
