@@ -168,6 +168,8 @@ namespace JallaTec
             if (Media != null)
             {
                 TabDataResource _tabData = TabData.CreateFromFile(new FileInfo(path)) as TabDataResource;
+                // A file that no tab can show leaves the media as it was.
+                if (_tabData == null) { return; }
                 Media.TabsData.Add(_tabData);
                 Media.IndexTabDataSelect = Media.TabsData.Count - 1;
             }
