@@ -146,10 +146,18 @@ namespace JallaTec
 
             // Its result is not used. It runs before the action captures (col, row).
             parent.GetCellNormalizedNoLink(col, row);
+            // Writing the cell gives it and the cells inside it their ids, so that the cell of
+            // every run has the same ones and the steps after this one find them again.
+            string xml = ConvertCellToXMLString(newCell);
             ManagerAtomActions.AddAction(new AtomActionSavePartialBase(parent, col, row, c =>
             {
-                parent.SetCell(col, row, newCell);
-                parent.UpdateGrid();
+                // The first run sets newCell. Undo destroys it, so each later run sets a cell read
+                // again from its XML, in the grid that holds the cell now (Undo may have rebuilt
+                // the one given).
+                MagazineGrid grid = c.ParentGrid as MagazineGrid;
+                grid.SetCell(col, row, newCell ?? ConvertXMLStringToCell(xml));
+                newCell = null;
+                grid.UpdateGrid();
             }));
         }
 
@@ -655,6 +663,8 @@ namespace JallaTec
             // Mag_resources.
             Resources = new ResourceCollection(Path.Combine(MainFile.Directory.FullName, name + "_resources\\"));
             Resources.OnManageMemLoadingError += Resources_OnManageMemLoadingError;
+            // The Back button starts empty: its image is a resource of the previous project.
+            CntBack.ResImage = null;
 
             // Undo history is cleared so no action can reach cells of the previous project.
             ManagerAtomActions.Clear();
