@@ -357,8 +357,8 @@ namespace TalraNia.util
             Animation = new DoubleAnimation();
             Animation.From = 1;
             Animation.To = 0;
-            // Progress runs from 1 to 0 over 400 ms, with the new drawing under the effect and the
-            // old one given as OldImage.
+            // Progress runs from 1 to 0 over 400 ms, with the shown drawing under the effect and the
+            // new one given as OldImage.
             Animation.Duration = TimeSpan.FromMilliseconds(400);
             Animation.EasingFunction = new CircleEase { EasingMode = EasingMode.EaseInOut };
             Animation.Completed += animation_Completed;
