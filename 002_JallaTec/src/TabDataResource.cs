@@ -10,7 +10,22 @@ namespace JallaTec
     /// </summary>
     public class TabDataResource : TabData
     {
-        public Resource Resource { get; set; }
+        Resource _Resource;
+        /// <summary>
+        /// A new resource drops the media made from the old one; when the tab is the one its item
+        /// shows, it is shown again with the new one.
+        /// </summary>
+        public Resource Resource
+        {
+            get { return _Resource; }
+            set
+            {
+                _Resource = value;
+                Dispose();
+                if (Parent != null && Parent.TabDataSelect == this && Parent.IsInShow)
+                    Show();
+            }
+        }
 
         protected override MediaBase CreateMedia()
         {
