@@ -1320,8 +1320,8 @@ namespace JallaTec
                 {
                     SnapEnable = true;
                     SnapSmooth = 0.05;
-                    SnapHorizzontalAllign = TangibleGrid.CELL_HORIZZONTAL_ALLIGN.UNKNOW;
-                    SnapVerticalAllign = TangibleGrid.CELL_VERTICAL_ALLIGN.UNKNOW;
+                    SnapHorizzontalAllign = TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER;
+                    SnapVerticalAllign = TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER;
 
                     InertiaSmooth = 0.6;
                     GestureFlip.IsEnabled = true;
