@@ -12,7 +12,8 @@ namespace TalraNia.Multitouch.core
 	/// stops at its limit, it waits DelayRepeat seconds, goes back to its start position and
 	/// scrolls again.
 	/// PAGE turns to the next page in the chosen direction (the horizontal one first), and again
-	/// every DelayRepeat seconds.
+	/// every DelayRepeat seconds; on a LIMIT axis, the turn after the last page goes back to the
+	/// start position.
 	/// Directions name the way the content moves, as a finger drag would: RIGHT_TO_LEFT shows
 	/// what lies to the right.
 	/// </summary>
@@ -120,7 +121,15 @@ namespace TalraNia.Multitouch.core
 			if (grid == null || !IsEnabled) return;
 			if (Type == TYPE.PAGE)
 			{
-				if (!grid.IsInContent && !grid.IsInGotoOrParent) grid.GotoPage(grid.VisibleMatrix.Transform(new Point(0, 0)), PageDirection);
+				if (!grid.IsInContent && !grid.IsInGotoOrParent)
+				{
+					if (IsLastPage(grid))
+					{
+						grid.ResetTransformContent(true);
+						grid.GridRoot.InvalidateUpdateContentChild = true;
+					}
+					else grid.GotoPage(grid.VisibleMatrix.Transform(new Point(0, 0)), PageDirection);
+				}
 				Wait(DelayRepeat);
 				return;
 			}
@@ -144,6 +153,20 @@ namespace TalraNia.Multitouch.core
 				}
 				return ScrollDirectionVert == SCROLL_DIRECTION_VERT.TOP_TO_BOTTOM ? GestureEvent.DIRECTION.TOP_TO_BOTTOM : GestureEvent.DIRECTION.BOTTOM_TO_TOP;
 			}
+		}
+
+		/// <summary>
+		/// On a LIMIT page axis, the content rests against the edge that the page direction would
+		/// move it past: its translation runs from 0 down to the view's size less the grid's.
+		/// </summary>
+		bool IsLastPage(TangibleGrid grid)
+		{
+			bool horiz = Direction.X != 0;
+			if ((horiz ? grid.ModeHorizontal : grid.ModeVertical) != TangibleGrid.MODE.LIMIT) return false;
+			GridTransform t = grid.GetTransformContent();
+			double location = horiz ? t.Location.X : t.Location.Y;
+			double end = horiz ? grid.Size.Width / (t.Scale ?? 1) - grid.GridSize.Width : grid.Size.Height / (t.Scale ?? 1) - grid.GridSize.Height;
+			return (horiz ? Direction.X : Direction.Y) > 0 ? location > -1 : location < end + 1;
 		}
 
 		void StartScroll(TangibleGrid grid)
