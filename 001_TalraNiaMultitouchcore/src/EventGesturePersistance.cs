@@ -17,7 +17,7 @@ namespace TalraNia.Multitouch.core
         }
 
         /// <summary>
-        /// LastPointTouch stays null here, so START and ABORT events carry no point.
+        /// LastPointTouch stays null here, so ABORT events carry no point.
         /// </summary>
         public EventGesturePersistance(TangibleBase source, GESTURE_TYPE type): base(source)
         {

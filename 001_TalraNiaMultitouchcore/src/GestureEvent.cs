@@ -430,7 +430,8 @@ namespace TalraNia.Multitouch.core
             // next start.
             DtPersistence.Interval = TimeSpan.FromMilliseconds(PersistanceTimeMillisec);
             DtPersistence.Start();
-            Parent.DispatchEventGesture(new EventGesturePersistance(Parent,EventGesturePersistance.GESTURE_TYPE.START));
+            // START carries the touch that started the long press.
+            Parent.DispatchEventGesture(new EventGesturePersistance(Parent,LastPointTouch) { Type = EventGesturePersistance.GESTURE_TYPE.START });
         }
 
         void StopTimerPersistence()

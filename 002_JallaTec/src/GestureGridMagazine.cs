@@ -16,7 +16,7 @@ namespace JallaTec
     public class GestureGridMagazine : TalraNia.Multitouch.core.GestureGrid
     {
         #region =========  ENENT  =========
-        public event Action OnStartPersistence;
+        public event Action<TangiblePoint> OnStartPersistence;
         public event Action OnStopPersistence;
         public event Action OnPersistence;
         #endregion
@@ -316,16 +316,17 @@ namespace JallaTec
                     case EventGesturePersistance.GESTURE_TYPE.ABORT:
                         {
                             // ABORT raises OnStopPersistence unless it arrives during a long
-                            // press being handled. START always raises OnStartPersistence.
+                            // press being handled. START raises OnStartPersistence, with the
+                            // touch that started it, while the long press is enabled.
                             if (IgnorePersistenceEvent == false)
                                 if (OnStopPersistence != null)
                                     OnStopPersistence();
                         }break;
                     case EventGesturePersistance.GESTURE_TYPE.START:
                         {
-                            if(OnStartPersistence != null)
+                            if(IsPersistenceEnabled && OnStartPersistence != null)
                             {
-                                OnStartPersistence();
+                                OnStartPersistence(c.LastPointTouch);
                             }
                         }break;
                 }

@@ -551,6 +551,9 @@ namespace JallaTec
 			CurrentProject.GestureInPlay.OnStartPersistence += TouchlessCursorStart;
 			CurrentProject.GestureInPlay.OnStopPersistence += CntTouchlessCursor.ActionStopPersistence;
 			CurrentProject.GestureInPlay.OnPersistence += CntTouchlessCursor.ActionSelect;
+			// A long press that navigates detaches its touch, so no stop follows it: the lift of
+			// its cursor hides the marker.
+			CursorManager.OnRemoveCursor += tp => { if (tp == TouchlessPoint) CntTouchlessCursor.ActionStopPersistence(); };
 			// A media that the Media expander makes for a selected cell without one becomes the
 			// cell's; tabs added to or removed from the cell's media reach it through that media.
 			CntCellMedia.EvnAddItemMedia += () =>
@@ -570,12 +573,15 @@ namespace JallaTec
 			CurrentProject_PropertyChanged(null, new PropertyChangedEventArgs("PlayMode"));
 		}
 
+		private TangiblePoint TouchlessPoint;
+
 		/// <summary>
-		/// The long press starts on the last touch of the main grid; the cursor is centred on it.
+		/// The cursor is centred on the touch that started the long press, on whichever grid holds
+		/// it.
 		/// </summary>
-		private void TouchlessCursorStart()
+		private void TouchlessCursorStart(TangiblePoint tp)
 		{
-			TangiblePoint tp = Project.Instance.GridMain.TangiblePoints.Values.LastOrDefault();
+			TouchlessPoint = tp;
 			if (tp != null)
 			{
 				System.Windows.Controls.Canvas.SetLeft(CntTouchlessCursor, tp.PointCurrent.Location.X - CntTouchlessCursor.Width / 2);
