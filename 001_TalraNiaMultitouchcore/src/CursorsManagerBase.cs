@@ -250,13 +250,12 @@ namespace TalraNia.Multitouch.core
 			{
 				//on ferme les yeux pour l'instant sur les retypage ! -_-
 				TangibleAvatar tvt1 = t1 as TangibleAvatar;
-				if (tvt1 == null) { return 1; }
-				AvatarBase av1 = tvt1.Avatar;
-				if (av1 == null) { return 1; }
+				AvatarBase av1 = tvt1 == null ? null : tvt1.Avatar;
 
 				TangibleAvatar tvt2 = t2 as TangibleAvatar;
-				if (tvt2 == null) { return -1; }
-				AvatarBase av2 = tvt2.Avatar;
+				AvatarBase av2 = tvt2 == null ? null : tvt2.Avatar;
+
+				if (av1 == null) { return av2 == null ? 0 : 1; }
 				if (av2 == null) { return -1; }
 
 				if (av1.Depth > av2.Depth) { return 1; }
