@@ -177,9 +177,7 @@ namespace TalraNia.Multitouch.core
          // orthogonal and of unit length, and the determinant must be 1, which rules out
          // reflections.
          Double round = 0.01;
-         // This first test multiplies M12*M22 and M13*M23 rather than taking a full row-1 by row-2
-         // dot product (M21 is not used), so it differs from the other two orthogonality tests.
-         if (Math.Abs(m3d.M11*m3d.M12 + m3d.M12*m3d.M22 + m3d.M13*m3d.M23) > round)
+         if (Math.Abs(m3d.M11*m3d.M21 + m3d.M12*m3d.M22 + m3d.M13*m3d.M23) > round)
             return false;
          if (Math.Abs(m3d.M11*m3d.M31 + m3d.M12*m3d.M32 + m3d.M13*m3d.M33) > round)
             return false;
