@@ -583,11 +583,11 @@ namespace TalraNia.Multitouch.core
          public static Quaternion ConvertMatrixToQuaternion(Matrix3D m3d)
        {
          // This is only valid when the trace is above -1. Near a 180 degree rotation qw goes to 0
-         // and the components lose precision.
+         // (or NaN when the trace rounds below -1) and the components lose precision.
          Double qw = Math.Sqrt(1 + m3d.M11 + m3d.M22 + m3d.M33) / 2;
          Double w4 = 4 * qw;
          Double qx, qy, qz;
-         if (w4 != 0)
+         if (w4 > 0.001)
             {
             qx = (m3d.M32 - m3d.M23) / w4;
             qy = (m3d.M13 - m3d.M31) / w4;
@@ -596,12 +596,9 @@ namespace TalraNia.Multitouch.core
             // WPF would read it.
             return new Quaternion(qx, qy, qz, -qw);
             }
-         double z = m3d.M32 - m3d.M23;
-         double x = m3d.M13 - m3d.M31;
-         double y = m3d.M21 - m3d.M12;
-         // This branch only runs when qw is exactly 0. Its components are unnormalized differences
-         // and are passed in the order (z, x, y).
-         return new Quaternion(z, x, y, -qw);
+         // A half turn (or within 0.03 degrees of one): the differences above vanish, so the axis
+         // is read from the diagonal, as ConvertMatrixToAxisAngle does at 180 degrees.
+         return ConvertAxisAngleToQuaternion(ConvertMatrixToAxisAngle(m3d));
        }
 
       /// <summary>

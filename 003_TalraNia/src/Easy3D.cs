@@ -478,23 +478,20 @@ namespace TalraNia {
         }
 
         public static Quaternion ConvertMatrixToQuaternion(Matrix3D m3d) {
-            // Defined only when the trace is at least -1. A trace of -1 (180 degrees) gives w = 0
-            // and takes the fallback, and below -1 the square root is NaN.
+            // Defined only when the trace is above -1. Near 180 degrees w goes to 0 (NaN when the
+            // trace rounds below -1), so those matrices take the fallback.
             double w = Math.Sqrt(1.0 + m3d.M11 + m3d.M22 + m3d.M33) / 2.0;
             double w4 = (4.0 * w);
-            if (w4 != 0) {
+            if (w4 > 0.001) {
                 double x = (m3d.M32 - m3d.M23) / w4;
                 double y = (m3d.M13 - m3d.M31) / w4;
                 double z = (m3d.M21 - m3d.M12) / w4;
 
                 return new Quaternion(x, y, z, w);
             }
-            // The fallback skips the divide, and for a pure 180 degree rotation these differences
-            // are all 0, so the quaternion becomes all zeros.
-            double xx = m3d.M32 - m3d.M23;
-            double yy = m3d.M13 - m3d.M31;
-            double zz = m3d.M21 - m3d.M12;
-            return new Quaternion(xx, yy, zz, w);
+            // A half turn (or within 0.03 degrees of one): the differences above vanish, so the
+            // axis is read from the diagonal, as ConvertMatrixToAxisAngle does at 180 degrees.
+            return ConvertAxisAngleToQuaternion(ConvertMatrixToAxisAngle(m3d));
         }
 
         /// <summary>
