@@ -645,17 +645,19 @@ namespace TalraNia.Multitouch.core
        eres.X = Math.Atan2(2 * q.Y * q.W - (2 * q.X * q.Z), 1 - (2 * Math.Pow(q.Y, 2)) - (2 * Math.Pow(q.Z, 2)));
        eres.Z = Math.Asin(2 * q.X * q.Y + 2 * q.Z * q.W);
        eres.Y = Math.Atan2(2 * q.X * q.W - 2 * q.Y * q.Z, 1 - 2 * Math.Pow(q.X, 2) - 2 * Math.Pow(q.Z, 2));
-       // The test uses exact floating equality, so the ±0.5 singular cases are almost never hit.
-       // Values only near the pole go through the general formulas.
-       if (q.X * q.Y + q.Z * q.W == 0.5)
+       // Near the poles (attitude within about 3.6 degrees of ±90) heading absorbs bank, and the
+       // attitude is set outright, since rounding can take the Asin argument past ±1.
+       if (q.X * q.Y + q.Z * q.W > 0.499)
           {
           eres.X = 2 * Math.Atan2(q.X, q.W);
           eres.Y = 0;
+          eres.Z = Math.PI / 2;
        }
-       else if (q.X * q.Y + q.Z * q.W == -0.5)
+       else if (q.X * q.Y + q.Z * q.W < -0.499)
           {
           eres.X = (float) (-2*Math.Atan2(q.X, q.W));
           eres.Y = 0;
+          eres.Z = -Math.PI / 2;
        }
 
         // X and Y are swapped on output to match the (x, y, z) order expected by EulerShow and the
