@@ -293,12 +293,12 @@ namespace TalraNia {
         }
 
         /// <summary>
-        /// Halves the input angles, unlike a matrix built from full Euler angles.
+        /// Builds the matrix from the full angles, as (bank, heading, attitude) in radians.
         /// </summary>
         public static Matrix3D ConvertEulerToMatrix(Vector3D v3d) {
-            double eX = v3d.X / 2;
-            double eY = v3d.Y / 2;
-            double eZ = v3d.Z / 2;
+            double eX = v3d.X;
+            double eY = v3d.Y;
+            double eZ = v3d.Z;
             Matrix3D m3d = new Matrix3D();
 
             double cosHeading = Math.Cos(eY);
@@ -367,21 +367,19 @@ namespace TalraNia {
 
         public static Vector3D ConvertMatrixToEuler(Matrix3D m3d) {
             double heading, attitude, bank;
-            // A pole case returns (attitude, heading, bank), while the general path below returns
-            // (bank, heading, attitude). Callers get the components in a different order near the
-            // poles.
+            // Near a pole heading absorbs bank; every path returns (bank, heading, attitude).
             if (m3d.M21 > 0.998) { // singularity at north pole
                 heading = Math.Atan2(m3d.M13, m3d.M33);
                 attitude = Math.PI / 2;
                 bank = 0;
-                return new Vector3D(attitude, heading, bank);
+                return new Vector3D(bank, heading, attitude);
             }
 
             if (m3d.M21 < -0.998) { // singularity at south pole
                 heading = Math.Atan2(m3d.M13, m3d.M33);
                 attitude = -Math.PI / 2;
                 bank = 0;
-                return new Vector3D(attitude, heading, bank);
+                return new Vector3D(bank, heading, attitude);
             }
 
 
