@@ -21,13 +21,12 @@ namespace TalraNia {
         /// <param name="gm3d">The model to get the translation</param>
         /// <returns>translation vector of gm3d</returns>
         public static Vector3D getTranslation(Model3D gm3d) {
-            // The cast throws if the transform is not a Transform3DGroup, so a model with a single
-            // transform or none fails here rather than reading as zero.
-            Transform3DGroup tg = (Transform3DGroup)gm3d.Transform;
+            // A single transform (the default identity too) is read as a group of one.
+            Transform3DGroup tg = gm3d.Transform as Transform3DGroup;
             Vector3D translation = new Vector3D(0, 0, 0);
             // Only direct TranslateTransform3D children are summed. Rotations, scales and nested
             // groups are skipped, so the result ignores their effect on position.
-            foreach (Transform3D child in tg.Children) {
+            foreach (Transform3D child in tg != null ? tg.Children.ToArray() : new[] { gm3d.Transform }) {
                 if (child is TranslateTransform3D) {
                     TranslateTransform3D tralate = (TranslateTransform3D)child;
                     translation += new Vector3D(tralate.OffsetX, tralate.OffsetY, tralate.OffsetZ);
