@@ -102,7 +102,7 @@ namespace TalraNia.Multitouch.core
                                 {
                                     this.AngleFix = 90f;
                                 }
-                                else if ((rotation > (180.0 - tolerance)) && (rotation > (-180.0 + tolerance)))
+                                else if ((rotation > (180.0 - tolerance)) || (rotation < (-180.0 + tolerance)))
                                 {
                                     this.AngleFix = 180f;
                                 }
