@@ -74,8 +74,8 @@ namespace TalraNia.Multitouch.core
                             }
                             else
                             {
-                                // When a second finger is added, this.CursorJoint keeps referring
-                                // to the removed joint and is not replaced.
+                                // The removed joint stays referenced; UpdateCursorsJoint replaces
+                                // it once a single finger is left.
                                 base.RemoveCursorJoint(this.CursorJoint);
                             }
                             if (this.Jfa != null)
@@ -86,9 +86,8 @@ namespace TalraNia.Multitouch.core
                             break;
 
                         case EventGestureCursor.TYPE.REMOVE:
-                            // The single joint is removed on every finger release, so after two
-                            // fingers one remaining finger does not drag again until it is added
-                            // anew.
+                            // The single joint is removed on every finger release (a joint that
+                            // is already removed is left as it is).
                             base.RemoveCursorJoint(this.CursorJoint);
                             if (this.Jfa != null)
                             {
@@ -149,6 +148,12 @@ namespace TalraNia.Multitouch.core
                 Matrix matrix = (parentTangible != null) ? parentTangible.GridMatrixInv : Matrix.Identity;
                 TangiblePoint point = base.Parent.TangiblePoints.First<KeyValuePair<int, TangiblePoint>>().Value;
                 Point p = matrix.Transform(point.PointCurrent.Location);
+                // The finger left after the others lifted gets a joint of its own, so it drags
+                // again.
+                if (!this.CursorJoint.IsCreate)
+                {
+                    this.CursorJoint = this.CreateCursorJoint(point.PointCurrent.Location);
+                }
                 this.CursorJoint.Anchor = p;
             }
         }
