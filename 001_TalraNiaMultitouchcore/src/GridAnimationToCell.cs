@@ -84,9 +84,11 @@ namespace TalraNia.Multitouch.core
             }
             else
             {
+                // With no start the walk goes down from the given grid, unless that grid is itself
+                // the destination.
                 if (this.CellStart == null)
                 {
-                    this.Foward(tangibleGrid, this.CellDest, this.CallBackToEnd);
+                    this.Foward((grid != this.CellDest) ? grid : null, this.CellDest, this.CallBackToEnd);
                     return;
                 }
                 // A destination with no parent grid is the root, so the view is reset to its zero
@@ -227,15 +229,12 @@ namespace TalraNia.Multitouch.core
             }
             // If the child cannot be brought into view, or the retries are used up, the code steps
             // straight down a level. The completion delegate retries this same level at most twice
-            // more, while LoopFoward is 1 or 2.
-            if (!grid.GotoCellChildVisible(cell2, delegate
+            // more, while LoopFoward is 1 or 2; at 3 the walk steps down.
+            if (this.LoopFoward > 2 || !grid.GotoCellChildVisible(cell2, delegate
             {
                 this.LoopFoward++;
-                if (this.LoopFoward <= 2)
-                {
-                    this.Foward(grid, cell, callback);
-                }
-            }, this.PanInCenter) || this.LoopFoward > 2)
+                this.Foward(grid, cell, callback);
+            }, this.PanInCenter))
             {
                 this.LoopFoward = 0;
                 // When the next step is the destination itself and ZoomInCell is set, its parent
