@@ -110,7 +110,7 @@ namespace TalraNia.Multitouch.core
             IsInertiaEnabled = grid.InertiaEffectEnable;
             InertiaSmooth = grid.InertiaSmooth;
             DragCoefficient = grid.DragCoefficient;
-            IsDraggable = grid.IsDraggableParent;
+            IsDraggable = grid.IsDraggable;
             IsTouchable = grid.IsTouchable;
             IsTouchTranslateEnable = grid.IsTouchTranslateEnable;
             IsTouchScaleEnable = grid.IsTouchScaleEnable;
@@ -237,6 +237,7 @@ namespace TalraNia.Multitouch.core
             IsTouchTranslateEnable = gs.IsTouchTranslateEnable;
             IsTouchScaleEnable = gs.IsTouchScaleEnable;
             IsTouchRotateEnable = gs.IsTouchRotateEnable;
+            ScaleSwapFromPreview = gs.ScaleSwapFromPreview;
             PreviewMode = gs.PreviewMode;
             IsUpdateOutLimitTrasmitParent = gs.IsUpdateOutLimitTrasmitParent;
             ModeHorizontal = gs.ModeHorizontal;
