@@ -42,9 +42,9 @@ namespace TalraNia.Multitouch.core
                         break;
                     case EventGestureScale.TYPE.UPDATE :
 
+                        // At 1 the shown scale follows the raw one, so the delta passes through.
                         if (SmoothScale == 1.0)
                         {
-                            s.Delta = 1;
                             return;
                         }
 

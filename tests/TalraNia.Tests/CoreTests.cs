@@ -232,4 +232,27 @@ namespace TalraNia.Tests
 			}
 		}
 	}
+
+	public class GestureSmoothScaleTests
+	{
+		[Fact]
+		public void SmoothScaleOneHandsTheFingerScaleOnUnchanged()
+		{
+			GestureSmoothScale g = new GestureSmoothScale { SmoothScale = 1.0 };
+			EventGestureScale update = new EventGestureScale(null, EventGestureScale.TYPE.UPDATE, 1.2);
+			g.FiredEvent(update);
+			Assert.Equal(1.2, update.Delta);
+		}
+	}
+
+	public class GridSetterTests
+	{
+		[Fact]
+		public void CloneKeepsTheScaleSwapFromPreview()
+		{
+			GridSetter gs = new GridSetter { ScaleSwapFromPreview = 2.5 };
+			GridSetter copy = (GridSetter)gs.Clone();
+			Assert.Equal(2.5, copy.ScaleSwapFromPreview);
+		}
+	}
 }
