@@ -123,16 +123,10 @@ namespace TalraNia.Multitouch.core.Physic2D
 			if (IsCreate == false) { return; }
 			IsCreate = false;
 
-			// A body whose parent is gone is not notified and keeps the joint in its Joints list.
-			if (Body.Parent != null)
-			{
-				Body.OnJointRemoved(this);
-			}
-
-			if (Body2.Parent != null)
-			{
-				Body2.OnJointRemoved(this);
-			}
+			// Both bodies are told, also one whose parent is gone, so neither keeps the joint in its
+			// Joints list.
+			Body.OnJointRemoved(this);
+			Body2.OnJointRemoved(this);
 		}
 	}
 }
