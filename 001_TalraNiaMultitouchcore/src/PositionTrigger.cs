@@ -103,7 +103,7 @@ namespace TalraNia.Multitouch.core
         /// </summary>
         public Position.ConfrontResult? ConfrontLocationY(double Y)
         {
-            Position.ConfrontResult result = Position.ConfronLocationX(Y, PositionsRel);
+            Position.ConfrontResult result = Position.ConfronLocationY(Y, PositionsRel);
 
             if (result != OldResultY) {
                 OnChangeConfront(TypeChange.POSITION_Y, result, OldResultY);

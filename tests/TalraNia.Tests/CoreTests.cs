@@ -232,4 +232,18 @@ namespace TalraNia.Tests
 			}
 		}
 	}
+
+	public class PositionTriggerTests
+	{
+		[Fact]
+		public void EachAxisIsComparedWithItsOwnBound()
+		{
+			PositionsTriggerCollection triggers = new PositionsTriggerCollection { new PositionTrigger { PositionsRel = new Position { Location = new Point(100, 10) } } };
+			List<string> seen = new List<string>();
+			triggers.Change += (t, type, now, old) => seen.Add(type + " " + now);
+			triggers.Confront(new Position { Location = new Point(50, 50) });
+			Assert.Equal(new[] { "POSITION_X LESS", "POSITION_Y BIGGER" }, seen);
+		}
+	}
+
 }
