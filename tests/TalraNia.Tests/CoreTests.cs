@@ -246,4 +246,21 @@ namespace TalraNia.Tests
 		}
 	}
 
+	public class XMLHelperArrayTests
+	{
+		[Fact]
+		public void AnIntInAnArrayIsReadBackAsANumber()
+		{
+			System.Text.StringBuilder xml = new System.Text.StringBuilder();
+			using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(xml))
+			{
+				writer.WriteStartElement("GRID");
+				TalraNia.util.XMLHelper.ArrayWrite("shadow_thickness", new object[] { 1.5, 2, "left" }, writer);
+				writer.WriteEndElement();
+			}
+			System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(xml.ToString()));
+			reader.MoveToContent();
+			Assert.Equal(new object[] { 1.5, 2.0, "left" }, TalraNia.util.XMLHelper.ArrayRead("shadow_thickness", reader));
+		}
+	}
 }

@@ -367,8 +367,6 @@ namespace TalraNia.util
 				bool isF = true;
 				foreach (object o in da)
 				{
-					// Elements other than bool, double or string are skipped but their ';'
-					// separator is still written.
 					if (isF) isF = false; else data.Append(";");
 					if (o is bool)
 					{
@@ -386,6 +384,15 @@ namespace TalraNia.util
 						// A string containing ';' or ':' is split apart on read and does not
 						// round-trip.
 						data.Append((string)o);
+					}
+					else
+					{
+						// Any other element, such as an int, is written as a double when its text
+						// is a number, else as a string, so the reader finds a type in every segment.
+						string text = Convert.ToString(o, CultureInfo.InvariantCulture);
+						double number;
+						if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number)) data.Append("d:").Append(DoubleToString(number));
+						else data.Append("s:").Append(text);
 					}
 				}
 				writer.WriteAttributeString(att, data.ToString());
