@@ -37,12 +37,15 @@ namespace TalraNia.Multitouch.core
             }
             set
             {
-                // The location is written into both forms, so neither flag changes.
+                // The location is written into both forms, so neither flag changes. The offsets
+                // move by the change of location, so the pivot terms of a scale or rotation about
+                // Center stay in them.
+                Vector3D delta = value - Location;
                 _Location = value;
 
-                _Matrix.OffsetX = value.X;
-                _Matrix.OffsetY = value.Y;
-                _Matrix.OffsetZ = value.Z;
+                _Matrix.OffsetX += delta.X;
+                _Matrix.OffsetY += delta.Y;
+                _Matrix.OffsetZ += delta.Z;
             }
         }
 
@@ -249,7 +252,7 @@ namespace TalraNia.Multitouch.core
                 {
                     // Different centres are merged to their midpoint. Example: centres (0,0,0) and
                     // (2,4,6) give (1,2,3).
-                    Vector3D center = Center.Value - position.Center.Value;
+                    Vector3D center = position.Center.Value - Center.Value;
                     center.X /= 2;
                     center.Y /= 2;
                     center.Z /= 2;
