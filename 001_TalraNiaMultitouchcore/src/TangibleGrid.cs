@@ -1172,8 +1172,10 @@ namespace TalraNia.Multitouch.core
 
             // The parent's matrix at start is kept for the correction in UpdateGoto.
             if (ParentGrid == null) oldTest = Matrix.Identity; else oldTest = ParentGrid.GridMatrix;
-            IsInGoto = true;
-            if (GotoDisableMode)
+            // The modes are switched before IsInGoto is set, since while it is set the mode
+            // setters only store the value for GotoStop. A goto started while one runs keeps the
+            // modes that the first saved.
+            if (GotoDisableMode && !IsInGoto)
             {
                 // The current modes are saved so GotoStop can put them back.
                 MODE oldModeHorizontal = this._ModeHorizontal;
