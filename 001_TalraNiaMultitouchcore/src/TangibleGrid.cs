@@ -1186,6 +1186,7 @@ namespace TalraNia.Multitouch.core
                 GotoOldModeHorizontal = oldModeHorizontal;
                 GotoOldModeVertical = oldModeVertical;
             }
+            IsInGoto = true;
 
             // ElasticEase overshoots 1, so UpdateGoto must not clamp its value.
             GotoOveload = (GotoEasing is ElasticEase);
@@ -2626,12 +2627,17 @@ namespace TalraNia.Multitouch.core
             if (cellSource == cellDest) return;
             if (cellSource == null) cellSource = cellDest;
 
+            // An empty slot has no group, so it adds only itself to the rectangle.
             List<ICell> cells = new List<ICell>();
-            cells.AddRange(GetLinkedCell(colS, rowS, true));
-            cells.AddRange(GetLinkedCell(colD, rowD, true));
+            cells.AddRange(GetLinkedCell(colS, rowS, true) ?? new ICell[0]);
+            cells.AddRange(GetLinkedCell(colD, rowD, true) ?? new ICell[0]);
 
             int colLeft, colRight, rowTop, rowBottom;
             GetSideOfCellsGroup(cells.ToArray(), out colLeft, out colRight, out rowTop, out rowBottom);
+            colLeft = Math.Min(colLeft, Math.Min(colS, colD));
+            colRight = Math.Max(colRight, Math.Max(colS, colD));
+            rowTop = Math.Min(rowTop, Math.Min(rowS, rowD));
+            rowBottom = Math.Max(rowBottom, Math.Max(rowS, rowD));
             for (int col = colLeft; col <= colRight; col++)
                 for (int row = rowTop; row <= rowBottom; row++)
                 {
