@@ -295,8 +295,7 @@ namespace TalraNia.Multitouch.core
                          * che rileva il movimento specifico, occorre anche detenere almeno un evento
                          * rilevatore attivo
                          */
-                        if (OnFlip != null)
-                            isFlipDetected = true;
+                        isFlipDetected = OnFlip != null;
 
                         Parent.DispatchEventGesture(new EventGestureCursorFlip(Parent, tp, ddir));
                     }

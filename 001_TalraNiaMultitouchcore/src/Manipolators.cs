@@ -31,13 +31,14 @@ namespace TalraNia.Multitouch.core
          get { return this._IsStable; }
          protected set
             {
-            // The event fires before the field is updated, with (old, new). Handlers reading
-            // IsStable during the event still see the old value.
-            if (this._IsStable != value && OnChangeIsStable != null)
-               {
-               OnChangeIsStable(_IsStable, value);
-            }
+            // The event fires after the field is updated, with (old, new), so handlers reading
+            // IsStable during the event see the new value.
+            var o = this._IsStable;
             this._IsStable = value;
+            if (o != value && OnChangeIsStable != null)
+               {
+               OnChangeIsStable(o, value);
+            }
          }
       }
 
