@@ -1172,8 +1172,10 @@ namespace TalraNia.Multitouch.core
 
             // The parent's matrix at start is kept for the correction in UpdateGoto.
             if (ParentGrid == null) oldTest = Matrix.Identity; else oldTest = ParentGrid.GridMatrix;
-            IsInGoto = true;
-            if (GotoDisableMode)
+            // The modes are switched before IsInGoto is set, since while it is set the mode
+            // setters only store the value for GotoStop. A goto started while one runs keeps the
+            // modes that the first saved.
+            if (GotoDisableMode && !IsInGoto)
             {
                 // The current modes are saved so GotoStop can put them back.
                 MODE oldModeHorizontal = this._ModeHorizontal;
@@ -1184,6 +1186,7 @@ namespace TalraNia.Multitouch.core
                 GotoOldModeHorizontal = oldModeHorizontal;
                 GotoOldModeVertical = oldModeVertical;
             }
+            IsInGoto = true;
 
             // ElasticEase overshoots 1, so UpdateGoto must not clamp its value.
             GotoOveload = (GotoEasing is ElasticEase);
@@ -2624,12 +2627,17 @@ namespace TalraNia.Multitouch.core
             if (cellSource == cellDest) return;
             if (cellSource == null) cellSource = cellDest;
 
+            // An empty slot has no group, so it adds only itself to the rectangle.
             List<ICell> cells = new List<ICell>();
-            cells.AddRange(GetLinkedCell(colS, rowS, true));
-            cells.AddRange(GetLinkedCell(colD, rowD, true));
+            cells.AddRange(GetLinkedCell(colS, rowS, true) ?? new ICell[0]);
+            cells.AddRange(GetLinkedCell(colD, rowD, true) ?? new ICell[0]);
 
             int colLeft, colRight, rowTop, rowBottom;
             GetSideOfCellsGroup(cells.ToArray(), out colLeft, out colRight, out rowTop, out rowBottom);
+            colLeft = Math.Min(colLeft, Math.Min(colS, colD));
+            colRight = Math.Max(colRight, Math.Max(colS, colD));
+            rowTop = Math.Min(rowTop, Math.Min(rowS, rowD));
+            rowBottom = Math.Max(rowBottom, Math.Max(rowS, rowD));
             for (int col = colLeft; col <= colRight; col++)
                 for (int row = rowTop; row <= rowBottom; row++)
                 {

@@ -255,4 +255,35 @@ namespace TalraNia.Tests
 			Assert.Equal(2.5, copy.ScaleSwapFromPreview);
 		}
 	}
+
+	public class PositionTriggerTests
+	{
+		[Fact]
+		public void EachAxisIsComparedWithItsOwnBound()
+		{
+			PositionsTriggerCollection triggers = new PositionsTriggerCollection { new PositionTrigger { PositionsRel = new Position { Location = new Point(100, 10) } } };
+			List<string> seen = new List<string>();
+			triggers.Change += (t, type, now, old) => seen.Add(type + " " + now);
+			triggers.Confront(new Position { Location = new Point(50, 50) });
+			Assert.Equal(new[] { "POSITION_X LESS", "POSITION_Y BIGGER" }, seen);
+		}
+	}
+
+	public class XMLHelperArrayTests
+	{
+		[Fact]
+		public void AnIntInAnArrayIsReadBackAsANumber()
+		{
+			System.Text.StringBuilder xml = new System.Text.StringBuilder();
+			using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(xml))
+			{
+				writer.WriteStartElement("GRID");
+				TalraNia.util.XMLHelper.ArrayWrite("shadow_thickness", new object[] { 1.5, 2, "left" }, writer);
+				writer.WriteEndElement();
+			}
+			System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(xml.ToString()));
+			reader.MoveToContent();
+			Assert.Equal(new object[] { 1.5, 2.0, "left" }, TalraNia.util.XMLHelper.ArrayRead("shadow_thickness", reader));
+		}
+	}
 }
