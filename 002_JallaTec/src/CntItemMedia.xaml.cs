@@ -77,6 +77,8 @@ namespace JallaTec
             if (_array == null || _array.Length == 0) { return; }
             // Only the first dropped file is used; the others are ignored.
             string _path = _array[0];
+            // The one-media rule of NO_ARRAY holds for drops too, as for the disabled Add button.
+            if (!BttTabAdd.IsEnabled) { return; }
 
             AddMedia(_path);
         }
