@@ -117,14 +117,20 @@ namespace JallaTec
                         item.Parent = this;
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                    // Clamps the selection after a removal; when the last tab was selected the
-                    // index moves to the new last tab.
+                    // A tab removed before the selected one shifts it down, so the index follows
+                    // it. Clamps the selection after a removal; when the last tab was selected the
+                    // index moves to the new last tab. Removing the only tab clears and hides the
+                    // selection.
+                    if (e.OldStartingIndex < _IndexTabDataSelect)
+                        _IndexTabDataSelect--;
                     if (TabsData.Count > 0)
                     {
                         if (IndexTabDataSelect > TabsData.Count - 1)
                             IndexTabDataSelect = TabsData.Count - 1;
                         TabDataSelect = TabsData[IndexTabDataSelect];
                     }
+                    else
+                        TabDataSelect = null;
                     // Parents are cleared only after reselection, so the removed tab is not hidden
                     // through a reselect.
                     foreach (TabData item in e.OldItems)
