@@ -841,13 +841,14 @@ namespace JallaTec
                 XMLHelper.PositionWrite("start_pos", ContentStartPosition.Value.Position, writer);
 
             // The partner grid is saved by Id, and it is resolved after the whole file has been
-            // read in OnEndReadAllXML.
+            // read in OnEndReadAllXML. chain_invert holds the partner's invert flag, which
+            // OnEndReadAllXML gives back to the partner.
             var c = ChainsTranslation.FirstOrDefault();
             if (c != null && c.LinkedGrid != null)
             {
                 MagazineGrid link = c.LinkedGrid as MagazineGrid;
                 XMLHelper.IntWrite("chain_id", link.Id, writer);
-                XMLHelper.BoolWrite("chain_invert", IsChainInvert, writer);
+                XMLHelper.BoolWrite("chain_invert", link.IsChainInvert, writer);
             }
 
             XMLHelper.IntWrite("autoscroll_type", (int)GestureAutoScroll.Type, writer);
@@ -966,7 +967,7 @@ namespace JallaTec
             // Only the Id is stored here; the partner grid may not exist yet when this element is
             // read.
             IdChain = XMLHelper.IntReadOrDefault("chain_id", reader, -1);
-            IsChainInvert = XMLHelper.BoolReadOrDefault("chain_invert", reader, false);
+            IsChainInvertLinked = XMLHelper.BoolReadOrDefault("chain_invert", reader, false);
 
             GestureAutoScroll.Type = (GestureAutoScroll.TYPE)XMLHelper.IntReadOrDefault("autoscroll_type", reader, 0);
             GestureAutoScroll.ScrollDirectionHoriz = (GestureAutoScroll.SCROLL_DIRECTION_HORIZ)XMLHelper.IntReadOrDefault("autoscroll_dir_h", reader, 0);
@@ -1064,19 +1065,28 @@ namespace JallaTec
         }
 
         int IdChain;
+        bool IsChainInvertLinked;
 
         /// <summary>
         /// Called once all XML has been read, so every Id can be looked up. An Id of 0 or less
-        /// means no link. IdChain is reset so the link is not resolved twice.
+        /// means no link. IdChain is reset so the link is not resolved twice. The invert flag read
+        /// from this grid's element is the partner's, so it is set on the partner, also when the
+        /// partner has linked this grid already.
         /// </summary>
         public void OnEndReadAllXML()
         {
             if (GridInChain != null)
+            {
+                if (IdChain > 0)
+                    GridInChain.IsChainInvert = IsChainInvertLinked;
                 return;
+            }
 
             if (IdChain > 0)
             {
                 GridInChain = Project.Instance.GetChildWithId<MagazineGrid>(IdChain);
+                if (GridInChain != null)
+                    GridInChain.IsChainInvert = IsChainInvertLinked;
                 IdChain = -1;
             }
         }
