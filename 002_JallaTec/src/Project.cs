@@ -811,7 +811,7 @@ namespace JallaTec
                 return false;
 
             // The current project is discarded here, before the file is parsed, so a failed load
-            // leaves a fresh empty project bound to this file.
+            // leaves no project (NULL): nothing then offers to save the empty grid over this file.
             New(file);
             InitMainGrid();
 
@@ -905,11 +905,12 @@ namespace JallaTec
                 GridMain.ForAllCell<ICellMagazine>(mg=> mg.OnEndReadAllXML() , true);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // A file that cannot be read or parsed marks the project SAVED and returns false
-                // without storing the path.
-                State = STATE.SAVED;
+                // A file that cannot be read or parsed is logged as the window logs the errors it
+                // catches, leaves no project and returns false without storing the path.
+                App.LogError(ex);
+                State = STATE.NULL;
                 return false;
             }
 
