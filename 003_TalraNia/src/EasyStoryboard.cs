@@ -118,8 +118,6 @@ namespace TalraNia {
         public static Duration GetDuration(TimelineGroup story) {
             Duration duration = TimeSpan.Zero;
 
-            // A plain AnimationTimeline overwrites the running maximum instead of merging with it,
-            // so its place among the children changes the result.
             foreach (Timeline t in story.Children) {
                 if (t is AnimationTimeline) {
                     if (t is IKeyFrameAnimation) {
@@ -130,7 +128,7 @@ namespace TalraNia {
                             duration = GetMaxDuration(duration, kf.KeyTime.TimeSpan);
                         }
                     } else
-                        duration = t.Duration;
+                        duration = GetMaxDuration(duration, t.Duration);
                 } else if (t is TimelineGroup) {
                     duration = GetMaxDuration(duration, GetDuration((TimelineGroup)t));
 
