@@ -28,15 +28,14 @@ namespace TalraNia {
         }
 
         /// <summary>
-        /// The default returns identity and zero rather than current, so a subclass that overrides
-        /// neither contributes nothing.
+        /// The default returns current, so a subclass that overrides neither contributes nothing.
         /// </summary>
         protected virtual Quaternion OnGetRotation(Quaternion current) {
-            return Quaternion.Identity;
+            return current;
         }
 
         protected virtual Vector3D OnGetTranslation(Vector3D current) {
-            return new Vector3D(0, 0, 0);
+            return current;
         }
     }
 
@@ -70,9 +69,7 @@ namespace TalraNia {
 
         protected override Vector3D OnGetTranslation(Vector3D current) {
             foreach (ManipolateBase c in Children) {
-                // Each child returns an offset that is added to the running total, and the next
-                // child sees the accumulated value.
-                current += c.GetTranslation(current);
+                current = c.GetTranslation(current);
             }
             return current;
         }
