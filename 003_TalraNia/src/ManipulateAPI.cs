@@ -165,10 +165,9 @@ namespace TalraNia {
         }
 
         /// <summary>
-        /// Starting from identity rather than null means the first call measures motion from
-        /// identity.
+        /// Null until the first call, which only takes the current rotation as its start.
         /// </summary>
-        private Quaternion? old = Quaternion.Identity;
+        private Quaternion? old = null;
         private Quaternion spin = Quaternion.Identity;
 
         protected override Quaternion OnGetRotation(Quaternion current) {
