@@ -54,11 +54,12 @@ namespace TalraNia
                 Rect3D bounds = VisualTreeHelper.GetDescendantBounds(Model.HitModel);
                 Point3D center = bounds.Location;
                 center.Offset(bounds.SizeX / 2, bounds.SizeY  / 2, bounds.SizeZ / 2);
+                center = child.Transform(center);
 
                 Point3D point = child.Transform(Model.HitPoint.Value);
                 // On the first frame of a drag, old and new points are the same. The angle is then
                 // zero, so the model does not jump.
-                if (Model.HitOldPoint == null) oldPoint = point;
+                if (Model.HitOldPoint == null || oldPoint == null) oldPoint = point;
                                 
                 Vector3D a = point - center;
                 Vector3D b = oldPoint.Value - center;

@@ -207,12 +207,12 @@ namespace TalraNia {
 
             if (Model.HitPoint.HasValue) {
                 GeneralTransform3D model2Parent = Model.HitModel.TransformToAncestor(Parent);
-                Point3D modelCenter = Model.Center;
+                Point3D modelCenter = Model.Transform.Transform(Model.Center);
                 Point3D n = model2Parent.Transform(Model.HitPoint.Value);
 
                 // On the first frame of a drag the old point equals the new one, so the angle is 0
                 // and there is no jump.
-                if (!Model.HitOldPoint.HasValue) {
+                if (!Model.HitOldPoint.HasValue || !oldPoint.HasValue) {
                     oldPoint = n;
                 }
 
