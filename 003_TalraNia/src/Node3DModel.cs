@@ -106,6 +106,7 @@ namespace TalraNia
             if (hitResult.VisualHit == HitVisual)
             {
                 HitPoint = hitResult.PointHit;
+                HitModel = HitVisual;
             }
             else if (HitVisual.IsAncestorOf(hitResult.VisualHit))
             {
