@@ -679,7 +679,10 @@ namespace TalraNia.Multitouch.WPF
             if (_Position.IsLocationDefined)
                 UpdatePosition();
 
-            IsDisplayable = _IsDisplayable;
+            // The setter returns at once on an unchanged value, so the flag is flipped first and
+            // the stored value then set back, which applies the visibility.
+            _IsDisplayable = !_IsDisplayable;
+            IsDisplayable = !_IsDisplayable;
             IsLoad = true;
         }
 
