@@ -395,9 +395,9 @@ namespace TalraNia.Multitouch.WPF
             return base.CloneMirror();
         }
         /// <summary>
-        /// Starts at 0, so the first call's rotation is applied in full as a delta.
+        /// Null until the first call, which only takes its rotation as the start and applies none.
         /// </summary>
-        double? OldRotation = 0;
+        double? OldRotation = null;
 
         /// <summary>
         /// Projects (0,0,0) and (1,1,0) and treats the difference as a per-axis scale, with
