@@ -264,7 +264,7 @@ namespace TalraNia.Multitouch.WPF.controls
         }
         public override System.Windows.Media.Matrix TransformFromOtherParentToThis(AvatarBase from)
         {
-            Visual vfrom = (from as AvatarVisual).VisualElement.Parent as Visual;
+            Visual vfrom = (from as AvatarVisual).VisualElement?.Parent as Visual;
             if (vfrom == null)
                 return System.Windows.Media.Matrix.Identity;
 
