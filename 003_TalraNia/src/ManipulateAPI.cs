@@ -28,15 +28,14 @@ namespace TalraNia {
         }
 
         /// <summary>
-        /// The default returns identity and zero rather than current, so a subclass that overrides
-        /// neither contributes nothing.
+        /// The default returns current, so a subclass that overrides neither contributes nothing.
         /// </summary>
         protected virtual Quaternion OnGetRotation(Quaternion current) {
-            return Quaternion.Identity;
+            return current;
         }
 
         protected virtual Vector3D OnGetTranslation(Vector3D current) {
-            return new Vector3D(0, 0, 0);
+            return current;
         }
     }
 
@@ -70,9 +69,7 @@ namespace TalraNia {
 
         protected override Vector3D OnGetTranslation(Vector3D current) {
             foreach (ManipolateBase c in Children) {
-                // Each child returns an offset that is added to the running total, and the next
-                // child sees the accumulated value.
-                current += c.GetTranslation(current);
+                current = c.GetTranslation(current);
             }
             return current;
         }
@@ -168,10 +165,9 @@ namespace TalraNia {
         }
 
         /// <summary>
-        /// Starting from identity rather than null means the first call measures motion from
-        /// identity.
+        /// Null until the first call, which only takes the current rotation as its start.
         /// </summary>
-        private Quaternion? old = Quaternion.Identity;
+        private Quaternion? old = null;
         private Quaternion spin = Quaternion.Identity;
 
         protected override Quaternion OnGetRotation(Quaternion current) {
@@ -211,12 +207,12 @@ namespace TalraNia {
 
             if (Model.HitPoint.HasValue) {
                 GeneralTransform3D model2Parent = Model.HitModel.TransformToAncestor(Parent);
-                Point3D modelCenter = Model.Center;
+                Point3D modelCenter = Model.Transform.Transform(Model.Center);
                 Point3D n = model2Parent.Transform(Model.HitPoint.Value);
 
                 // On the first frame of a drag the old point equals the new one, so the angle is 0
                 // and there is no jump.
-                if (!Model.HitOldPoint.HasValue) {
+                if (!Model.HitOldPoint.HasValue || !oldPoint.HasValue) {
                     oldPoint = n;
                 }
 
