@@ -102,12 +102,14 @@ namespace TalraNia.Multitouch.WPF
             {
                 if (IsInUpdate)
                     Console.WriteLine("ERRORE");
-                Point p = Parent.TransformTuioPointInPoint(tcur.getPosition());
-                // The session ID is cast to int, so an ID above int.MaxValue wraps and could
-                // collide with another cursor's ID.
-                core.TangiblePoint tPoint = new core.TangiblePoint((int)tcur.getSessionID(), p);
                 Parent.ParentWPF.VisualRoot.Dispatcher.Invoke(new Action(delegate()
                         {
+                            // The position is converted on the UI thread, where reading the root's
+                            // ActualWidth and ActualHeight is allowed.
+                            Point p = Parent.TransformTuioPointInPoint(tcur.getPosition());
+                            // The session ID is cast to int, so an ID above int.MaxValue wraps and could
+                            // collide with another cursor's ID.
+                            core.TangiblePoint tPoint = new core.TangiblePoint((int)tcur.getSessionID(), p);
                             Parent.Parent.AddTangiblePoint(tPoint);
                         }));
             }
