@@ -3,6 +3,7 @@ using System.Windows.Input;
 using System.Windows;
 using TalraNia.Multitouch.core;
 using Microsoft.Multipoint.Sdk;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace TalraNia.Multitouch.WPF
@@ -73,6 +74,7 @@ namespace TalraNia.Multitouch.WPF
             // The SDK is registered on the main window, which must exist before Start.
             MultipointSdk.Instance.Register(Application.Current.MainWindow);
             InputManager.Current.PostProcessInput += new ProcessInputEventHandler(Current_PostProcessInput);
+            CompositionTarget.Rendering += CompositionTarget_Rendering;
         }
 
         public void Stop()
@@ -82,6 +84,7 @@ namespace TalraNia.Multitouch.WPF
             // Stop disposes the SDK instance, after which Start registers on it again.
             MultipointSdk.Instance.Dispose();
             InputManager.Current.PostProcessInput -= Current_PostProcessInput;
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
         }
 
         void CompositionTarget_Rendering(object sender, EventArgs e)
