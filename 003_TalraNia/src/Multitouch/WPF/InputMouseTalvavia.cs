@@ -51,9 +51,11 @@ namespace TalraNia.Multitouch.WPF
                 if (Mouse.LeftButton == MouseButtonState.Pressed)
                 {
                     // A held left button produces a press immediately followed by a release, that
-                    // is a tap.
+                    // is a tap. The release also removes the hover touch, so the position is reset
+                    // to the origin and the next move adds the touch again.
                     MouseDown(pos);
                     MouseUp(pos);
+                    OldPosition = new Point(0, 0);
                 }
                 else
                 {
@@ -71,8 +73,6 @@ namespace TalraNia.Multitouch.WPF
                         if (OldPosition != new Point(0, 0))
                             MouseUp(pos);
                     }
-                    // Not updated while the left button is held, so the next move compares against
-                    // the position before the tap.
                     OldPosition = pos;
                 }
             }
