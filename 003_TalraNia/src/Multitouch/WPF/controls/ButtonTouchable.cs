@@ -39,9 +39,7 @@ namespace TalraNia.Multitouch.WPF.controls
             { return; }
             if (CursorTap != null)
             {
-                // Tap handlers receive null for the point and the source, unlike the press and
-                // release events.
-                CursorTap(null, this, null);
+                CursorTap(tp, this, source);
             }
             // When the mouse already reaches the button, WPF raises Click from its own input;
             // calling OnClick here as well would click twice.

@@ -350,12 +350,9 @@ namespace TalraNia.Multitouch.WPF.controls
 
             if (_CursorTap != null)
             {
-                // Tap subscribers get null for the point and the source; only the sender is
-                // passed.
-                _CursorTap(null, this, null);
+                _CursorTap(tp, this, source);
             }
-            // The switch read here is ButtonTouchable's, not this class's MouseSensitive field.
-            if (!ButtonTouchable.MouseSensitive)
+            if (!MouseSensitive)
             {
                 OnClick(); 
             }
@@ -368,7 +365,7 @@ namespace TalraNia.Multitouch.WPF.controls
             {
                 _CursorPress(tp, this, source);
             }
-            if (!ButtonTouchable.MouseSensitive)
+            if (!MouseSensitive)
             {
                 // IsPressed lets the RepeatButton fire its repeated clicks while the touch is
                 // held.
@@ -381,13 +378,14 @@ namespace TalraNia.Multitouch.WPF.controls
             // IsPressed is cleared and it stays pressed.
             if (!IsEnabled || Visibility == Visibility.Collapsed) return;
 
-            // Pressed state is cleared before subscribers run, so they see the button as released.
-            IsPressed = false;
+            // Pressed state set by touch is cleared before subscribers run, so they see the button
+            // as released.
+            if (!MouseSensitive) IsPressed = false;
             if (_CursorRelease != null)
             {
                 _CursorRelease(tp, hitTouchable, source);
             }
-            if (!ButtonTouchable.MouseSensitive)
+            if (!MouseSensitive)
             {
                 IsPressed = false;
             }
