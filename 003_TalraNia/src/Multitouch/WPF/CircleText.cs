@@ -221,9 +221,9 @@ namespace TalraNia.Multitouch.WPF
             // before the loop.
             double semicircle_char_sep_angle = GetSemicercleAngle(diameter, InterChar);
 
-            // The centre comes from Width and Height, so both must be set explicitly. When unset
-            // they are NaN, and no usable point results.
-            var origin = new Point(Width / 2, Height / 2);
+            // The centre comes from the rendered size, so it follows layout as well as an explicit
+            // Width and Height.
+            var origin = new Point(ActualWidth / 2, ActualHeight / 2);
 
             GlyphTypeface glyphTypeface;
 
@@ -251,8 +251,8 @@ namespace TalraNia.Multitouch.WPF
                 ushort[] glyphIndexes = new ushort[1];
                 double[] advanceWidths = new double[1];
 
-                // The indexer throws when the font has no glyph for this character.
-                glyphIndexes[0] = glyphTypeface.CharacterToGlyphMap[c];
+                // A character the font has no glyph for gets glyph 0, the font's missing-glyph box.
+                glyphTypeface.CharacterToGlyphMap.TryGetValue(c, out glyphIndexes[0]);
                 // AdvanceWidths are in em units, so they are scaled by the font size. For example,
                 // 0.6 * 30 gives 18.
                 advanceWidths[0] = glyphTypeface.AdvanceWidths[glyphIndexes[0]] * font_size;
