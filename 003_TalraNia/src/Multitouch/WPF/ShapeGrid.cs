@@ -92,8 +92,9 @@ namespace TalraNia.Multitouch.WPF
             get
             {
                 double strokeThickness = this.StrokeThickness / 2;
-                double newWidth = Width - strokeThickness;
-                double newHeight = Height - strokeThickness;
+                // Without an explicit Width or Height the size given by layout is used.
+                double newWidth = (double.IsNaN(Width) ? ActualWidth : Width) - strokeThickness;
+                double newHeight = (double.IsNaN(Height) ? ActualHeight : Height) - strokeThickness;
 
 
                 // no points? no geometry....
