@@ -190,7 +190,7 @@ namespace TalraNia.Multitouch.WPF
             points[2] = new Point3D(0.0, lenline, 0.0);
 
             points[3] = new Point3D(0.0, lenline, spessore);
-            points[4] = new Point3D(0.0, lenline, spessore);
+            points[4] = new Point3D(0.0, lenline, -spessore);
             points[5] = new Point3D(0.0, 0.0, 0.0);
 
             Vector3D vecLine = new Vector3D(0.0, lenline, 0.0);
