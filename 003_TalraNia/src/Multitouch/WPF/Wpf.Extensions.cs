@@ -260,7 +260,7 @@ namespace TalraNia.Multitouch.WPF
         public static GeometryModel3D LoadGeometryModel3dFromXaml(string path)
         {
             // The stream is not disposed here, so the file stays open until it is finalized.
-            FileStream fs = new FileStream(path, FileMode.Open);
+            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             Viewport3D element = System.Windows.Markup.XamlReader.Load(fs) as Viewport3D;
             // Expects the model in the third child of a root Viewport3D; any other layout throws a
             // cast or index exception.
