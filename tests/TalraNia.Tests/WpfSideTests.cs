@@ -86,4 +86,26 @@ namespace TalraNia.Tests
 			Assert.Null(rc.Get(1));
 		}
 	}
+
+	/// <summary>
+	/// The small math helpers of util: a line's direction and a range's distance.
+	/// </summary>
+	public class UtilMathTests
+	{
+		[Fact]
+		public void FromPointMovesAlongTheLinesDirection()
+		{
+			var line = new FuncLine2D();
+			line.Define(new System.Windows.Vector(3, 4));
+			var p = line.FromPoint(new System.Windows.Point(1, 1), 5);
+			Assert.Equal(4, p.X, 9);
+			Assert.Equal(5, p.Y, 9);
+		}
+
+		[Fact]
+		public void DistFarAboveAMaxOnlyRangeStaysPositive()
+		{
+			Assert.Equal(int.MaxValue, new IntegerRange(null, 10).dist(40));
+		}
+	}
 }

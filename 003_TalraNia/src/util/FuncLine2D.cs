@@ -135,8 +135,7 @@ namespace TalraNia.util {
         }
         public Point FromPoint(Point p, double distance) {
             Vector v = new Vector();
-            if(isDown)
-                distance = -distance;
+            // Angle already points along the line's direction, so a positive distance moves that way.
             var a = Angle;
             v.X = distance * Math.Cos(a);
             v.Y = distance * Math.Sin(a);

@@ -112,7 +112,7 @@ namespace TalraNia.util {
             if (_valMax == null)
                 return (int)-Math.Exp((_valMin.Value - val));
             if (_valMin == null)
-                return (int)Math.Exp(val - _valMax.Value);
+                return (int)Math.Min(Math.Exp(val - _valMax.Value), int.MaxValue);
             // With min 0 and max 10, a value of 4 maps to -0.2 and truncates to 0.
             return (int)FuncSpezzata.GetLinearValue(val, _valMin.Value, -1, _valMax.Value, 1);
         }
