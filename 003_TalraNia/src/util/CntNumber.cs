@@ -259,7 +259,7 @@ namespace TalraNia.util
         private void CntNumber_PreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             // Constraint.
-            if (!SetValueString(this.TxtValue.Text)) { this.TxtValue.Text = GetValueString(); }
+            if (null != this.TxtValue && !SetValueString(this.TxtValue.Text)) { this.TxtValue.Text = GetValueString(); }
         }
 
         /// <summary>
@@ -275,12 +275,12 @@ namespace TalraNia.util
             {
                 case System.Windows.Input.Key.Down:
                     DecrementValue();
-                    TxtValue.SelectAll();
+                    if (null != TxtValue) { TxtValue.SelectAll(); }
                     e.Handled = true;
                     break;
                 case System.Windows.Input.Key.Up:
                     IncrementValue();
-                    TxtValue.SelectAll();
+                    if (null != TxtValue) { TxtValue.SelectAll(); }
                     e.Handled = true;
                     break;
                 case Key.Enter:
@@ -327,7 +327,7 @@ namespace TalraNia.util
         /// <param name="e">The arguments of the event.</param>
         private void CntInteger_PreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            this.TxtValue.SelectAll();
+            if (null != this.TxtValue) { this.TxtValue.SelectAll(); }
         }
 
         /// <summary>
@@ -399,7 +399,7 @@ namespace TalraNia.util
             MainWin.PreviewMouseUp -= MainWindow_PreviewMouseUp;
             MainWin.PreviewMouseMove -= MainWindow_PreviewMouseMove;
 
-            this.TxtValue.SelectAll();
+            if (null != this.TxtValue) { this.TxtValue.SelectAll(); }
 
             this.Cursor = null;
             // Resetting the marker makes the next drag start from a fresh first sample instead of
@@ -415,7 +415,7 @@ namespace TalraNia.util
         void BttDown_Click(object sender, RoutedEventArgs e)
         {
             DecrementValue();
-            TxtValue.SelectAll();
+            if (null != TxtValue) { TxtValue.SelectAll(); }
         }
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace TalraNia.util
         void BttUp_Click(object sender, RoutedEventArgs e)
         {
             IncrementValue();
-            TxtValue.SelectAll();
+            if (null != TxtValue) { TxtValue.SelectAll(); }
         }
 
 
