@@ -85,7 +85,7 @@ namespace TalraNia.util
 
         private void CntNumber_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Before the template is applied there is no button to label.
+            // Before the template is applied there is no button to label; OnApplyTemplate labels it.
             if (null != BttFile) { BttFile.Content = GetDisplayableNameFile(DataFile); }
         }
 
@@ -132,7 +132,11 @@ namespace TalraNia.util
             // File.
             BttFile = this.Template.FindName("_PART_BttFile", this) as Button;
             // Without "_PART_BttFile" the control shows nothing and cannot pick a file.
-            if (null != BttFile) { BttFile.Click += new RoutedEventHandler(BttFile_Click); }
+            if (null != BttFile)
+            {
+                BttFile.Click += new RoutedEventHandler(BttFile_Click);
+                BttFile.Content = GetDisplayableNameFile(DataFile);
+            }
         }
 
         #endregion
