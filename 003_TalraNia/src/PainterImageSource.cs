@@ -96,7 +96,8 @@ namespace TalraNia {
         }
 
         public void SetBrush(Uri file) {
-            ImageBrush = BitmapFrame.Create(file);
+            // Converted to Bgra32 like the drawn brush, whatever the file's own format.
+            ImageBrush = BitmapFrame.Create(new FormatConvertedBitmap(BitmapFrame.Create(file), PixelFormats.Bgra32, null, 0));
         }
 
 
