@@ -77,6 +77,8 @@ namespace TalraNia.Tests
 				rc.WriteXml(writer);
 				writer.WriteEndElement();
 			}
+			// The same export as JSON, of a resource read without an original path.
+			Assert.Equal("{ id = 0, path_orig = , path_work = 0.png }", rc.Get(0).GetJson().ToString());
 			rc.Clean();
 
 			Assert.Equal("<PROJECT><CELL res=\"0\" /><RESOURCES><RESOURCE id=\"0\" path_work=\"0.png\" /></RESOURCES></PROJECT>", xml.ToString());

@@ -271,7 +271,7 @@ namespace TalraNia.util
                 {
                     this.LoadSourceCore(type, opt);
                 }
-                catch (OutOfMemoryException)
+                catch (Exception)
                 {
                     error = true;
                 }
@@ -695,7 +695,7 @@ namespace TalraNia.util
         #region json
         public object GetJson()
         {
-            string path_orig = this.Parent.ResourcesDir.MakeRelativeUri(this.SourceOriginal).OriginalString;
+            string path_orig = this.SourceOriginal == null ? null : this.Parent.ResourcesDir.MakeRelativeUri(this.SourceOriginal).OriginalString;
             return new { id = this.Id, 
                          path_orig = path_orig,
                          path_work = this.Parent.ResourcesDir.MakeRelativeUri(this.SourceWork).OriginalString };

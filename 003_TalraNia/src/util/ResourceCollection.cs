@@ -99,7 +99,7 @@ namespace TalraNia.util {
             if(!InvalidateFreeMem) return;
 
             // Only one memory pass runs at a time. A pass still in progress is aborted before the
-            // new one starts.
+            // new one starts, and a pass that ends clears the reference only while it is its own.
             if(ThrFreeMem != null) {
                 ThrFreeMem.Abort();
                 ThrFreeMem = null;
@@ -107,7 +107,7 @@ namespace TalraNia.util {
 
             ThrFreeMem = new Thread(() => {
                 this.ManageMem(limitProbability, limitOptScale);
-                ThrFreeMem = null;
+                Interlocked.CompareExchange(ref ThrFreeMem, null, Thread.CurrentThread);
             });
             // The thread is STA so that WPF objects can be created on it.
             ThrFreeMem.SetApartmentState(ApartmentState.STA);
@@ -122,7 +122,11 @@ namespace TalraNia.util {
 
             List<Resource> goodResources = new List<Resource>();
             List<Resource> badResources = new List<Resource>();
-            foreach(Resource res in this.Library.Values) {
+            // The pass may run on its own thread: it walks a copy, taken under the lock that
+            // Add, Remove and Clean hold while they change the library.
+            Resource[] library;
+            lock(Library) library = this.Library.Values.ToArray();
+            foreach(Resource res in library) {
                 // Items marked NONE or NO_CACHE are left alone. Every other item is either
                 // disposed or reloaded.
                 if(res.OptimizationType != Resource.OPTIMIZ_TYPE.NONE &&
@@ -266,7 +270,7 @@ namespace TalraNia.util {
             // A resource whose id is already present is ignored, and no AddResource event is
             // raised.
             if(!Library.ContainsKey(resource.Id)) {
-                Library.Add(resource.Id, resource);
+                lock(Library) Library.Add(resource.Id, resource);
                 resource.Parent = this;
                 // NextId follows the highest id, not the count, so ids read from saved data stay
                 // unique. For example, ids 0 and 3 give NextId 4, and the gap is never reused.
@@ -281,7 +285,9 @@ namespace TalraNia.util {
         }
         public Resource Remove(Resource resource) {
             // Returns null when the resource was not in the library.
-            if(Library.Remove(resource.Id)) {
+            bool removed;
+            lock(Library) removed = Library.Remove(resource.Id);
+            if(removed) {
                 resource.Parent = null;
 
                 //Delete Files
@@ -299,7 +305,7 @@ namespace TalraNia.util {
             KeyValuePair<int, Resource>[] unusedRes = Library.Where(
                 kpv => kpv.Value.IsUsed == false).ToArray();
             foreach(var unused in unusedRes) {
-                Library.Remove(unused.Key);
+                lock(Library) Library.Remove(unused.Key);
                 if(OnRemoveResource != null)
                     OnRemoveResource(unused.Value);
             }
