@@ -92,9 +92,8 @@ namespace TalraNia.util
                 _IsShowWinHost = value;
                 if (!_IsShowWinHost)
                 {
-                    // Current is assumed to be a MediaWeb here; any other media type makes this
-                    // cast null and throws.
-                    if (Current != null) (Current as MediaWeb).InRender = true;
+                    // Only web media have a live page, which is drawn from its snapshot again.
+                    if (Current is MediaWeb) (Current as MediaWeb).InRender = true;
                     // Only one of the drawing surface and the host is a visual child at a time,
                     // and a host that is not shown is kept in the buffer panel so it stays alive.
                     this.AddVisualChild(SlideMedia);
@@ -105,7 +104,7 @@ namespace TalraNia.util
                 }
                 else
                 {
-                    if (Current != null) (Current as MediaWeb).InRender = false;
+                    if (Current is MediaWeb) (Current as MediaWeb).InRender = false;
                     this.PanelBufferHost.Children.Remove(WinHost);
                     this.AddVisualChild(WinHost);
                     this.AddLogicalChild(WinHost);
@@ -377,12 +376,14 @@ namespace TalraNia.util
         internal void Swap(Drawing drawing)
         {
             Container.State = MediaShow.STATE.SWAPPING;
-            // A swap that starts during a running transition ends that transition at once; only
-            // the newest drawing is kept.
+            // A swap that starts during a running transition ends that transition at once (its
+            // clock is removed, so it cannot complete later); only the newest drawing is kept.
             if (VisualEffect != null)
             {
+                VisualEffect.BeginAnimation(TransitionEffect.ProgressProperty, null);
                 DrawingHide = drawing;
                 animation_Completed(null, null);
+                return;
             }
             // On the first swap there is nothing to fade from, so the drawing is shown directly.
             if (DrawingShow == null)
