@@ -56,7 +56,7 @@ namespace TalraNia {
         /// <returns>the loaded model</returns>
         public static GeometryModel3D LoadGeometryModel3dFromXaml(string path) {
             //files are saved as .xaml files
-            using (FileStream gfs = new FileStream(path, FileMode.Open)) {
+            using (FileStream gfs = new FileStream(path, FileMode.Open, FileAccess.Read)) {
                 //load the viewport
                 Viewport3D gv3d = XamlReader.Load(gfs) as Viewport3D;
                 //the 3rd child is the ModelVisual
