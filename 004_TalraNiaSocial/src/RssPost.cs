@@ -2,8 +2,10 @@ using TalraNia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.ServiceModel.Syndication;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace TalraNia.Social
@@ -37,7 +39,7 @@ namespace TalraNia.Social
       {
         Id = accountId.ToString()
       }.SetData(item);
-      SyndicationLink syndicationLink = Enumerable.SingleOrDefault<SyndicationLink>((IEnumerable<SyndicationLink>) item.Links, (Func<SyndicationLink, bool>) (link => !string.IsNullOrWhiteSpace(link.MediaType) && link.MediaType.StartsWith("image/")));
+      SyndicationLink syndicationLink = Enumerable.FirstOrDefault<SyndicationLink>((IEnumerable<SyndicationLink>) item.Links, (Func<SyndicationLink, bool>) (link => !string.IsNullOrWhiteSpace(link.MediaType) && link.MediaType.StartsWith("image/")));
       if (syndicationLink != null)
       {
         this.DisplayMedia = syndicationLink.Uri;
@@ -60,6 +62,8 @@ namespace TalraNia.Social
       }
       catch (Exception ex)
       {
+        if (this.DisplayMessage == null)
+          this.DisplayMessage = WebUtility.HtmlDecode(Regex.Replace(this.OriginalMessage, "<[^>]*>", string.Empty));
       }
     }
 

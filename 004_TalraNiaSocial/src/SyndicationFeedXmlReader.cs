@@ -36,7 +36,7 @@ namespace TalraNia.Social
         DateTime result;
         if (!DateTime.TryParse(s, out result) && !DateTime.TryParseExact(s, "dd MMM yyyy HH:mm:ss zzz", (IFormatProvider) CultureInfo.CreateSpecificCulture("it-IT"), DateTimeStyles.None, out result) && !DateTime.TryParseExact(s, "dd MMM yyyy HH:mm:ss zzz", (IFormatProvider) CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out result))
           result = DateTime.Now;
-        s = result.ToString("dd MMM yyyy HH:mm:ss +0100", (IFormatProvider) DateTimeFormatInfo.InvariantInfo);
+        s = result.ToString("dd MMM yyyy HH:mm:ss ", (IFormatProvider) DateTimeFormatInfo.InvariantInfo) + result.ToString("zzz", (IFormatProvider) DateTimeFormatInfo.InvariantInfo).Replace(":", string.Empty);
       }
       return s;
     }

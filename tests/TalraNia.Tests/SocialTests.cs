@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -270,6 +271,25 @@ namespace TalraNia.Tests
 				Assert.Empty(n);
 				Assert.Contains(http.Requests, r => r.Contains("oauth_verifier=\"1234\"") && r.Contains("oauth_token=\"req\""));
 				Assert.Contains(http.Requests, r => r.Contains("home_timeline.json?since_id=2 ") && r.Contains("oauth_token=\"acc\""));
+			}
+		}
+
+		[Fact]
+		public void RssReadsAnItemWithTwoImagesAnHtmlSummaryAndItsPublishTime()
+		{
+			using (var http = new LocalHttp())
+			{
+				http.Pages["/feed.xml"] = Feed("<item><guid>a</guid><title>Two images</title><enclosure url=\"http://127.0.0.1/a.jpg\" type=\"image/jpeg\" length=\"1\"/>"
+					+ "<enclosure url=\"http://127.0.0.1/b.jpg\" type=\"image/jpeg\" length=\"1\"/></item>", string.Format(Item, "b", "Html", "One&lt;br&gt; two &amp;amp; three"));
+				Post[] n, c, d;
+				Rss(http).LoadPosts(out n, out c, out d);
+				Assert.Equal(new Uri("http://127.0.0.1/a.jpg"), n[0].DisplayMedia);
+				Assert.Equal("One two & three", n[1].DisplayMessage);
+			}
+			using (var reader = new SyndicationFeedXmlReader(new MemoryStream(Encoding.UTF8.GetBytes("<pubDate>Mon, 01 Jan 2024 10:00:00 +0100</pubDate>"))))
+			{
+				Assert.True(reader.IsStartElement("pubDate", ""));
+				Assert.Equal(new DateTimeOffset(2024, 1, 1, 9, 0, 0, TimeSpan.Zero), DateTimeOffset.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
 			}
 		}
 	}
