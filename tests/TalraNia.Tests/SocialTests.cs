@@ -292,5 +292,28 @@ namespace TalraNia.Tests
 				Assert.Equal(new DateTimeOffset(2024, 1, 1, 9, 0, 0, TimeSpan.Zero), DateTimeOffset.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
 			}
 		}
+
+		[Fact]
+		public void PollingGoesOnAfterALoadFails()
+		{
+			using (var http = new LocalHttp())
+			{
+				TweetSharp.TwitterService.ApiUrl = http.Url;
+				http.Pages["/oauth/request_token"] = "oauth_token=req&oauth_token_secret=rs";
+				var server = new TweetterServer();
+				server.LogInGetUri();
+				var polling = new AccountPolling { AccountTarget = new TweetterAccount { Id = "dan", ServerTweetter = server }, PollingMillisec = 100 };
+				var received = new BlockingCollection<Post[]>();
+				polling.OnReceivePosts += (account, n, c, d) => received.Add(n);
+				Assert.Throws<WebException>(() => polling.InStart = true);
+
+				http.Pages["/1.1/statuses/home_timeline.json"] = Q("[{'id':5,'created_at':'Mon Jan 01 10:00:00 +0000 2024','text':'Back',"
+					+ "'user':{'screen_name':'dan','profile_image_url':'http://127.0.0.1/dan.png'},'entities':{'urls':[]}}]");
+				Post[] posts;
+				Assert.True(received.TryTake(out posts, 10000));
+				polling.InStart = false;
+				Assert.Equal("Back", posts.Single().DisplayTitle);
+			}
+		}
 	}
 }
