@@ -74,7 +74,7 @@ namespace TalraNia.Social
 
         ~FacebookPost()
         {
-            Collector.Remove(this.Id);
+            Collector.Remove(this);
         }
 
         internal bool SetData(dynamic data)
@@ -207,7 +207,7 @@ namespace TalraNia.Social
             MediaType = Post.MEDIA_TYPE.NULL;
             if (Media != null)
             {
-                if (Media.Type == FacebookMedia.TYPE.VIDEO)
+                if (Media.Type == FacebookMedia.TYPE.VIDEO && Media.Source != null)
                 {
                     if (Media.Source.DnsSafeHost.Equals("vimeo.com", StringComparison.InvariantCultureIgnoreCase))
                     {

@@ -221,7 +221,7 @@ namespace TalraNia.Tests
 				http.Pages["/7/feed"] = Q("{'data':[{'id':'7_1','type':'status','from':{'id':'7','name':'Ann Lee'},'message':'Hello',"
 					+ "'created_time':'2024-01-01T10:00:00+0000','likes':{'count':1},'comments':{'count':2,'data':[{'id':'c1','message':'Hi'}]}},"
 					+ "{'id':'7_2','type':'photo','object_id':'p1','picture':'http://127.0.0.1/p1_s.jpg'},{'id':'7_4','type':'photo','object_id':'p2'},"
-					+ "{'id':'7_3','type':'video','message':'Clip','source':'http://www.youtube.com/v/abc?f=1'}]}");
+					+ "{'id':'7_3','type':'video','message':'Clip','source':'http://www.youtube.com/v/abc?f=1'},{'id':'7_5','type':'video','message':'No source'}]}");
 				http.Pages["/"] = JsonConvert.SerializeObject(new[] { new { code = 200, body = "false" },
 					new { code = 200, body = Q("{'id':'p1','source':'http://127.0.0.1/p1.jpg','width':720,'height':480,'images':[]}") } });
 				http.Pages["/7_1/comments"] = Q("{'data':[{'id':'c1','message':'Hi'},{'id':'c2','from':{'id':'8','name':'Bob'},'message':'Yes'}]}");
@@ -231,9 +231,10 @@ namespace TalraNia.Tests
 				account.LoadPosts(out n, out c, out d);
 				Assert.Equal("Ann Lee", account.DisplayName);
 				Assert.Equal(2, account.Timezone);
-				Assert.Equal(new[] { "7_1", "7_2", "7_4", "7_3" }, n.Select(p => p.Id));
+				Assert.Equal(new[] { "7_1", "7_2", "7_4", "7_3", "7_5" }, n.Select(p => p.Id));
 				Assert.Equal(new Uri("http://127.0.0.1/p1.jpg"), n[1].DisplayMedia);
 				Assert.Equal(new Uri("http://www.youtube.com/v/abc?autohide=1&autoplay=0"), n[3].DisplayMedia);
+				Assert.Null(n[4].DisplayMedia);
 
 				var post = (FacebookPost)n[0];
 				Assert.Equal("Hello", post.DisplayTitle);
