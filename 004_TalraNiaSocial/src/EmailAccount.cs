@@ -140,7 +140,7 @@ namespace TalraNia.Social
 
     ~EmailAccount()
     {
-      EmailAccount.Collector.Remove(this.Id);
+      EmailAccount.Collector.Remove(this);
     }
 
     public void Dispose()

@@ -40,11 +40,12 @@ namespace TalraNia.Social
         }
 
         /// <summary>
-        /// The finalizer takes this account out of the shared collector by its Id.
+        /// The finalizer takes this account out of the shared collector when it is the one stored
+        /// under its Id.
         /// </summary>
         ~FacebookAccount()
         {
-            Collector.Remove(Id);
+            Collector.Remove(this);
         }
 
         public override void LoadInfo()

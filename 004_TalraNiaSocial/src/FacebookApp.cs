@@ -11,7 +11,7 @@ namespace TalraNia.Social
         /// Runs on the finalizer thread at a nondeterministic time after the object becomes
         /// unreachable.
         /// </summary>
-        ~FacebookApp() { Collector.Remove(Id); }
+        ~FacebookApp() { Collector.Remove(this); }
 
         public static Collector<FacebookApp> Collector = new Collector<FacebookApp>();
     }

@@ -25,11 +25,12 @@ namespace TalraNia.Social
         public static Collector<FacebookMedia> Collector = new Collector<FacebookMedia>();
 
         /// <summary>
-        /// Finalizer drops the item from the shared Collector by Id when the object is collected.
+        /// Finalizer drops the item from the shared Collector when the object is collected, if it is
+        /// the one stored under its Id.
         /// </summary>
         ~FacebookMedia()
         {
-            Collector.Remove(this.Id);
+            Collector.Remove(this);
         }
 
         public virtual void SetData(dynamic data) { }

@@ -60,7 +60,7 @@ namespace TalraNia.Social
 
     ~RssAccount()
     {
-      RssAccount.Collector.Remove(this.Id);
+      RssAccount.Collector.Remove(this);
     }
 
     public override void LoadPosts(out Post[] nPost, out Post[] cPost, out Post[] dPost)

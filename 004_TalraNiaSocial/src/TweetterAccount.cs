@@ -30,7 +30,7 @@ namespace TalraNia.Social
 
     ~TweetterAccount()
     {
-      TweetterAccount.Collector.Remove(this.Id);
+      TweetterAccount.Collector.Remove(this);
     }
 
     public override void LoadInfo()

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using TweetSharp;
 
 namespace TalraNia.Social
@@ -22,7 +23,17 @@ namespace TalraNia.Social
 
     public bool? LogInSetToken(string verifier)
     {
-      OAuthAccessToken oauthAccessToken = this.Service.GetAccessToken(this.RequestToken, verifier);
+      OAuthAccessToken oauthAccessToken;
+      try
+      {
+        oauthAccessToken = this.Service.GetAccessToken(this.RequestToken, verifier);
+      }
+      catch (WebException)
+      {
+        return new bool?(false);
+      }
+      if (oauthAccessToken == null || oauthAccessToken.Token == null)
+        return new bool?(false);
       this.Service.AuthenticateWith(oauthAccessToken.Token, oauthAccessToken.TokenSecret);
       return new bool?(true);
     }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -315,6 +316,34 @@ namespace TalraNia.Tests
 				polling.InStart = false;
 				Assert.Equal("Back", posts.Single().DisplayTitle);
 			}
+		}
+
+		[Fact]
+		public void TwitterRefusesAWrongVerifierAndKeepsItsCachedAuthors()
+		{
+			using (var http = new LocalHttp())
+			{
+				TweetSharp.TwitterService.ApiUrl = http.Url;
+				http.Pages["/oauth/request_token"] = "oauth_token=req&oauth_token_secret=rs";
+				var server = new TweetterServer();
+				server.LogInGetUri();
+				Assert.False(server.LogInSetToken("0000"));
+				http.Pages["/oauth/access_token"] = "oauth_problem=verifier_invalid";
+				Assert.False(server.LogInSetToken("0000"));
+			}
+
+			TweetterAccount cached;
+			TweetterAccount.Collector.GetOrCreate("eve", out cached);
+			OpenAndDropAccount("eve");
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Same(cached, TweetterAccount.Collector.Get("eve"));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void OpenAndDropAccount(string id)
+		{
+			new TweetterAccount { Id = id };
 		}
 	}
 }

@@ -11,7 +11,8 @@ namespace TalraNia
     {
       T item;
       // Yields null when the id is missing.
-      Library.TryGetValue(id, out item);
+      lock (Library)
+        Library.TryGetValue(id, out item);
       return item;
     }
 
@@ -40,17 +41,20 @@ namespace TalraNia
       }
       
       T item2;
-      if (Library.TryGetValue(id, out item2))
+      lock (Library)
       {
-        item = item2;
-        return false;
+        if (Library.TryGetValue(id, out item2))
+        {
+          item = item2;
+          return false;
+        }
+        
+        var newItem = new U();
+        // The key is set on the new item before storing, so the item's Id and its key match.
+        newItem.Id = id;
+        item2 = newItem;
+        Library.Add(item2.Id, item2);
       }
-      
-      var newItem = new U();
-      // The key is set on the new item before storing, so the item's Id and its key match.
-      newItem.Id = id;
-      item2 = newItem;
-      Library.Add(item2.Id, item2);
       item = item2;
       return true;
     }
@@ -60,16 +64,31 @@ namespace TalraNia
       if (item == null) return null;
       T item2;
       
-      if (Library.TryGetValue(item.Id, out item2))
-        Library.Remove(item.Id);
-      Library.Add(item.Id, item);
+      lock (Library)
+      {
+        if (Library.TryGetValue(item.Id, out item2))
+          Library.Remove(item.Id);
+        Library.Add(item.Id, item);
+      }
       // Returns the item it replaced, or null when the id was not stored yet.
       return item2;
     }
     
     public void Remove(string id)
     {
-      Library.Remove(id);
+      lock (Library)
+        Library.Remove(id);
+    }
+    
+    /// <summary>
+    /// Removes the item only while it is the one stored under its Id, so that a finalizer of
+    /// another object with the same Id leaves the stored one in place.
+    /// </summary>
+    public void Remove(T item)
+    {
+      lock (Library)
+        if (item.Id != null && Get(item.Id) == item)
+          Library.Remove(item.Id);
     }
     
     public IEnumerable<T> GetEnumerable()
