@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -220,7 +222,7 @@ namespace TalraNia.Tests
 				http.Pages["/7/feed"] = Q("{'data':[{'id':'7_1','type':'status','from':{'id':'7','name':'Ann Lee'},'message':'Hello',"
 					+ "'created_time':'2024-01-01T10:00:00+0000','likes':{'count':1},'comments':{'count':2,'data':[{'id':'c1','message':'Hi'}]}},"
 					+ "{'id':'7_2','type':'photo','object_id':'p1','picture':'http://127.0.0.1/p1_s.jpg'},{'id':'7_4','type':'photo','object_id':'p2'},"
-					+ "{'id':'7_3','type':'video','message':'Clip','source':'http://www.youtube.com/v/abc?f=1'}]}");
+					+ "{'id':'7_3','type':'video','message':'Clip','source':'http://www.youtube.com/v/abc?f=1'},{'id':'7_5','type':'video','message':'No source'}]}");
 				http.Pages["/"] = JsonConvert.SerializeObject(new[] { new { code = 200, body = "false" },
 					new { code = 200, body = Q("{'id':'p1','source':'http://127.0.0.1/p1.jpg','width':720,'height':480,'images':[]}") } });
 				http.Pages["/7_1/comments"] = Q("{'data':[{'id':'c1','message':'Hi'},{'id':'c2','from':{'id':'8','name':'Bob'},'message':'Yes'}]}");
@@ -230,9 +232,10 @@ namespace TalraNia.Tests
 				account.LoadPosts(out n, out c, out d);
 				Assert.Equal("Ann Lee", account.DisplayName);
 				Assert.Equal(2, account.Timezone);
-				Assert.Equal(new[] { "7_1", "7_2", "7_4", "7_3" }, n.Select(p => p.Id));
+				Assert.Equal(new[] { "7_1", "7_2", "7_4", "7_3", "7_5" }, n.Select(p => p.Id));
 				Assert.Equal(new Uri("http://127.0.0.1/p1.jpg"), n[1].DisplayMedia);
 				Assert.Equal(new Uri("http://www.youtube.com/v/abc?autohide=1&autoplay=0"), n[3].DisplayMedia);
+				Assert.Null(n[4].DisplayMedia);
 
 				var post = (FacebookPost)n[0];
 				Assert.Equal("Hello", post.DisplayTitle);
@@ -271,6 +274,76 @@ namespace TalraNia.Tests
 				Assert.Contains(http.Requests, r => r.Contains("oauth_verifier=\"1234\"") && r.Contains("oauth_token=\"req\""));
 				Assert.Contains(http.Requests, r => r.Contains("home_timeline.json?since_id=2 ") && r.Contains("oauth_token=\"acc\""));
 			}
+		}
+
+		[Fact]
+		public void RssReadsAnItemWithTwoImagesAnHtmlSummaryAndItsPublishTime()
+		{
+			using (var http = new LocalHttp())
+			{
+				http.Pages["/feed.xml"] = Feed("<item><guid>a</guid><title>Two images</title><enclosure url=\"http://127.0.0.1/a.jpg\" type=\"image/jpeg\" length=\"1\"/>"
+					+ "<enclosure url=\"http://127.0.0.1/b.jpg\" type=\"image/jpeg\" length=\"1\"/></item>", string.Format(Item, "b", "Html", "One&lt;br&gt; two &amp;amp; three"));
+				Post[] n, c, d;
+				Rss(http).LoadPosts(out n, out c, out d);
+				Assert.Equal(new Uri("http://127.0.0.1/a.jpg"), n[0].DisplayMedia);
+				Assert.Equal("One two & three", n[1].DisplayMessage);
+			}
+			using (var reader = new SyndicationFeedXmlReader(new MemoryStream(Encoding.UTF8.GetBytes("<pubDate>Mon, 01 Jan 2024 10:00:00 +0100</pubDate>"))))
+			{
+				Assert.True(reader.IsStartElement("pubDate", ""));
+				Assert.Equal(new DateTimeOffset(2024, 1, 1, 9, 0, 0, TimeSpan.Zero), DateTimeOffset.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+			}
+		}
+
+		[Fact]
+		public void PollingGoesOnAfterALoadFails()
+		{
+			using (var http = new LocalHttp())
+			{
+				TweetSharp.TwitterService.ApiUrl = http.Url;
+				http.Pages["/oauth/request_token"] = "oauth_token=req&oauth_token_secret=rs";
+				var server = new TweetterServer();
+				server.LogInGetUri();
+				var polling = new AccountPolling { AccountTarget = new TweetterAccount { Id = "dan", ServerTweetter = server }, PollingMillisec = 100 };
+				var received = new BlockingCollection<Post[]>();
+				polling.OnReceivePosts += (account, n, c, d) => received.Add(n);
+				Assert.Throws<WebException>(() => polling.InStart = true);
+
+				http.Pages["/1.1/statuses/home_timeline.json"] = Q("[{'id':5,'created_at':'Mon Jan 01 10:00:00 +0000 2024','text':'Back',"
+					+ "'user':{'screen_name':'dan','profile_image_url':'http://127.0.0.1/dan.png'},'entities':{'urls':[]}}]");
+				Post[] posts;
+				Assert.True(received.TryTake(out posts, 10000));
+				polling.InStart = false;
+				Assert.Equal("Back", posts.Single().DisplayTitle);
+			}
+		}
+
+		[Fact]
+		public void TwitterRefusesAWrongVerifierAndKeepsItsCachedAuthors()
+		{
+			using (var http = new LocalHttp())
+			{
+				TweetSharp.TwitterService.ApiUrl = http.Url;
+				http.Pages["/oauth/request_token"] = "oauth_token=req&oauth_token_secret=rs";
+				var server = new TweetterServer();
+				server.LogInGetUri();
+				Assert.False(server.LogInSetToken("0000"));
+				http.Pages["/oauth/access_token"] = "oauth_problem=verifier_invalid";
+				Assert.False(server.LogInSetToken("0000"));
+			}
+
+			TweetterAccount cached;
+			TweetterAccount.Collector.GetOrCreate("eve", out cached);
+			OpenAndDropAccount("eve");
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Same(cached, TweetterAccount.Collector.Get("eve"));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void OpenAndDropAccount(string id)
+		{
+			new TweetterAccount { Id = id };
 		}
 	}
 }
