@@ -37,20 +37,25 @@ namespace TalraNia.Social
     {
       // Pauses the timer while loading so a slow load cannot overlap the next tick.
       TimerPolling.Enabled = false;
-      try {
-      Post[] newPost, chgPost, delPost;        
-      AccountTarget.LoadPosts(out newPost, out chgPost, out delPost);
-      // Listeners are called only when at least one of the three arrays holds a post.
-      if (OnReceivePosts != null)
-        if ((newPost != null && newPost.Length > 0) ||
-          (chgPost != null && chgPost.Length > 0) ||
-          (delPost != null && delPost.Length > 0))
-          OnReceivePosts(AccountTarget,
-            newPost, chgPost, delPost);
-      } finally {
-      // Polling may have been switched off during the load, which leaves the timer null.
-      if (TimerPolling != null)
-      TimerPolling.Enabled = true; }
+      try
+      {
+        Post[] newPost, chgPost, delPost;
+        AccountTarget.LoadPosts(out newPost, out chgPost, out delPost);
+        // Listeners are called only when at least one of the three arrays holds a post.
+        if (OnReceivePosts != null)
+          if ((newPost != null && newPost.Length > 0) ||
+            (chgPost != null && chgPost.Length > 0) ||
+            (delPost != null && delPost.Length > 0))
+            OnReceivePosts(AccountTarget,
+              newPost, chgPost, delPost);
+      }
+      finally
+      {
+        // A load that throws still turns the timer back on. Polling may have been switched off
+        // during the load, which leaves the timer null.
+        if (TimerPolling != null)
+          TimerPolling.Enabled = true;
+      }
     }
   }
 }
