@@ -385,10 +385,6 @@ namespace TalraNia.Multitouch.WPF.controls
             {
                 _CursorRelease(tp, hitTouchable, source);
             }
-            if (!MouseSensitive)
-            {
-                IsPressed = false;
-            }
         }
         #endregion
     }
