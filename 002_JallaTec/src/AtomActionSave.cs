@@ -65,11 +65,11 @@ namespace JallaTec
                 }
                 else
                 {
-                    grid.ParentGrid.SetCell(grid.PositionCol, grid.PositionRow, (ICell)cm);
+                    grid.ParentGrid.SetCell(grid.PositionCol, grid.PositionRow, cm);
                 }
             }
             else
-                grid.SetCell(PositionCol, PositionRow, (ICell)cm);
+                grid.SetCell(PositionCol, PositionRow, cm);
             // The XML is dropped after restoring, so a second undo would pass null to
             // ConvertXMLStringToCell.
             XmlGridOld = null;

@@ -25,15 +25,15 @@ namespace JallaTec
         }
         protected void SaveCells()
         {
-            List<MemGridPartial> gp = new List<MemGridPartial>();
+            List<MemGridPartial> partials = new List<MemGridPartial>();
             foreach (var item in TmpCells)
             {
                 // Null entries, such as from empty linked positions, are skipped.
                 if (item == null)
                     continue;
-                gp.Add(new MemGridPartial() { Col = item.PositionCol, Row = item.PositionRow, XmlCell = Project.ConvertCellToXMLString(item) });
+                partials.Add(new MemGridPartial() { Col = item.PositionCol, Row = item.PositionRow, XmlCell = Project.ConvertCellToXMLString(item) });
             }
-            MemPartial = gp.ToArray();
+            MemPartial = partials.ToArray();
             // TmpCells is cleared so that a later Execute starts a fresh collection.
             TmpCells.Clear();
         }
