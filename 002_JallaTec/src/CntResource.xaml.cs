@@ -45,7 +45,7 @@ namespace JallaTec
         {
             if (App.IsInDesignMode) { return; }
             
-            DataContextChanged += CntImageResource_DataContextChanged;
+            DataContextChanged += CntResource_DataContextChanged;
             SizeChanged += CntResource_SizeChanged;
 
             AllowDrop = true;
@@ -63,12 +63,12 @@ namespace JallaTec
         /// <summary>
         /// Reassigning the same MediaShow is how a new Resource gets shown.
         /// </summary>
-        private void CntImageResource_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void CntResource_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             MediaShow = _MediaShow;
         }
 
-        private void CntResource_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
+        private void CntResource_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             if (MediaShow != null)
             {
@@ -88,8 +88,8 @@ namespace JallaTec
             FileInfo[] _fileArray = Window_magazine.OpenFileDialog("Image", ".png", Project.DIALOG_FILE_FILTER_IMAGES, false);
             if (_fileArray != null)
             {
-                string s = _fileArray[0].FullName;
-                Resource = Project.Instance.ResourceGetOrCreate(s);
+                string _path = _fileArray[0].FullName;
+                Resource = Project.Instance.ResourceGetOrCreate(_path);
             }
         }
 
@@ -97,11 +97,11 @@ namespace JallaTec
         {
             if (!e.Data.GetDataPresent(DataFormats.FileDrop)) { return; }
 
-            string[] _array = (string[])e.Data.GetData(DataFormats.FileDrop);
-            if (_array == null || _array.Length == 0) { return; }
+            string[] _files = (string[])e.Data.GetData(DataFormats.FileDrop);
+            if (_files == null || _files.Length == 0) { return; }
 
             // Only the first dropped file is used.
-            Resource = Project.Instance.ResourceGetOrCreate(_array[0]);
+            Resource = Project.Instance.ResourceGetOrCreate(_files[0]);
         }
         #endregion
     }
