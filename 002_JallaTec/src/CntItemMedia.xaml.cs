@@ -73,10 +73,10 @@ namespace JallaTec
 
             if (!e.Data.GetDataPresent(DataFormats.FileDrop)) { return; }
 
-            string[] _array = (string[])e.Data.GetData(DataFormats.FileDrop);
-            if (_array == null || _array.Length == 0) { return; }
+            string[] _files = (string[])e.Data.GetData(DataFormats.FileDrop);
+            if (_files == null || _files.Length == 0) { return; }
             // Only the first dropped file is used; the others are ignored.
-            string _path = _array[0];
+            string _path = _files[0];
             // The one-media rule of NO_ARRAY holds for drops too, as for the disabled Add button.
             if (!BttTabAdd.IsEnabled) { return; }
 
