@@ -61,9 +61,9 @@ namespace JallaTec
         private bool _IsCommandVisible = true;
 
 
-        public TalraNia.util.Resource ResImage
+        public Resource ResImage
         {
-            get { return DataContext as TalraNia.util.Resource; }
+            get { return DataContext as Resource; }
             set { DataContext = value; }
         }
 
@@ -94,12 +94,12 @@ namespace JallaTec
 
             AllowDrop = true;
 
-            Tangible = new TalraNia.Multitouch.core.TangibleAvatar(new AvatarVisual(this, AvatarVisual.CLONE_MODE.DEFAULT));
+            Tangible = new TangibleAvatar(new AvatarVisual(this, AvatarVisual.CLONE_MODE.DEFAULT));
 
             DataContextChanged += CommandControl_DataContextChanged;
             Loaded += CommandControl_Loaded;
 
-            ((TangibleBase)Tangible).GestureEvent.OnPersistence += new GestureEvent.OnTangiblePointGesture3(GestureEvent_OnPersistence);
+            Tangible.GestureEvent.OnPersistence += new GestureEvent.OnTangiblePointGesture3(GestureEvent_OnPersistence);
         }
 
         private void CommandControl_Loaded(object sender, RoutedEventArgs e)
@@ -130,11 +130,11 @@ namespace JallaTec
             if (!e.Data.GetDataPresent(DataFormats.FileDrop)) { return; }
             if (Project.Instance.PlayMode != Project.PLAY_MODE.EDITOR) { return; }
 
-            string[] _array = (string[])e.Data.GetData(DataFormats.FileDrop);
-            if (_array.Length == 0) { return; }
-            string s = _array[0];
-            if (!string.IsNullOrWhiteSpace(s))
-            { ResImage = Project.Instance.ResourceGetOrCreate(s); }
+            string[] _files = (string[])e.Data.GetData(DataFormats.FileDrop);
+            if (_files.Length == 0) { return; }
+            string _path = _files[0];
+            if (!string.IsNullOrWhiteSpace(_path))
+            { ResImage = Project.Instance.ResourceGetOrCreate(_path); }
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace JallaTec
         /// <summary>
         /// Writes one BUTTON element with attributes only and no children.
         /// </summary>
-        public void WriteXml(System.Xml.XmlWriter writer)
+        public void WriteXml(XmlWriter writer)
         {
             writer.WriteStartElement("BUTTON");
             WriteAttributeXML(writer);
@@ -273,7 +273,7 @@ namespace JallaTec
             XMLHelper.VectorWrite("location", Location, writer);
         }
 
-        public void ReadXml(System.Xml.XmlReader reader)
+        public void ReadXml(XmlReader reader)
         {
             if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "BUTTON")
             {
@@ -293,7 +293,7 @@ namespace JallaTec
         }
 
 
-        public System.Xml.Schema.XmlSchema GetSchema() { return (null); }
+        public XmlSchema GetSchema() { return null; }
         #endregion
     }
 }
