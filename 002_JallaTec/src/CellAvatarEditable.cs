@@ -238,8 +238,8 @@ namespace JallaTec
                 if (Media != null) { Media.TabsData.CollectionChanged -= TabsData_CollectionChanged; Media.ParentCell = null; }
                 // Slot 0 is replaced in place, so the editor stays at index 1.
                 Avatars.Children.RemoveAt(0);
-                AvatarVisual path = (value != null ? new AvatarVisual(value, AvatarVisual.CLONE_MODE.DEFAULT) : null);
-                Avatars.Children.Insert(0, path);
+                AvatarVisual avatar = (value != null ? new AvatarVisual(value, AvatarVisual.CLONE_MODE.DEFAULT) : null);
+                Avatars.Children.Insert(0, avatar);
                 if (Media != null) { Media.ParentCell = this; Media.TabsData.CollectionChanged += TabsData_CollectionChanged; }
                 NotifyPropertyChanged("Media");
             }
