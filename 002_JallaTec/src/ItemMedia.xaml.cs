@@ -200,12 +200,12 @@ namespace JallaTec
             FrmDraw.Redraw();
         }
 
-        private void ItemMedia_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void ItemMedia_Loaded(object sender, RoutedEventArgs e)
         {
             UpdateTabDataSelect();
         }
 
-        private void ItemMedia_Unloaded(object sender, System.Windows.RoutedEventArgs e)
+        private void ItemMedia_Unloaded(object sender, RoutedEventArgs e)
         {
             // Tabs are disposed but kept in TabsData, so a reload reuses them.
             foreach (TabData item in TabsData)
@@ -244,7 +244,7 @@ namespace JallaTec
 
         override public object Clone()
         {
-            Image media = new System.Windows.Controls.Image();
+            Image media = new Image();
             // Only image media can be copied; other media, or none, yields null.
             if(FrmDraw.Current == null)
                 return null;
@@ -259,16 +259,16 @@ namespace JallaTec
             switch (MediaStretch)
             {
                 case MediaBase.STRETCH.FILL:
-                    media.Stretch = System.Windows.Media.Stretch.Fill;
+                    media.Stretch = Stretch.Fill;
                     break;
                 case MediaBase.STRETCH.BORDER:
-                    media.Stretch = System.Windows.Media.Stretch.Uniform;
+                    media.Stretch = Stretch.Uniform;
                     break;
                 case MediaBase.STRETCH.NO_BORDER:
-                    media.Stretch = System.Windows.Media.Stretch.UniformToFill;
+                    media.Stretch = Stretch.UniformToFill;
                     break;
                 case MediaBase.STRETCH.NONE:
-                    media.Stretch = System.Windows.Media.Stretch.None;
+                    media.Stretch = Stretch.None;
                     break;
             }
             return media;
