@@ -22,12 +22,12 @@ namespace JallaTec
 
                 // The cast gives null when the current media is not a MediaAni, so the value is
                 // only stored and is applied on the next Show.
-                MediaAni Media = null;
+                MediaAni media = null;
                 if (Parent != null)
-                    Media = Parent.FrmDraw.Current as MediaAni;
+                    media = Parent.FrmDraw.Current as MediaAni;
 
-                if (Media != null)
-                    Media.FrameRate = value;
+                if (media != null)
+                    media.FrameRate = value;
 
                 NotifyPropertyChanged("FrameRate");
             }
@@ -46,12 +46,12 @@ namespace JallaTec
 
                 // Only MediaVideo has a speed; other media keep the stored value without applying
                 // it.
-                MediaVideo Media = null;
+                MediaVideo media = null;
                 if (Parent != null)
-                    Media = Parent.FrmDraw.Current as MediaVideo;
+                    media = Parent.FrmDraw.Current as MediaVideo;
 
-                if (Media != null)
-                    Media.Speed = value;
+                if (media != null)
+                    media.Speed = value;
                 NotifyPropertyChanged("Speed");
             }
         }
@@ -118,12 +118,12 @@ namespace JallaTec
             {
                 _Volume = value;
 
-                MediaVideo Media = null;
+                MediaVideo media = null;
                 if (Parent != null)
-                    Media = Parent.FrmDraw.Current as MediaVideo;
+                    media = Parent.FrmDraw.Current as MediaVideo;
 
-                if (Media != null)
-                    Media.Volume = value;
+                if (media != null)
+                    media.Volume = value;
                 NotifyPropertyChanged("Volume");
             }
         }
@@ -149,12 +149,12 @@ namespace JallaTec
                     {
                         // Parent is used without a null check here, unlike the property setters,
                         // so a looping item must be attached before it finishes showing.
-                        MediaBase D = Parent.FrmDraw.Current;
-                        if (D != null)
+                        MediaBase media = Parent.FrmDraw.Current;
+                        if (media != null)
                         {
                             //先停止，再繼續，才可從頭再播
-                            D.Stop();
-                            D.InPlay = true;
+                            media.Stop();
+                            media.InPlay = true;
                         }
                     }
                     break;
