@@ -13,7 +13,7 @@ using log4net;
 
 namespace JallaTec
 {
-    public class GestureGridMagazine : TalraNia.Multitouch.core.GestureGrid
+    public class GestureGridMagazine : GestureGrid
     {
         #region =========  ENENT  =========
         public event Action<TangiblePoint> OnStartPersistence;
@@ -211,10 +211,10 @@ namespace JallaTec
             base.FiredEvent(e);
             if (e is EventGestureCursor)
             {
-                EventGestureCursor c = e as EventGestureCursor;
-                if (c.Param == EventGestureCursor.PARAM.FROM_TRANFERT || c.Param == EventGestureCursor.PARAM.FROM_REMOVE_ALL)
+                EventGestureCursor cursor = e as EventGestureCursor;
+                if (cursor.Param == EventGestureCursor.PARAM.FROM_TRANFERT || cursor.Param == EventGestureCursor.PARAM.FROM_REMOVE_ALL)
                     return;                                                  
-                switch (c.Type)
+                switch (cursor.Type)
                 {
                     case EventGestureCursor.TYPE.ADD:
                         {                           
@@ -236,16 +236,16 @@ namespace JallaTec
                             // Only moves made while more than one point is down are recorded. A
                             // single-finger touch therefore leaves LastPoint null, and its REMOVE
                             // does nothing. UPDATE carries no point, so the last one down is taken.
-                            if (c.Source.TangiblePoints.Count <= 1)
+                            if (cursor.Source.TangiblePoints.Count <= 1)
                                 break;
-                            LastPoint = c.Source.TangiblePoints.Values.Last().PointCurrent.Location;
+                            LastPoint = cursor.Source.TangiblePoints.Values.Last().PointCurrent.Location;
                         }
                         break;
                     case EventGestureCursor.TYPE.REMOVE:
                         {
                             if (LastPoint == null || LastGridTransform == null)
                                 break;
-                            Point pend = c.TangiblePoint.PointCurrent.Location;
+                            Point pend = cursor.TangiblePoint.PointCurrent.Location;
                             Point ppress = LastPoint.Value;
                             // Midpoint between the last moved point and the point being lifted,
                             // used as the zoom target. For example, (100,200) and (300,120) give
@@ -310,8 +310,8 @@ namespace JallaTec
             //Persistance
             else if (e is EventGesturePersistance)
             {
-                EventGesturePersistance c = e as EventGesturePersistance;
-                switch(c.Type)
+                EventGesturePersistance persistence = e as EventGesturePersistance;
+                switch(persistence.Type)
                 {
                     case EventGesturePersistance.GESTURE_TYPE.ABORT:
                         {
@@ -326,7 +326,7 @@ namespace JallaTec
                         {
                             if(IsPersistenceEnabled && OnStartPersistence != null)
                             {
-                                OnStartPersistence(c.LastPointTouch);
+                                OnStartPersistence(persistence.LastPointTouch);
                             }
                         }break;
                 }
@@ -371,27 +371,27 @@ namespace JallaTec
                 return;
             }
 
-            MagazineGrid m = Project.Instance.CellInShow as MagazineGrid;
-            if (m != null)
+            MagazineGrid grid = Project.Instance.CellInShow as MagazineGrid;
+            if (grid != null)
             {                              
-                ICell c = null; int mx = 0; int my = 0;
+                ICell cell = null; int mx = 0; int my = 0;
 
-                m.ForAllCell(tpoint.PointCurrent.Location, out mx, out my, out c,
+                grid.ForAllCell(tpoint.PointCurrent.Location, out mx, out my, out cell,
                     (ICell c_) => {
                         ICellMagazine cm = c_ as ICellMagazine;
                       return cm != null && cm.IsSelectable == false;
                     });
-                CellAvatarEditable ca_ = c as CellAvatarEditable;
-                if (ca_ != null)
+                CellAvatarEditable avatar = cell as CellAvatarEditable;
+                if (avatar != null)
                 {
                     // An editable avatar without media ignores the tap. Otherwise the checks run
                     // in this order: tap action cell, then selectable, then tab cycling, then
                     // back.
-                    if(ca_ .Media!= null)
+                    if(avatar.Media!= null)
                     {                      
-                        if (ca_.ActionCellTap != null)
+                        if (avatar.ActionCellTap != null)
                         {
-                            GridAnimationToCell anim = new GridAnimationToCell() { CellStart = Project.Instance.CellInShow, CellDest = ca_.ActionCellTap, ZoomOnlyForPreview = true, ZoomHaveBorder = false, PanInCenter = true };
+                            GridAnimationToCell anim = new GridAnimationToCell() { CellStart = Project.Instance.CellInShow, CellDest = avatar.ActionCellTap, ZoomOnlyForPreview = true, ZoomHaveBorder = false, PanInCenter = true };
                             anim.CallBackToEnd = () =>
                             {
                                 // CellInShow changes only if the animation ended on a grid.
@@ -402,14 +402,14 @@ namespace JallaTec
                             };
                             anim.Start(Project.Instance.GridMain);
                         }
-                        else if(ca_.IsSelectable)
+                        else if(avatar.IsSelectable)
                         {
                             OnPointShowCell(tpoint.PointCurrent.Location, true);
                         }
-                        else if (ca_.Media.TabsData.Count > 1)
+                        else if (avatar.Media.TabsData.Count > 1)
                         {
                             // With more than one tab, each tap advances to the next tab.
-                            ca_.Media.IndexTabDataSelect += 1;
+                            avatar.Media.IndexTabDataSelect += 1;
                         }
                         else
                         {
@@ -420,7 +420,7 @@ namespace JallaTec
                 }
                 else
                 {
-                    TabsCellGrid tg = c as TabsCellGrid;
+                    TabsCellGrid tg = cell as TabsCellGrid;
                     if(tg != null )
                     {
                         OnPointShowCell(tpoint.PointCurrent.Location, true);
@@ -440,9 +440,9 @@ namespace JallaTec
             // After the cell is shown, an editable avatar with at least two tabs advances one tab.
             // With fewer tabs, no media or no tab data it is left as is.
             return Project.Instance.ShowCell(point, isClick, () => {
-                CellAvatarEditable ce_ = Project.Instance.CellInShow as CellAvatarEditable;
-                if (ce_ == null || ce_.Media == null || ce_.Media.TabsData == null || ce_.Media.TabsData.Count < 2) return;
-                ce_.Media.IndexTabDataSelect += 1;
+                CellAvatarEditable avatar = Project.Instance.CellInShow as CellAvatarEditable;
+                if (avatar == null || avatar.Media == null || avatar.Media.TabsData == null || avatar.Media.TabsData.Count < 2) return;
+                avatar.Media.IndexTabDataSelect += 1;
             });
         }
         #endregion
