@@ -189,8 +189,8 @@ namespace JallaTec
             
             if (Resources == null)
                 return;
-            PerformanceCounter c = new System.Diagnostics.PerformanceCounter("Memory", "Available MBytes");
-            float av_mem = c.NextValue();
+            PerformanceCounter counter = new PerformanceCounter("Memory", "Available MBytes");
+            float av_mem = counter.NextValue();
            
             // More than 1000 MB available raises the level by one and less than 50 MB lowers it by
             // one. Between the two it stays.
@@ -256,8 +256,8 @@ namespace JallaTec
         private MagazineGrid _GridInEdit;      
         #endregion
 
-        private TalraNia.util.Resource _ResCmdBack;
-        public TalraNia.util.Resource ResCmdBack
+        private Resource _ResCmdBack;
+        public Resource ResCmdBack
         {
             get { return _ResCmdBack; }
             set
@@ -424,7 +424,7 @@ namespace JallaTec
             GridMain.OnChangeScale += Grid_OnChangeScale;
 
             GridMain.GotoAnimationEnded += GridMain_GotoAnimationEnded;
-            ((CursorsManagerBase)Window_magazine.Instance.CursorManager).AddTangible(GridMain);
+            Window_magazine.Instance.CursorManager.AddTangible(GridMain);
 
             // The work area is set next, only after GridMain exists, because the WorkAreaSize
             // setter calls GridMain.UpdateGrid.
@@ -437,7 +437,7 @@ namespace JallaTec
 
 
 
-        void GridMain_GotoAnimationEnded(TangibleGrid obj)
+        void GridMain_GotoAnimationEnded(TangibleGrid grid)
         {
         }
 
@@ -496,28 +496,28 @@ namespace JallaTec
 
         }
 
-        public TalraNia.util.Resource ResourceGetOrCreate(string path)
+        public Resource ResourceGetOrCreate(string path)
         {
             // new Uri throws UriFormatException for a relative path, so path must be absolute.
             Uri uri = new Uri(path);
             Resource res = Resources.Get(uri);
             if (res != null)
             {
-                DialogConfirm c = new DialogConfirm();
-                c.Title = "Warning!";
-                c.Message = "This file has been already used in the project. Do we reload that? Shall we use the same?";
-                c.LabelButtonOk = "Use it again";
-                c.LabelButtonCancel = "Reload";
-                bool? r = c.ShowDialog();
+                DialogConfirm dialog = new DialogConfirm();
+                dialog.Title = "Warning!";
+                dialog.Message = "This file has been already used in the project. Do we reload that? Shall we use the same?";
+                dialog.LabelButtonOk = "Use it again";
+                dialog.LabelButtonCancel = "Reload";
+                bool? result = dialog.ShowDialog();
                 // Only the OK button reuses the resource. Reload, or closing the dialog, creates a
                 // new one for the same URI.
-                if (r == true && r != null)
+                if (result == true && result != null)
                     return res;
 
                 // re-load
             }
 
-            return Resources.Create(uri, TalraNia.util.ResourceCollection.FILE_TYPE.DEFAULT);
+            return Resources.Create(uri, ResourceCollection.FILE_TYPE.DEFAULT);
         }
 
 
@@ -608,13 +608,13 @@ namespace JallaTec
                     if (xtr.MoveToContent() == XmlNodeType.Element && xtr.LocalName == "GRID")
                     {
 
-                        MagazineGrid tg = new MagazineGrid();
-                        tg.ReadXml(xtr);
+                        MagazineGrid grid = new MagazineGrid();
+                        grid.ReadXml(xtr);
                         // removeId sets -1 on every cell of the grid. For CELL it touches only
                         // that cell, and CELL_LINK ignores it.
                         if (removeId)
-                            tg.ForAllCell<ICellMagazine>((c) => c.Id = -1, true);
-                        return tg;
+                            grid.ForAllCell<ICellMagazine>((c) => c.Id = -1, true);
+                        return grid;
                     }
 
                     if (xtr.MoveToContent() == XmlNodeType.Element && xtr.LocalName == "CELL")
@@ -628,9 +628,9 @@ namespace JallaTec
 
                     if (xtr.MoveToContent() == XmlNodeType.Element && xtr.LocalName == "CELL_LINK")
                     {
-                        CellLink tg = new CellLink();
-                        tg.ReadXml(xtr);
-                        return tg;
+                        CellLink link = new CellLink();
+                        link.ReadXml(xtr);
+                        return link;
                     }
 
                 }
@@ -981,7 +981,7 @@ namespace JallaTec
             if (GridMain.Id == id)
                 return GridMain as T;
 
-            return GridMain.ForAllCell<T>(new Predicate<T>(cell => cell.Id == id));
+            return GridMain.ForAllCell<T>(cell => cell.Id == id);
         }
 
         #region UTILITY_METHOD
@@ -1000,7 +1000,7 @@ namespace JallaTec
         /// <summary>
         /// animazione pinc e sblocco max min scala per zoomare
         /// </summary>
-        public bool ShowCell(System.Windows.Point point, bool isClick, Action callbackEndAnimation = null)
+        public bool ShowCell(Point point, bool isClick, Action callbackEndAnimation = null)
         {
 
             // Returns false in editor mode, during a running goto, when the shown cell is not a
