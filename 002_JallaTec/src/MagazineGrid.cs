@@ -1,7 +1,6 @@
 using TalraNia.Multitouch.core;
 using TalraNia.Multitouch.WPF;
 using TalraNia.util;
-using l = log4net;
 using log4net;
 using log4net.Repository.Hierarchy;
 using System;
@@ -46,12 +45,12 @@ namespace JallaTec
         {
             get
             {
-                var c = ChainsTranslation.FirstOrDefault();
+                var chain = ChainsTranslation.FirstOrDefault();
 
-                if (c == null)
+                if (chain == null)
                     return null;
 
-                return c.LinkedGrid as MagazineGrid;
+                return chain.LinkedGrid as MagazineGrid;
             }
             set
             {
@@ -143,11 +142,11 @@ namespace JallaTec
         {
             get
             {
-                var v = AvatarPreview as AvatarVisual;
-                if (v == null)
+                var avatar = AvatarPreview as AvatarVisual;
+                if (avatar == null)
                     return null;
 
-                return v.VisualElement as ItemMedia;
+                return avatar.VisualElement as ItemMedia;
             }
             set
             {
@@ -199,10 +198,10 @@ namespace JallaTec
         {
             get
             {
-                var v = AvatarOverlay as AvatarVisual;
-                if (v == null)
+                var avatar = AvatarOverlay as AvatarVisual;
+                if (avatar == null)
                     return null;
-                return v.VisualElement as ItemMedia;
+                return avatar.VisualElement as ItemMedia;
             }
             set
             {
@@ -247,10 +246,10 @@ namespace JallaTec
         {
             get
             {
-                var v = AvatarBackground as AvatarVisual;
-                if (v == null)
+                var avatar = AvatarBackground as AvatarVisual;
+                if (avatar == null)
                     return null;
-                return v.VisualElement as ItemMedia;
+                return avatar.VisualElement as ItemMedia;
             }
             set
             {
@@ -349,7 +348,7 @@ namespace JallaTec
             {
                 var l = new Rectangle()
                 {
-                    Fill = (Brush)new LinearGradientBrush(ShadowColorStart, ShadowColorStop, 0),
+                    Fill = new LinearGradientBrush(ShadowColorStart, ShadowColorStop, 0),
                     Width = ShadowThickness.Left,
                     Height = Size.Height
                 };
@@ -369,7 +368,7 @@ namespace JallaTec
             {
                 var r = new Rectangle()
                 {
-                    Fill = (Brush)new LinearGradientBrush(ShadowColorStop, ShadowColorStart, 0),
+                    Fill = new LinearGradientBrush(ShadowColorStop, ShadowColorStart, 0),
                     Width = ShadowThickness.Right,
                     Height = Size.Height
                 };
@@ -511,7 +510,7 @@ namespace JallaTec
 
             SnapSize = CellSize;
 
-            if (Project.Instance.PlayMode == JallaTec.Project.PLAY_MODE.EDITOR)
+            if (Project.Instance.PlayMode == Project.PLAY_MODE.EDITOR)
             {
                 EditorUpdate();
                 RulersUpdate();
@@ -540,17 +539,17 @@ namespace JallaTec
                     }
                     else
                     {
-                        var v = cell as CellAvatarEditable;
-                        if (v != null)
+                        var avatar = cell as CellAvatarEditable;
+                        if (avatar != null)
                         {
-                            v.Size = r.Size;
+                            avatar.Size = r.Size;
                         }
                         else
                         {
-                            MagazineGrid g = cell as MagazineGrid;
+                            MagazineGrid grid = cell as MagazineGrid;
                             // Child grids get their cell rect and lay themselves out recursively.
-                            if (g != null)
-                                g.UpdateGrid(r.Size);
+                            if (grid != null)
+                                grid.UpdateGrid(r.Size);
                         }
                     }
 
@@ -566,7 +565,7 @@ namespace JallaTec
 
             //le dimensioni mutano al resize..
             UpdateChainFactor(false);
-            JallaTec.Project.Instance.NotifyPropertyChanged("GridMain");
+            Project.Instance.NotifyPropertyChanged("GridMain");
             this.GridRoot.InvalidateUpdateContentChild = true;
         }
 
@@ -632,9 +631,9 @@ namespace JallaTec
                 DataContext = this
             };
 
-            var a = new AvatarVisual(Editor, AvatarVisual.CLONE_MODE.DEFAULT);
-            TabEditor = new Tab(a);
-            (this.ParentGrid as TangibleBase).Child.Add(TabEditor);
+            var avatar = new AvatarVisual(Editor, AvatarVisual.CLONE_MODE.DEFAULT);
+            TabEditor = new Tab(avatar);
+            this.ParentGrid.Child.Add(TabEditor);
         }
         void EditorUpdate()
         {
@@ -662,9 +661,9 @@ namespace JallaTec
             if (this.Editor != null)
             {
                 TabEditor.Avatar.Destroy();
-                (this.ParentGrid as TangibleBase).Child.Remove(TabEditor);
+                this.ParentGrid.Child.Remove(TabEditor);
                 Editor = null;
-                TabEditor = null; ;
+                TabEditor = null;
             }
         }
 
@@ -843,10 +842,10 @@ namespace JallaTec
             // The partner grid is saved by Id, and it is resolved after the whole file has been
             // read in OnEndReadAllXML. chain_invert holds the partner's invert flag, which
             // OnEndReadAllXML gives back to the partner.
-            var c = ChainsTranslation.FirstOrDefault();
-            if (c != null && c.LinkedGrid != null)
+            var chain = ChainsTranslation.FirstOrDefault();
+            if (chain != null && chain.LinkedGrid != null)
             {
-                MagazineGrid link = c.LinkedGrid as MagazineGrid;
+                MagazineGrid link = chain.LinkedGrid as MagazineGrid;
                 XMLHelper.IntWrite("chain_id", link.Id, writer);
                 XMLHelper.BoolWrite("chain_invert", link.IsChainInvert, writer);
             }
@@ -942,21 +941,21 @@ namespace JallaTec
 
             IsInFlip = XMLHelper.BoolReadOrDefault("flip", reader, false);
 
-            ModeVertical = (JallaTec.MagazineGrid.MODE)XMLHelper.IntReadOrDefault("loop_vert", reader, 1);
-            ModeHorizontal = (JallaTec.MagazineGrid.MODE)XMLHelper.IntReadOrDefault("loop_horz", reader, 1);
+            ModeVertical = (MODE)XMLHelper.IntReadOrDefault("loop_vert", reader, 1);
+            ModeHorizontal = (MODE)XMLHelper.IntReadOrDefault("loop_horz", reader, 1);
 
-            OverlayHorizzontalAllign = (JallaTec.MagazineGrid.CELL_HORIZZONTAL_ALLIGN)XMLHelper.IntReadOrDefault("over_hrz", reader, 2);
-            OverlayVerticalAllign = (JallaTec.MagazineGrid.CELL_VERTICAL_ALLIGN)XMLHelper.IntReadOrDefault("over_vrt", reader, 2);
-            OverlayStretch = (JallaTec.MagazineGrid.CELL_STRETCH)XMLHelper.IntReadOrDefault("over_str", reader, 1);
+            OverlayHorizzontalAllign = (CELL_HORIZZONTAL_ALLIGN)XMLHelper.IntReadOrDefault("over_hrz", reader, 2);
+            OverlayVerticalAllign = (CELL_VERTICAL_ALLIGN)XMLHelper.IntReadOrDefault("over_vrt", reader, 2);
+            OverlayStretch = (CELL_STRETCH)XMLHelper.IntReadOrDefault("over_str", reader, 1);
 
-            OverlayPosition = XMLHelper.PositionReadOrDefault("over_pos", reader, TalraNia.Multitouch.core.Position.GetIdentity());
+            OverlayPosition = XMLHelper.PositionReadOrDefault("over_pos", reader, Position.GetIdentity());
 
 
-            BackgroundHorizzontalAllign = (JallaTec.MagazineGrid.CELL_HORIZZONTAL_ALLIGN)XMLHelper.IntReadOrDefault("back_hrz", reader, 2);
-            BackgroundVerticalAllign = (JallaTec.MagazineGrid.CELL_VERTICAL_ALLIGN)XMLHelper.IntReadOrDefault("back_vrt", reader, 2);
-            BackgroundStretch = (JallaTec.MagazineGrid.CELL_STRETCH)XMLHelper.IntReadOrDefault("back_str", reader, 1);
+            BackgroundHorizzontalAllign = (CELL_HORIZZONTAL_ALLIGN)XMLHelper.IntReadOrDefault("back_hrz", reader, 2);
+            BackgroundVerticalAllign = (CELL_VERTICAL_ALLIGN)XMLHelper.IntReadOrDefault("back_vrt", reader, 2);
+            BackgroundStretch = (CELL_STRETCH)XMLHelper.IntReadOrDefault("back_str", reader, 1);
 
-            BackgroundPosition = XMLHelper.PositionReadOrDefault("back_pos", reader, TalraNia.Multitouch.core.Position.GetIdentity());
+            BackgroundPosition = XMLHelper.PositionReadOrDefault("back_pos", reader, Position.GetIdentity());
 
             // When start_pos is absent, ContentStartPosition keeps its constructor default of
             // null.
@@ -977,10 +976,10 @@ namespace JallaTec
             GestureAutoScroll.Acceleration = XMLHelper.DoubleReadOrDefault("autoscroll_acc", reader, 1);
             GestureAutoScroll.MaxVelocity = XMLHelper.DoubleReadOrDefault("autoscroll_max_v", reader, 5);
 
-            var t = XMLHelper.ArrayReadOrDefault("shadow_thickness", reader, new object[] { 0.0, 0.0, 0.0, 0.0 });
+            var thickness = XMLHelper.ArrayReadOrDefault("shadow_thickness", reader, new object[] { 0.0, 0.0, 0.0, 0.0 });
             // The array is cast to double, so the reader must produce boxed doubles for these four
             // entries.
-            this.ShadowThickness = new Thickness((double)t[0], (double)t[1], (double)t[2], (double)t[3]);
+            this.ShadowThickness = new Thickness((double)thickness[0], (double)thickness[1], (double)thickness[2], (double)thickness[3]);
 
         }
         protected virtual void ReadContentXml(XmlReader reader)
@@ -1005,7 +1004,7 @@ namespace JallaTec
                         reader.Read();
                         // CreateFromStreamXML is expected to consume the media element; the Read
                         // after this branch then skips the closing tag of the container.
-                        MediaPreview = (ItemMediaBase.CreateFromStreamXML(reader) as ItemMedia);
+                        MediaPreview = ItemMediaBase.CreateFromStreamXML(reader) as ItemMedia;
                     }
                     else if (reader.LocalName == "OVERLAY" && !reader.IsEmptyElement)
                     {
@@ -1031,32 +1030,32 @@ namespace JallaTec
         }
         void ReadContentXmlCell(XmlReader reader)
         {
-            ICell c = null;
+            ICell cell = null;
             if (reader.Name == "CELL")
             {
-                var c2 = new CellAvatarEditable();
-                c2.ReadXml(reader);
-                c = c2;
+                var avatar = new CellAvatarEditable();
+                avatar.ReadXml(reader);
+                cell = avatar;
             }
             else if (reader.Name == "CELL_LINK")
             {
-                var c2 = new CellLink();
-                c2.ReadXml(reader);
-                c = c2;
+                var link = new CellLink();
+                link.ReadXml(reader);
+                cell = link;
             }
             else if (reader.Name == "GRID")
             {
-                var c2 = new MagazineGrid();
-                c2.ReadXml(reader);
-                c = c2;
+                var grid = new MagazineGrid();
+                grid.ReadXml(reader);
+                cell = grid;
             }
             else
                 reader.Read();
 
             // Unknown elements are skipped, and each known cell is placed at the position it read
             // from its own XML.
-            if (c != null)
-                this.SetCell(c.PositionCol, c.PositionRow, c);
+            if (cell != null)
+                this.SetCell(cell.PositionCol, cell.PositionRow, cell);
         }
 
         public XmlSchema GetSchema()
@@ -1095,15 +1094,15 @@ namespace JallaTec
         {
             get
             {
-                List<ICell> l = new List<ICell>();
+                List<ICell> children = new List<ICell>();
                 foreach (ICell c in this.CellsEnumerable)
                 {
                     if (c is CellLink)
                         continue;
-                    l.Add(c);
+                    children.Add(c);
                 }
 
-                return l.ToArray();
+                return children.ToArray();
             }
         }
 
@@ -1150,9 +1149,9 @@ namespace JallaTec
         /// </summary>
         public object Clone()
         {
-            MagazineGrid m = new MagazineGrid();
+            MagazineGrid clone = new MagazineGrid();
 
-            System.IO.MemoryStream stream = new MemoryStream();
+            MemoryStream stream = new MemoryStream();
             using (XmlTextWriter writer = new XmlTextWriter(stream, System.Text.Encoding.UTF8))
             {
                 WriteXml(writer);
@@ -1162,13 +1161,13 @@ namespace JallaTec
                 {
                     // This moves the reader onto the GRID element that ReadXml expects.
                     reader.Read();
-                    m.ReadXml(reader);
+                    clone.ReadXml(reader);
                 }
             }
 
-            m.ForAllCell<ICellMagazine>((cm) => { cm.Id = -1; }, true);
+            clone.ForAllCell<ICellMagazine>((cm) => { cm.Id = -1; }, true);
 
-            return m;
+            return clone;
         }
 
         public bool IsClonable
@@ -1386,8 +1385,8 @@ namespace JallaTec
             
             IsCrop = true;
 
-            ModeHorizontal = JallaTec.MagazineGrid.MODE.LOOP;
-            ModeVertical = JallaTec.MagazineGrid.MODE.LOOP;
+            ModeHorizontal = MODE.LOOP;
+            ModeVertical = MODE.LOOP;
 
             PreviewMode = TangibleGrid.PREVIEW_MODE.FLAG_AND_SCALE;
 
