@@ -110,9 +110,9 @@ namespace JallaTec
 				// The pending cell is held in a local and the property is set to null first,
 				// because the setter resets the old cell's ActionStateTap to NONE. Only after that
 				// is its target assigned.
-				CellAvatarEditable tmp = TmpActionTapCell;
+				CellAvatarEditable pendingCell = TmpActionTapCell;
 				TmpActionTapCell = null;
-				tmp.ActionCellTap = cell;
+				pendingCell.ActionCellTap = cell;
 				TmpActionTapTreeViewItem = null;
 			}
 
@@ -201,12 +201,12 @@ namespace JallaTec
 			if (TmpActionTapCell != null)
 			{
 				ICellMagazine cellSelected = e.Parameter as ICellMagazine;
-				CellAvatarEditable tmp = TmpActionTapCell;
+				CellAvatarEditable pendingCell = TmpActionTapCell;
 				TmpActionTapCell = null;
 				TmpActionTapTreeViewItem = null;
-				if (cellSelected != null && cellSelected != tmp)
+				if (cellSelected != null && cellSelected != pendingCell)
 				{
-					tmp.ActionCellTap = cellSelected;
+					pendingCell.ActionCellTap = cellSelected;
 				}
 			}
 			e.Handled = true;
@@ -240,14 +240,14 @@ namespace JallaTec
 		/// </summary>
 		private void GetSelected<T>(List<T> selected, System.Windows.Controls.ItemsControl cntItems) where T : class
 		{
-			System.Windows.Controls.ContentPresenter c = cntItems.Template.FindName("PART_Header", cntItems) as System.Windows.Controls.ContentPresenter;
-			if (c != null)
+			System.Windows.Controls.ContentPresenter header = cntItems.Template.FindName("PART_Header", cntItems) as System.Windows.Controls.ContentPresenter;
+			if (header != null)
 			{
 				// The CheckBox lives inside the header's DataTemplate namescope, so the template
 				// found by the item's data type is needed to resolve it by name.
 				DataTemplateKey dck = new DataTemplateKey(cntItems.DataContext.GetType());
 				DataTemplate dt = TreeTest.FindResource(dck) as DataTemplate;
-				System.Windows.Controls.CheckBox chk = dt.FindName("ChkSelect", c) as System.Windows.Controls.CheckBox;
+				System.Windows.Controls.CheckBox chk = dt.FindName("ChkSelect", header) as System.Windows.Controls.CheckBox;
 				T cell = cntItems.DataContext as T;
 				if (chk != null && chk.IsChecked == true && cell != null)
 				{
@@ -265,10 +265,10 @@ namespace JallaTec
 
 		private void DeleteExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			DialogConfirm d = new DialogConfirm { Title = " Delete Cell", Message = "Are you sure?", LabelButtonOk = "Yes", LabelButtonCancel = "No" };
+			DialogConfirm dialog = new DialogConfirm { Title = " Delete Cell", Message = "Are you sure?", LabelButtonOk = "Yes", LabelButtonCancel = "No" };
 			// A dialog result of null (closed without choosing) is not false, so in that case the
 			// delete still goes ahead.
-			if (d.ShowDialog() == false) { return; }
+			if (dialog.ShowDialog() == false) { return; }
 			Project.ActionRemoveCell(e.Parameter as ICellMagazine);
 			e.Handled = true;
 		}
@@ -414,7 +414,7 @@ namespace JallaTec
 					CursorManager.AddService(ServiceMultiMouse);
 					// With multi-mouse input each device draws its own cursor, so the system
 					// cursor is hidden while this mode is active.
-					Mouse.OverrideCursor = System.Windows.Input.Cursors.None;
+					Mouse.OverrideCursor = Cursors.None;
 				}
 				else
 				{
@@ -526,7 +526,7 @@ namespace JallaTec
 			this.Loaded += Window_multitouch_Loaded;
 		}
 
-		public TalraNia.Multitouch.WPF.CursorsManagerWPF CursorManager;
+		public CursorsManagerWPF CursorManager;
 		private void InitCursorManager()
 		{
 			CursorManager = new CursorsManagerWPF();
@@ -630,7 +630,7 @@ namespace JallaTec
 							// WindowState goes to Normal before WindowStyle changes and back to
 							// Maximized after, so the borderless window is maximized again over
 							// the whole screen instead of keeping the size it had with a border.
-							WindowState = System.Windows.WindowState.Normal;
+							WindowState = WindowState.Normal;
 							this.WindowStyle = WindowStyle.None;
 							WindowState = WindowState.Maximized;
 							GrdControls.Visibility = Visibility.Collapsed;
@@ -646,7 +646,7 @@ namespace JallaTec
 							GrdSplitter.Visibility = Visibility.Collapsed;
 							CmmBackMouseDrag.Detach();
 							if (!Project.Instance.ShowCursor)
-							{ Mouse.OverrideCursor = System.Windows.Input.Cursors.None; }
+							{ Mouse.OverrideCursor = Cursors.None; }
 							break;
 					}
 					ButtonBackUpdate();
@@ -661,16 +661,16 @@ namespace JallaTec
 					TreeTest.GetBindingExpression(System.Windows.Controls.ItemsControl.ItemsSourceProperty).UpdateTarget();
 					break;
 				case "GridInEdit":
-					GrdProp.Visibility = GrdFoot.Visibility = Project.Instance.GridInEdit == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+					GrdProp.Visibility = GrdFoot.Visibility = Project.Instance.GridInEdit == null ? Visibility.Collapsed : Visibility.Visible;
 					BttGridBack.IsEnabled = Project.Instance.GridInEdit != Project.Instance.GridMain;
-					RctRootSelect.Visibility = Project.Instance.GridInEdit == Project.Instance.GridMain ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
+					RctRootSelect.Visibility = Project.Instance.GridInEdit == Project.Instance.GridMain ? Visibility.Visible : Visibility.Hidden;
 					break;
 				case "CellSelect":
-					ExpMediaProperties.Visibility = System.Windows.Visibility.Collapsed;
+					ExpMediaProperties.Visibility = Visibility.Collapsed;
 					if (Project.Instance.CellSelect != null)
 					{
 						CellAvatarEditable cell = Project.Instance.CellSelect as CellAvatarEditable;
-						if (cell != null && cell.Media != null) { ExpMediaProperties.Visibility = System.Windows.Visibility.Visible; }
+						if (cell != null && cell.Media != null) { ExpMediaProperties.Visibility = Visibility.Visible; }
 					}
 					break;
 				case "CellInShow":
@@ -741,7 +741,7 @@ namespace JallaTec
 			this.MouseDown += AfterTimer_MouseDown;
 		}
 
-		void AfterTimer_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		void AfterTimer_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			this.MouseDown -= AfterTimer_MouseDown;
 			VisualStateManager.GoToElementState(Root, "PopUpDemoHideState", true);
@@ -754,7 +754,7 @@ namespace JallaTec
 		}
 
 
-		private void CmmBack_Click(CommandControl obj)
+		private void CmmBack_Click(CommandControl button)
 		{
 			Project.Instance.ShowBack(true);
 		}
@@ -879,7 +879,7 @@ namespace JallaTec
 			return null;
 		}
 
-		System.Windows.GridLength LastToolbarColumnWidth = System.Windows.GridLength.Auto;
+		GridLength LastToolbarColumnWidth = GridLength.Auto;
 
 	}
 }
