@@ -76,8 +76,8 @@ namespace JallaTec
             {
                 case "GridInEdit":
                     // Previews are edited only when the grid in edit is not the main grid.
-                    Boolean IsPreview = Project.Instance.GridInEdit != Project.Instance.GridMain;
-                    GrdPreview.Visibility = (IsPreview) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                    Boolean isPreview = Project.Instance.GridInEdit != Project.Instance.GridMain;
+                    GrdPreview.Visibility = isPreview ? Visibility.Visible : Visibility.Collapsed;
                     break;
             }
         }
