@@ -1,8 +1,8 @@
 namespace JallaTec
 {
     /// <summary>
-    /// Stand-in for a cell kind of another version (a grid of tabs) that GestureGridMagazine opens
-    /// on tap. Nothing in this version makes one, so the cast there always gives null.
+    /// A cell kind (a grid of tabs) that GestureGridMagazine opens on tap. Nothing in this program
+    /// makes one, so the cast there always gives null.
     /// </summary>
     public class TabsCellGrid
     {
