@@ -251,7 +251,7 @@ namespace JallaTec
 				T cell = cntItems.DataContext as T;
 				if (chk != null && chk.IsChecked == true && cell != null)
 				{
-					selected.Add(cell as T);
+					selected.Add(cell);
 					chk.IsChecked = false;
 				}
 			}
