@@ -455,7 +455,7 @@ namespace JallaTec
         /// The parameter must be a string, since any other type fails the cast. Any comma-separated
         /// entry equal to "inv", ignoring case, inverts the result.
         /// </summary>
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             //Test if converter have been instructed to invert the functionality
             //Multiple parameters are comma delimited
@@ -482,7 +482,7 @@ namespace JallaTec
             return invert;
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Only one-way bindings can use this converter. Converting back always throws.
             throw new NotImplementedException();
