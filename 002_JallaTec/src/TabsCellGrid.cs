@@ -1,8 +1,8 @@
 namespace JallaTec
 {
     /// <summary>
-    /// A cell kind (a grid of tabs) that GestureGridMagazine opens on tap. Nothing in this program
-    /// makes one, so the cast there always gives null.
+    /// Stand-in for a cell kind of another version (a grid of tabs) that GestureGridMagazine opens
+    /// on tap. Nothing in this version makes one, so the cast there always gives null.
     /// </summary>
     public class TabsCellGrid
     {
