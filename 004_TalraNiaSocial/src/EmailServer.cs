@@ -11,14 +11,14 @@ namespace TalraNia.Social
     private int _Port = 993;
     private bool _UseSsl = true;
     private string _Hostname;
-    private EmailServer.PROTOCOL _ConnectionType;
+    private PROTOCOL _Protocol;
 
     public event PropertyChangedEventHandler PropertyChanged;
     private void NotifyPropertyChanged(string info)
     {
       if (this.PropertyChanged == null)
         return;
-      this.PropertyChanged((object)this, new PropertyChangedEventArgs(info));
+      this.PropertyChanged(this, new PropertyChangedEventArgs(info));
     }
 
     public string Hostname
@@ -60,15 +60,15 @@ namespace TalraNia.Social
       }
     }
 
-    public EmailServer.PROTOCOL Protocol
+    public PROTOCOL Protocol
     {
       get
       {
-        return this._ConnectionType;
+        return this._Protocol;
       }
       set
       {
-        this._ConnectionType = value;
+        this._Protocol = value;
         this.NotifyPropertyChanged("Protocol");
       }
     }
@@ -92,7 +92,7 @@ namespace TalraNia.Social
       this.Hostname = XMLHelper.StringReadOrDefault("host", reader, "local");
       this.Port = XMLHelper.IntReadOrDefault("port", reader, 993);
       this.UseSsl = XMLHelper.BoolReadOrDefault("ssl", reader, true);
-      this.Protocol = (EmailServer.PROTOCOL)XMLHelper.IntReadOrDefault("protocol", reader, 1);
+      this.Protocol = (PROTOCOL)XMLHelper.IntReadOrDefault("protocol", reader, (int)PROTOCOL.IMAP);
     }
 
     protected virtual void ReadContentXml(XmlReader reader)
@@ -115,9 +115,9 @@ namespace TalraNia.Social
     protected virtual void WriteAttributeXML(XmlWriter writer)
     {
       XMLHelper.StringWrite("host", this.Hostname, writer);
-      XMLHelper.IntWrite("port", new int?(this.Port), writer);
-      XMLHelper.BoolWrite("ssl", new bool?(this.UseSsl), writer);
-      XMLHelper.IntWrite("protocol", new int?((int)this.Protocol), writer);
+      XMLHelper.IntWrite("port", this.Port, writer);
+      XMLHelper.BoolWrite("ssl", this.UseSsl, writer);
+      XMLHelper.IntWrite("protocol", (int)this.Protocol, writer);
     }
 
     protected virtual void WriteContentXml(XmlWriter writer)
@@ -126,7 +126,7 @@ namespace TalraNia.Social
 
     public XmlSchema GetSchema()
     {
-      return (XmlSchema) null;
+      return null;
     }
 
     public enum PROTOCOL
