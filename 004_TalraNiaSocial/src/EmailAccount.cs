@@ -29,7 +29,7 @@ namespace TalraNia.Social
       }
       set
       {
-        this.Server = (SocialServer)value;
+        this.Server = value;
         this.NotifyPropertyChanged("ServerEmail");
       }
     }
@@ -140,7 +140,7 @@ namespace TalraNia.Social
 
     ~EmailAccount()
     {
-      EmailAccount.Collector.Remove(this);
+      Collector.Remove(this);
     }
 
     public void Dispose()
@@ -158,9 +158,9 @@ namespace TalraNia.Social
 
     public override void LoadPosts(out Post[] newPost, out Post[] changedPost, out Post[] deletedPost)
     {
-      List<Post> list = new List<Post>();
-      changedPost = (Post[])null;
-      deletedPost = (Post[])null;
+      List<Post> newPosts = new List<Post>();
+      changedPost = null;
+      deletedPost = null;
       switch (this.ServerEmail.Protocol)
       {
         case EmailServer.PROTOCOL.POP3:
@@ -168,13 +168,13 @@ namespace TalraNia.Social
           {
             using (AE.Net.Mail.Pop3Client pop3Client = new AE.Net.Mail.Pop3Client(this.ServerEmail.Hostname, this.Id, this.Password, this.ServerEmail.Port, this.ServerEmail.UseSsl, false))
             {
-              int infoMessage = pop3Client.GetMessageCount();
-              int valueMin = infoMessage - this.MaxEmailGet;
-              if (valueMin < 0)
-                valueMin = 0;
-              for (int messageNumber = infoMessage - 1; messageNumber >= valueMin; --messageNumber)
+              int messageCount = pop3Client.GetMessageCount();
+              int lowestMessage = messageCount - this.MaxEmailGet;
+              if (lowestMessage < 0)
+                lowestMessage = 0;
+              for (int messageNumber = messageCount - 1; messageNumber >= lowestMessage; --messageNumber)
               {
-                AE.Net.Mail.MailMessage email = (AE.Net.Mail.MailMessage)null;
+                AE.Net.Mail.MailMessage email = null;
                 try
                 {
                   email = pop3Client.GetMessage(messageNumber, false);
@@ -185,16 +185,16 @@ namespace TalraNia.Social
                 }
                 EmailPost newP = new EmailPost()
                 {
-                  Account = (Account)this
+                  Account = this
                 };
                 newP.SetData(email);
-                if ((this.AddPost((Post)newP) as EmailPost) == null)
-                  list.Add((Post)newP);
+                if ((this.AddPost(newP) as EmailPost) == null)
+                  newPosts.Add(newP);
               }
             }
             break;
           }
-          catch (Exception ex)
+          catch (Exception)
           {
             break;
           }
@@ -204,10 +204,7 @@ namespace TalraNia.Social
             try
             {
               imapClient.SelectMailbox(this.RootFolder);
-              AE.Net.Mail.SearchCondition searchCondition = AE.Net.Mail.SearchCondition.Undeleted().And(new AE.Net.Mail.SearchCondition[1]
-              {
-                AE.Net.Mail.SearchCondition.New()
-              });
+              AE.Net.Mail.SearchCondition searchCondition = AE.Net.Mail.SearchCondition.Undeleted().And(AE.Net.Mail.SearchCondition.New());
               if (this.OnlyUnread)
                 searchCondition = AE.Net.Mail.SearchCondition.Unseen();
               foreach (Lazy<AE.Net.Mail.MailMessage> lazy in imapClient.SearchMessages(searchCondition, true))
@@ -217,14 +214,14 @@ namespace TalraNia.Social
                 {
                   EmailPost newP = new EmailPost()
                   {
-                    Account = (Account)this
+                    Account = this
                   };
                   newP.SetData(email);
-                  if ((this.AddPost((Post)newP) as EmailPost) == null)
+                  if ((this.AddPost(newP) as EmailPost) == null)
                   {
                     email = imapClient.GetMessage(email.Uid, false);
                     newP.SetData(email);
-                    list.Add((Post)newP);
+                    newPosts.Add(newP);
                   }
                 }
               }
@@ -235,7 +232,7 @@ namespace TalraNia.Social
           }
           break;
       }
-      newPost = list.ToArray();
+      newPost = newPosts.ToArray();
     }
 
     public virtual void ReadXml(XmlReader reader)
@@ -257,12 +254,12 @@ namespace TalraNia.Social
       this.Id = XMLHelper.StringReadOrDefault("adress", reader, "unknow");
       this.DisplayName = XMLHelper.StringReadOrDefault("adress_name", reader, string.Empty);
       this.RootFolder = XMLHelper.StringReadOrDefault("root_folder", reader, "INBOX");
-      this.Password = XMLHelper.StringReadOrDefault("password", reader, (string)null);
+      this.Password = XMLHelper.StringReadOrDefault("password", reader, null);
       this.MaxEmailGet = XMLHelper.IntReadOrDefault("max_input", reader, 50);
       this.OnlyUnread = XMLHelper.BoolReadOrDefault("only_unread", reader, true);
       this.RemoveAfterRead = XMLHelper.BoolReadOrDefault("remove_after_read", reader, false);
       this.FlagReadAfterRead = XMLHelper.BoolReadOrDefault("flag_after_read", reader, false);
-      EmailAccount.Collector.AddOrReplace(this);
+      Collector.AddOrReplace(this);
     }
 
     protected virtual void ReadContentXml(XmlReader reader)
@@ -290,10 +287,10 @@ namespace TalraNia.Social
       XMLHelper.StringWrite("adress_name", this.DisplayName, writer);
       XMLHelper.StringWrite("root_folder", this.RootFolder, writer);
       XMLHelper.StringWrite("password", this.Password, writer);
-      XMLHelper.IntWrite("max_input", new int?(this.MaxEmailGet), writer);
-      XMLHelper.BoolWrite("only_unread", new bool?(this.OnlyUnread), writer);
-      XMLHelper.BoolWrite("remove_after_read", new bool?(this.RemoveAfterRead), writer);
-      XMLHelper.BoolWrite("flag_after_read", new bool?(this.FlagReadAfterRead), writer);
+      XMLHelper.IntWrite("max_input", this.MaxEmailGet, writer);
+      XMLHelper.BoolWrite("only_unread", this.OnlyUnread, writer);
+      XMLHelper.BoolWrite("remove_after_read", this.RemoveAfterRead, writer);
+      XMLHelper.BoolWrite("flag_after_read", this.FlagReadAfterRead, writer);
     }
 
     protected virtual void WriteContentXml(XmlWriter writer)
@@ -303,7 +300,7 @@ namespace TalraNia.Social
 
     public XmlSchema GetSchema()
     {
-      return (XmlSchema) null;
+      return null;
     }
   }
 }
