@@ -30,7 +30,7 @@ namespace TalraNia.Social
       this.Id = email.MessageID;
       EmailAccount emailAccount = EmailAccount.Collector.GetOrCreate(email.From.Address);
       emailAccount.DisplayName = email.From.DisplayName;
-      this.From = (Account)emailAccount;
+      this.From = emailAccount;
       this.DisplayTitle = email.Subject;
       this.DisplayMessage = email.Body;
       this.Creation = email.Date;
@@ -38,7 +38,7 @@ namespace TalraNia.Social
         return;
       string attachRoot = this.AccountEmail.DirAttach.FullName;
       string senderDir = Path.Combine(attachRoot, email.From.Address);
-      if (!EmailPost.IsInsideFolder(attachRoot, senderDir))
+      if (!IsInsideFolder(attachRoot, senderDir))
         return;
       DirectoryInfo directoryInfo = new DirectoryInfo(senderDir);
       if (!directoryInfo.Exists)
@@ -46,7 +46,7 @@ namespace TalraNia.Social
       foreach (AE.Net.Mail.Attachment attachment in email.Attachments)
       {
         string filename = Path.Combine(directoryInfo.FullName, attachment.Filename);
-        if (!EmailPost.IsInsideFolder(directoryInfo.FullName, filename))
+        if (!IsInsideFolder(directoryInfo.FullName, filename))
           continue;
         attachment.Save(filename);
       }
