@@ -10,8 +10,8 @@ namespace TalraNia.Social
     {
       get
       {
-        string str = DateTime.Now.ToString("yyyyMMddhhmmss");
-        return new Uri(string.Format("{0}{1}{2}", (object) this._Uri.AbsoluteUri, (object) (!string.IsNullOrWhiteSpace(this._Uri.Query) ? "&" : "?"), (object) str));
+        string stamp = DateTime.Now.ToString("yyyyMMddhhmmss");
+        return new Uri(string.Format("{0}{1}{2}", this._Uri.AbsoluteUri, !string.IsNullOrWhiteSpace(this._Uri.Query) ? "&" : "?", stamp));
       }
       private set
       {
