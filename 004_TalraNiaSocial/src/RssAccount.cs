@@ -21,7 +21,7 @@ namespace TalraNia.Social
       }
       set
       {
-        this.Server = (SocialServer)value;
+        this.Server = value;
       }
     }
 
@@ -60,55 +60,55 @@ namespace TalraNia.Social
 
     ~RssAccount()
     {
-      RssAccount.Collector.Remove(this);
+      Collector.Remove(this);
     }
 
     public override void LoadPosts(out Post[] nPost, out Post[] cPost, out Post[] dPost)
     {
-      List<Post> list1 = new List<Post>();
-      List<Post> postList = new List<Post>();
-      List<Post> list2 = Enumerable.ToList<Post>((IEnumerable<Post>) this.Posts);
+      List<Post> newPosts = new List<Post>();
+      List<Post> changedPosts = new List<Post>();
+      List<Post> deletedPosts = this.Posts.ToList();
       try
       {
         using (WebClient webClient = new WebClient())
         {
-          using (XmlReader syndicationFeedXmlReader = (XmlReader) new SyndicationFeedXmlReader(webClient.OpenRead(this.ServerRss.Uri)))
+          using (XmlReader syndicationFeedXmlReader = new SyndicationFeedXmlReader(webClient.OpenRead(this.ServerRss.Uri)))
           {
             SyndicationFeed syndicationFeed = SyndicationFeed.Load(syndicationFeedXmlReader);
             if (syndicationFeed != null)
             {
               this.SetData(syndicationFeed);
-              foreach (SyndicationItem syndicationItem in (IEnumerable<SyndicationItem>) syndicationFeed.Items)
+              foreach (SyndicationItem syndicationItem in syndicationFeed.Items)
               {
                 RssPost rssPost = new RssPost();
                 rssPost.SetData(syndicationItem);
                 Post post;
-                if ((post = this.AddPost((Post) rssPost)) == null)
-                  list1.Add((Post) rssPost);
+                if ((post = this.AddPost(rssPost)) == null)
+                  newPosts.Add(rssPost);
                 else
                 {
                   if (!rssPost.Equals(post))
                   {
-                    post.SetData((Post) rssPost);
-                    postList.Add(post);
+                    post.SetData(rssPost);
+                    changedPosts.Add(post);
                   }
-                  list2.Remove(post);
+                  deletedPosts.Remove(post);
                 }
               }
             }
           }
         }
       }
-      catch (Exception ex)
+      catch (Exception)
       {
-        nPost = dPost = cPost = (Post[]) null;
+        nPost = dPost = cPost = null;
         return;
       }
-      foreach (Post post in list2)
+      foreach (Post post in deletedPosts)
         this.RemovePost(post.Id);
-      nPost = list1.ToArray();
-      cPost = postList.ToArray();
-      dPost = list2.ToArray();
+      nPost = newPosts.ToArray();
+      cPost = changedPosts.ToArray();
+      dPost = deletedPosts.ToArray();
     }
 
     internal RssAccount SetData(SyndicationItem item)
