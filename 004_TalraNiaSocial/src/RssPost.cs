@@ -35,11 +35,11 @@ namespace TalraNia.Social
       if (item.Title != null)
         this.DisplayTitle = item.Title.Text.Trim();
       this.Creation = item.PublishDate.DateTime;
-      this.From = (Account)new RssAccount()
+      this.From = new RssAccount()
       {
         Id = accountId.ToString()
       }.SetData(item);
-      SyndicationLink syndicationLink = Enumerable.FirstOrDefault<SyndicationLink>((IEnumerable<SyndicationLink>) item.Links, (Func<SyndicationLink, bool>) (link => !string.IsNullOrWhiteSpace(link.MediaType) && link.MediaType.StartsWith("image/")));
+      SyndicationLink syndicationLink = item.Links.FirstOrDefault(link => !string.IsNullOrWhiteSpace(link.MediaType) && link.MediaType.StartsWith("image/"));
       if (syndicationLink != null)
       {
         this.DisplayMedia = syndicationLink.Uri;
@@ -49,10 +49,10 @@ namespace TalraNia.Social
       try
       {
         XmlDocument xmlDocument = new XmlDocument();
-        string xml = string.Format("<summary>{0}</summary>", (object) this.OriginalMessage);
+        string xml = string.Format("<summary>{0}</summary>", this.OriginalMessage);
         xmlDocument.LoadXml(xml);
         this.DisplayMessage = xmlDocument.InnerText;
-        if (!(this.DisplayMedia == (Uri) null))
+        if (this.DisplayMedia != null)
           return;
         XmlNode xmlNode = xmlDocument.SelectSingleNode("//img");
         if (xmlNode == null)
@@ -60,7 +60,7 @@ namespace TalraNia.Social
         this.DisplayMedia = new Uri(xmlNode.Attributes["src"].Value);
         this.MediaType = Post.MEDIA_TYPE.IMAGE;
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         if (this.DisplayMessage == null)
           this.DisplayMessage = WebUtility.HtmlDecode(Regex.Replace(this.OriginalMessage, "<[^>]*>", string.Empty));
@@ -69,13 +69,13 @@ namespace TalraNia.Social
 
     public override bool Equals(object obj)
     {
-      bool flag = base.Equals(obj);
-      if (!flag)
+      bool equal = base.Equals(obj);
+      if (!equal)
         return false;
       RssPost rssPost = obj as RssPost;
       if (rssPost != null)
-        flag = string.Equals(this.OriginalMessage, rssPost.OriginalMessage, StringComparison.InvariantCultureIgnoreCase);
-      return flag;
+        equal = string.Equals(this.OriginalMessage, rssPost.OriginalMessage, StringComparison.InvariantCultureIgnoreCase);
+      return equal;
     }
 
     public override string ToString()
@@ -85,7 +85,7 @@ namespace TalraNia.Social
         stringBuilder.Append("Title: ").AppendLine(this.DisplayTitle);
       if (!string.IsNullOrWhiteSpace(this.DisplayMessage))
         stringBuilder.Append("Message: ").AppendLine(this.DisplayMessage);
-      if (!(this.DisplayMedia == (Uri) null))
+      if (this.DisplayMedia != null)
         stringBuilder.Append("Media: ").AppendLine(this.DisplayMedia.AbsoluteUri);
       if (this.From != null && !string.IsNullOrWhiteSpace(this.From.DisplayName))
         stringBuilder.Append("From: ").AppendLine(this.From.DisplayName);
