@@ -9,7 +9,7 @@ namespace TalraNia.Social
 {
   public class SyndicationFeedXmlReader : XmlTextReader
   {
-    private readonly string[] Rss20DateTimeHints = new string[1]
+    private readonly string[] Rss20DateTimeHints = new string[]
     {
       "pubDate"
     };
@@ -23,22 +23,22 @@ namespace TalraNia.Social
     public override bool IsStartElement(string localname, string ns)
     {
       this.isRss2DateTime = false;
-      if (Enumerable.Contains<string>((IEnumerable<string>) this.Rss20DateTimeHints, localname))
+      if (this.Rss20DateTimeHints.Contains(localname))
         this.isRss2DateTime = true;
       return base.IsStartElement(localname, ns);
     }
 
     public override string ReadString()
     {
-      string s = base.ReadString();
+      string text = base.ReadString();
       if (this.isRss2DateTime)
       {
         DateTime result;
-        if (!DateTime.TryParse(s, out result) && !DateTime.TryParseExact(s, "dd MMM yyyy HH:mm:ss zzz", (IFormatProvider) CultureInfo.CreateSpecificCulture("it-IT"), DateTimeStyles.None, out result) && !DateTime.TryParseExact(s, "dd MMM yyyy HH:mm:ss zzz", (IFormatProvider) CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out result))
+        if (!DateTime.TryParse(text, out result) && !DateTime.TryParseExact(text, "dd MMM yyyy HH:mm:ss zzz", CultureInfo.CreateSpecificCulture("it-IT"), DateTimeStyles.None, out result) && !DateTime.TryParseExact(text, "dd MMM yyyy HH:mm:ss zzz", CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out result))
           result = DateTime.Now;
-        s = result.ToString("dd MMM yyyy HH:mm:ss ", (IFormatProvider) DateTimeFormatInfo.InvariantInfo) + result.ToString("zzz", (IFormatProvider) DateTimeFormatInfo.InvariantInfo).Replace(":", string.Empty);
+        text = result.ToString("dd MMM yyyy HH:mm:ss ", DateTimeFormatInfo.InvariantInfo) + result.ToString("zzz", DateTimeFormatInfo.InvariantInfo).Replace(":", string.Empty);
       }
-      return s;
+      return text;
     }
   }
 }
