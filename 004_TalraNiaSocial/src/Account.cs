@@ -17,7 +17,7 @@ namespace TalraNia.Social
     }
 
     public SocialServer Server { get; set; }
-    private PropertyChangedEventHandler _PropertyChanged;
+    public event PropertyChangedEventHandler PropertyChanged;
     private string _Id = string.Empty;
     private string _DisplayName;
     private Uri _DisplayUriPicture;
@@ -25,26 +25,8 @@ namespace TalraNia.Social
     public abstract void LoadPosts(out Post[] newPost,
       out Post[] changedPost, out Post[] deletedPost);
 
-    public event PropertyChangedEventHandler PropertyChanged
-    {
-      // Swaps the handler list with compare-and-exchange, retrying until no other thread changed
-      // it in between.
-      add
-      { var v = _PropertyChanged; PropertyChangedEventHandler t, u;
-        do { t = v;
-          u = (PropertyChangedEventHandler)Delegate.Combine(t, value);
-        } while ((v = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
-                    ref _PropertyChanged, u, t)) != t); }
-      remove
-      { var v = _PropertyChanged; PropertyChangedEventHandler t, u;
-        do { t = v;
-          u = (PropertyChangedEventHandler)Delegate.Remove(t, value);
-        } while ((v = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
-                    ref _PropertyChanged, u, t)) != t); }
-    }
-
     protected void NotifyPropertyChanged(String info)
-    { if (_PropertyChanged != null) _PropertyChanged(this, new PropertyChangedEventArgs(info)); }
+    { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(info)); }
     
     public virtual string DisplayName
     {
