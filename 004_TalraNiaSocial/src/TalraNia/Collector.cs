@@ -40,38 +40,38 @@ namespace TalraNia
         return false;
       }
       
-      T item2;
+      T stored;
       lock (Library)
       {
-        if (Library.TryGetValue(id, out item2))
+        if (Library.TryGetValue(id, out stored))
         {
-          item = item2;
+          item = stored;
           return false;
         }
         
         var newItem = new U();
         // The key is set on the new item before storing, so the item's Id and its key match.
         newItem.Id = id;
-        item2 = newItem;
-        Library.Add(item2.Id, item2);
+        stored = newItem;
+        Library.Add(stored.Id, stored);
       }
-      item = item2;
+      item = stored;
       return true;
     }
     
     public T AddOrReplace(T item)
     {
       if (item == null) return null;
-      T item2;
+      T replaced;
       
       lock (Library)
       {
-        if (Library.TryGetValue(item.Id, out item2))
+        if (Library.TryGetValue(item.Id, out replaced))
           Library.Remove(item.Id);
         Library.Add(item.Id, item);
       }
       // Returns the item it replaced, or null when the id was not stored yet.
-      return item2;
+      return replaced;
     }
     
     public void Remove(string id)
