@@ -33,8 +33,7 @@ namespace TalraNia.Social
             parameters["display"] = "popup";
 
             // The null leaves the redirect address to the library's default.
-            Uri fb_uri = Facebook.FacebookOAuthClient.GetLoginUrl(Application.Id, null, _extendedPermissions, parameters);
-            return fb_uri;
+            return Facebook.FacebookOAuthClient.GetLoginUrl(Application.Id, null, _extendedPermissions, parameters);
         }
 
         /// <summary>
