@@ -13,7 +13,7 @@ namespace TalraNia.Social
     public PostDebug(string fromName, Uri displayAvatar, string displayTitle, string displayCreation, string displayMessage, Uri displayImage)
       : this()
     {
-      this.From = (Account)new AccountDebug()
+      this.From = new AccountDebug()
       {
         DisplayName = fromName,
         DisplayUriPicture = displayAvatar
