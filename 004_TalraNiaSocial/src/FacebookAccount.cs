@@ -94,7 +94,7 @@ namespace TalraNia.Social
             {
                 results = ServerFacebook.Service.Get(String.Format("/{0}/feed?limit=50", Id));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // When the feed request fails, all three outputs are null and no picture updates
                 // are sent.
@@ -164,7 +164,7 @@ namespace TalraNia.Social
             {
                 results = ServerFacebook.Service.Get(String.Format("/{0}/comments", post.Id));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return;
             }
@@ -194,7 +194,7 @@ namespace TalraNia.Social
                 // At most 100 likes are requested.
                 results = ServerFacebook.Service.Get(String.Format("/{0}/likes?limit=100", post.Id));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return;
             }
