@@ -48,7 +48,7 @@ namespace TalraNia.Social
       {
         // Compares references only, so an equal but distinct Account still replaces the old one
         // and raises a notification.
-        if ((object)value != (object)_From)
+        if (value != _From)
         {
           _From = value;
           NotifyPropertyChanged("From");
