@@ -56,39 +56,39 @@ namespace TalraNia.Social
 
             // Set only after both picture fields are filled, so listeners see a full image.
             IsComplete = true;
-            if(ac!=null) ac(this);
+            if(_OnComplete!=null) _OnComplete(this);
         }
 
-        private Action<FacebookImage> ac;
+        private Action<FacebookImage> _OnComplete;
         public event Action<FacebookImage> OnComplete
         {
-            add { ac += value; }
-            remove { ac -= value; }
+            add { _OnComplete += value; }
+            remove { _OnComplete -= value; }
         }
 
         public static List<FacebookBatchParameter> CollectorUpdateBatch()
         {
-            List<FacebookBatchParameter> p = new List<FacebookBatchParameter>();
+            List<FacebookBatchParameter> batch = new List<FacebookBatchParameter>();
             // Collects one batch entry per available photo that still lacks details; videos are
             // skipped.
-            foreach (FacebookMedia m in Collector.GetEnumerable())
+            foreach (FacebookMedia media in Collector.GetEnumerable())
             {
-                if (m.IsDisponible == false) continue;
-                if (m.Type != FacebookMedia.TYPE.PHOTO) continue;
-                if (m.IsComplete == true) continue;
-                p.Add(new FacebookBatchParameter(m.Id));
+                if (media.IsDisponible == false) continue;
+                if (media.Type != FacebookMedia.TYPE.PHOTO) continue;
+                if (media.IsComplete == true) continue;
+                batch.Add(new FacebookBatchParameter(media.Id));
             }
-            return p;
+            return batch;
         }
         public static void Update(dynamic result)
         {
-            foreach (dynamic x in result)
+            foreach (dynamic item in result)
             {
                 // Entries that come back as a bool carry no photo data and are skipped.
-                if(x is bool) continue;
+                if(item is bool) continue;
                 
-                FacebookImage p = FacebookMedia.Collector.Get(x.id) as FacebookImage;
-                p.SetData(x);
+                FacebookImage image = FacebookMedia.Collector.Get(item.id) as FacebookImage;
+                image.SetData(item);
             }            
         }
     }
