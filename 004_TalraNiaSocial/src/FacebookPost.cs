@@ -145,9 +145,9 @@ namespace TalraNia.Social
                 if (mediatype == FacebookMedia.TYPE.PHOTO)
                 {
                     FacebookMedia.Collector.GetOrCreate<FacebookImage>(mediaId, out Media);
-                    FacebookImage _img = Media as FacebookImage;
-                    if (_img != null)
-                        _img.OnComplete += FacebookPost_OnComplete;
+                    FacebookImage image = Media as FacebookImage;
+                    if (image != null)
+                        image.OnComplete += FacebookPost_OnComplete;
                 }
                 else if (mediatype == FacebookMedia.TYPE.VIDEO)
                 {
@@ -278,9 +278,9 @@ namespace TalraNia.Social
             if (data.comments != null && data.comments.data != null)
             {
                 Comments = new List<FacebookComment>();
-                foreach (var _c in data.comments.data)
+                foreach (var commentData in data.comments.data)
                 {
-                    comment = new FacebookComment(_c);
+                    comment = new FacebookComment(commentData);
                     Comments.Add(comment);
                 }
             }
