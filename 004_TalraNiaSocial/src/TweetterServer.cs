@@ -30,12 +30,12 @@ namespace TalraNia.Social
       }
       catch (WebException)
       {
-        return new bool?(false);
+        return false;
       }
       if (oauthAccessToken == null || oauthAccessToken.Token == null)
-        return new bool?(false);
+        return false;
       this.Service.AuthenticateWith(oauthAccessToken.Token, oauthAccessToken.TokenSecret);
-      return new bool?(true);
+      return true;
     }
   }
 }
