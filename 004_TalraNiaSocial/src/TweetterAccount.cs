@@ -19,7 +19,7 @@ namespace TalraNia.Social
       }
       set
       {
-        this.Server = (SocialServer)value;
+        this.Server = value;
       }
     }
 
@@ -30,7 +30,7 @@ namespace TalraNia.Social
 
     ~TweetterAccount()
     {
-      TweetterAccount.Collector.Remove(this);
+      Collector.Remove(this);
     }
 
     public override void LoadInfo()
@@ -59,7 +59,7 @@ namespace TalraNia.Social
       {
         twitterStatuses = this.ServerTweetter.Service.ListTweetsOnHomeTimelineSince(this.LastPostId);
       }
-      List<Post> list = new List<Post>();
+      List<Post> newPosts = new List<Post>();
       foreach (TwitterStatus twitterStatus in twitterStatuses)
       {
         if (this.LastPostCreation < twitterStatus.CreatedDate)
@@ -67,14 +67,14 @@ namespace TalraNia.Social
           this.LastPostId = twitterStatus.Id;
           this.LastPostCreation = twitterStatus.CreatedDate;
         }
-        TweetterPost tweetterPost = (TweetterPost)null;
+        TweetterPost tweetterPost;
         if (TweetterPost.Collector.GetOrCreate(twitterStatus.Id.ToString(), out tweetterPost))
           tweetterPost.SetData(twitterStatus);
-        if (this.AddPost((Post)tweetterPost) == null)
-          list.Add((Post)tweetterPost);
+        if (this.AddPost(tweetterPost) == null)
+          newPosts.Add(tweetterPost);
       }
-      cPost = dPost = (Post[])null;
-      nPost = list.ToArray();
+      cPost = dPost = null;
+      nPost = newPosts.ToArray();
     }
   }
 }
