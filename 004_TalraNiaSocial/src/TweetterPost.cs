@@ -18,12 +18,12 @@ namespace TalraNia.Social
       TweetterAccount tweetterAccount;
       if (TweetterAccount.Collector.GetOrCreate(data.Author.ScreenName, out tweetterAccount))
         tweetterAccount.SetData(data.Author as TwitterUser);
-      this.From = (Account)tweetterAccount;
+      this.From = tweetterAccount;
       this.DisplayTitle = data.Text;
       if (data.Entities.Urls.Count > 0)
       {
-        string str = data.Entities.Urls[0].Value;
-        this.DisplayTitle = this.DisplayTitle.Substring(0, this.DisplayTitle.LastIndexOf(str));
+        string url = data.Entities.Urls[0].Value;
+        this.DisplayTitle = this.DisplayTitle.Substring(0, this.DisplayTitle.LastIndexOf(url));
       }
       this.Creation = data.CreatedDate;
     }
