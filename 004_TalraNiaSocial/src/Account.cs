@@ -75,24 +75,24 @@ namespace TalraNia.Social
       // (blank when there is none) and the summed hash codes of message and title, so the same
       // post seen again matches its earlier copy.
       if (String.IsNullOrWhiteSpace(post.Id))
-      { var gid = 0.0;
+      { var hash = 0.0;
         if (!String.IsNullOrWhiteSpace(post.DisplayMessage))
-          gid = post.DisplayMessage.GetHashCode();
+          hash = post.DisplayMessage.GetHashCode();
         if (!String.IsNullOrWhiteSpace(post.DisplayTitle))
-          gid += post.DisplayTitle.GetHashCode();
+          hash += post.DisplayTitle.GetHashCode();
         post.Id = String.Format("{0}_{1}_{2}", post.Creation.ToString("yyyyMMddHHmmss"),
           (post.From != null && !String.IsNullOrWhiteSpace(post.From.Id)) ?
-          post.From.Id : "", gid); }
+          post.From.Id : "", hash); }
           
       // SingleOrDefault throws if two stored posts share this id, so ids must stay unique within
       // Posts.
-      var cpost = Posts.SingleOrDefault(p => p.Id == post.Id);
-      if (cpost == null)
+      var stored = Posts.SingleOrDefault(p => p.Id == post.Id);
+      if (stored == null)
       { post.Account = this;
         Posts.Add(post); }
       // Returns the post already stored under this id, or null when the given post was new and was
       // added.
-      return cpost;
+      return stored;
     }
 
     protected Post RemovePost(String id)
