@@ -131,18 +131,18 @@ namespace TalraNia.Social
             List<FacebookBatchParameter> updatePhoto = FacebookImage.CollectorUpdateBatch();
             if (updatePhoto.Count > 0)
             {
-                int number = 50;
+                int batchSize = 50;
                 int start = 0;
                 // Photo updates go out in batches of at most 50 requests; the last batch shrinks
                 // to the remainder, e.g. 120 updates are sent as 50, 50 and 20.
                 do
                 {
-                    if (start + number > updatePhoto.Count)
-                        number = updatePhoto.Count - start;
-                    List<FacebookBatchParameter> request = updatePhoto.GetRange(start, number);
+                    if (start + batchSize > updatePhoto.Count)
+                        batchSize = updatePhoto.Count - start;
+                    List<FacebookBatchParameter> request = updatePhoto.GetRange(start, batchSize);
                     dynamic result = ServerFacebook.Service.Batch(request.ToArray());
                     FacebookImage.Update(result);
-                    start += number;
+                    start += batchSize;
                 }
                 while (start < updatePhoto.Count);
             }
