@@ -17,7 +17,7 @@ namespace TalraNia.Social
     }
 
     public SocialServer Server { get; set; }
-    private PropertyChangedEventHandler _PropertyChanged;
+    public event PropertyChangedEventHandler PropertyChanged;
     private string _Id = string.Empty;
     private string _DisplayName;
     private Uri _DisplayUriPicture;
@@ -25,26 +25,8 @@ namespace TalraNia.Social
     public abstract void LoadPosts(out Post[] newPost,
       out Post[] changedPost, out Post[] deletedPost);
 
-    public event PropertyChangedEventHandler PropertyChanged
-    {
-      // Swaps the handler list with compare-and-exchange, retrying until no other thread changed
-      // it in between.
-      add
-      { var v = _PropertyChanged; PropertyChangedEventHandler t, u;
-        do { t = v;
-          u = (PropertyChangedEventHandler)Delegate.Combine(t, value);
-        } while ((v = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
-                    ref _PropertyChanged, u, t)) != t); }
-      remove
-      { var v = _PropertyChanged; PropertyChangedEventHandler t, u;
-        do { t = v;
-          u = (PropertyChangedEventHandler)Delegate.Remove(t, value);
-        } while ((v = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
-                    ref _PropertyChanged, u, t)) != t); }
-    }
-
     protected void NotifyPropertyChanged(String info)
-    { if (_PropertyChanged != null) _PropertyChanged(this, new PropertyChangedEventArgs(info)); }
+    { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(info)); }
     
     public virtual string DisplayName
     {
@@ -93,24 +75,24 @@ namespace TalraNia.Social
       // (blank when there is none) and the summed hash codes of message and title, so the same
       // post seen again matches its earlier copy.
       if (String.IsNullOrWhiteSpace(post.Id))
-      { var gid = 0.0;
+      { var hash = 0.0;
         if (!String.IsNullOrWhiteSpace(post.DisplayMessage))
-          gid = post.DisplayMessage.GetHashCode();
+          hash = post.DisplayMessage.GetHashCode();
         if (!String.IsNullOrWhiteSpace(post.DisplayTitle))
-          gid += post.DisplayTitle.GetHashCode();
+          hash += post.DisplayTitle.GetHashCode();
         post.Id = String.Format("{0}_{1}_{2}", post.Creation.ToString("yyyyMMddHHmmss"),
           (post.From != null && !String.IsNullOrWhiteSpace(post.From.Id)) ?
-          post.From.Id : "", gid); }
+          post.From.Id : "", hash); }
           
       // SingleOrDefault throws if two stored posts share this id, so ids must stay unique within
       // Posts.
-      var cpost = Posts.SingleOrDefault(p => p.Id == post.Id);
-      if (cpost == null)
+      var stored = Posts.SingleOrDefault(p => p.Id == post.Id);
+      if (stored == null)
       { post.Account = this;
         Posts.Add(post); }
       // Returns the post already stored under this id, or null when the given post was new and was
       // added.
-      return cpost;
+      return stored;
     }
 
     protected Post RemovePost(String id)
