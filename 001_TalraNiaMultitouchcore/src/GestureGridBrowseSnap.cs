@@ -60,27 +60,27 @@ namespace TalraNia.Multitouch.core
                             }
                             if (measured.X > this.ToBrowseX)
                             {
-                                direction = new GestureEvent.DIRECTION?(GestureEvent.DIRECTION.RIGHT_TO_LEFT);
+                                direction = GestureEvent.DIRECTION.RIGHT_TO_LEFT;
                             }
                             if (measured.X < -this.ToBrowseX)
                             {
-                                direction = new GestureEvent.DIRECTION?(GestureEvent.DIRECTION.LEFT_TO_RIGHT);
+                                direction = GestureEvent.DIRECTION.LEFT_TO_RIGHT;
                             }
                             // The checks run in order and a later match overwrites an earlier one,
                             // so a vertical page wins over a horizontal one when both pass.
                             if (measured.Y > this.ToBrowseY)
                             {
-                                direction = new GestureEvent.DIRECTION?(GestureEvent.DIRECTION.BOTTOM_TO_TOP);
+                                direction = GestureEvent.DIRECTION.BOTTOM_TO_TOP;
                             }
                             if (measured.Y < -this.ToBrowseY)
                             {
-                                direction = new GestureEvent.DIRECTION?(GestureEvent.DIRECTION.TOP_TO_BOTTOM);
+                                direction = GestureEvent.DIRECTION.TOP_TO_BOTTOM;
                             }
                             // No page change is started while the grid is already moving to a
                             // page.
                             if (direction.HasValue && !this.ParentGrid.IsInGotoOrParent)
                             {
-                                this.ParentGrid.GotoPage(tangiblePoint.PointCurrent.Location, direction.Value, this.ParentGrid.SnapSize, offset, null, 0x14);
+                                this.ParentGrid.GotoPage(tangiblePoint.PointCurrent.Location, direction.Value, this.ParentGrid.SnapSize, offset, null, 20);
                             }
                         }
                     }
