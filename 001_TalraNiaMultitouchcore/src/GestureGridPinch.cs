@@ -75,10 +75,10 @@ namespace TalraNia.Multitouch.core
                     // Both fingers must have been touched less than 1000 ms ago, otherwise the
                     // gesture is treated as a hold, not a pinch.
                     TimeSpan deltaTimeToNow = this.TpFirst.GetDeltaTimeToNow();
-                    if (deltaTimeToNow.TotalMilliseconds < 1000.0)
+                    if (deltaTimeToNow.TotalMilliseconds < MinTimeVadidate)
                     {
                         deltaTimeToNow = this.TpSecond.GetDeltaTimeToNow();
-                        if (deltaTimeToNow.TotalMilliseconds < 1000.0)
+                        if (deltaTimeToNow.TotalMilliseconds < MinTimeVadidate)
                         {
                             this.endDist = (this.TpFirst.PointCurrent.Location - this.TpSecond.PointCurrent.Location).Length;
                             // The ratio is start over end, so fingers spreading from 100 to 200
