@@ -218,7 +218,7 @@ namespace TalraNia.Multitouch.core
                 EventGesturePersistance ee = e as EventGesturePersistance;
                 switch (ee.Type)
                 {
-                    case EventGesturePersistance.GESTURE_TYPE.PERSISTENCE: if (OnPersistence != null) OnPersistence(e.Source, Parent, ((EventGesturePersistance)e).LastPointTouch); break;
+                    case EventGesturePersistance.GESTURE_TYPE.PERSISTENCE: if (OnPersistence != null) OnPersistence(e.Source, Parent, ee.LastPointTouch); break;
                 }
             }
         }

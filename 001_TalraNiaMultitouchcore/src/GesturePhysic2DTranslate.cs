@@ -34,7 +34,7 @@ namespace TalraNia.Multitouch.core
             transform.Translate(-center.X, -center.Y);
             // The rotation is taken in radians and multiplied by 180/pi to get degrees, then
             // negated for the sign used by the Matrix API.
-            transform.Rotate(-(rotate * 57.295779513082323));
+            transform.Rotate(-(rotate * (180.0 / Math.PI)));
             transform.Scale(scale, scale);
             transform.Translate(translate.X, translate.Y);
             transform.Translate(center.X, center.Y);

@@ -147,7 +147,7 @@ namespace TalraNia.Multitouch.core
             this.ParentGrid.OnRenderContent -= this.ParentGrid_OnRenderContent;
             this.ParentGrid.OnRenderContent += this.ParentGrid_OnRenderContent;
             this.IsInAnimation = true;
-            this.AnimEasing = Tab.DefaultEasing;
+            this.AnimEasing = DefaultEasing;
             // The start is a duplicate because every frame replaces PositionInit; the original
             // would otherwise no longer hold the starting point.
             this.AnimPositionStart = this.PositionInit.GetDuplicate();
@@ -158,7 +158,7 @@ namespace TalraNia.Multitouch.core
 
         public static EasingFunctionBase DefaultEasing = new CircleEase()
         {
-            EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut
+            EasingMode = EasingMode.EaseInOut
         };
 
         bool IsInAnimation = false;

@@ -31,8 +31,8 @@ namespace TalraNia.Multitouch.core
         /// <summary>
         /// π/180 and 180/π.
         /// </summary>
-        private const double DegreesToRadian = 0.017453292519943295;
-        private const double RadianToDegrees = 57.29577951308232;
+        private const double DegreesToRadian = Math.PI / 180.0;
+        private const double RadianToDegrees = 180.0 / Math.PI;
 
         #endregion
 
