@@ -65,8 +65,8 @@ namespace TalraNia.Multitouch.core
 
         public override void Start(TangibleGrid grid)
         {
-            TangibleGrid tangibleGrid = this.CellStart as TangibleGrid;
-            TangibleGrid tangibleGrid2 = this.CellDest as TangibleGrid;
+            TangibleGrid gridStart = this.CellStart as TangibleGrid;
+            TangibleGrid gridDest = this.CellDest as TangibleGrid;
             // Per-run state is reset so that a reused instance gets the ease-in first step and an
             // empty retry count again.
             this.First = true;
@@ -93,31 +93,31 @@ namespace TalraNia.Multitouch.core
                 }
                 // A destination with no parent grid is the root, so the view is reset to its zero
                 // position instead of animated.
-                if (this.CellDest.ParentGrid == null && tangibleGrid2 != null)
+                if (this.CellDest.ParentGrid == null && gridDest != null)
                 {
-                    tangibleGrid2.GotoCallBackEnd = this.CallBackToEnd;
-                    tangibleGrid2.GotoZeroPosition();
+                    gridDest.GotoCallBackEnd = this.CallBackToEnd;
+                    gridDest.GotoZeroPosition();
                     return;
                 }
                 // The destination contains the start, so zooming back out to it is the whole move.
-                if (tangibleGrid2 != null && tangibleGrid2.HaveDescendant(this.CellStart) > 0)
+                if (gridDest != null && gridDest.HaveDescendant(this.CellStart) > 0)
                 {
                     this.Back(grid, this.CellDest, this.CallBackToEnd);
                     return;
                 }
                 // The start contains the destination, so only the downward walk is needed.
-                if (tangibleGrid != null && tangibleGrid.HaveDescendant(this.CellDest) > 0)
+                if (gridStart != null && gridStart.HaveDescendant(this.CellDest) > 0)
                 {
-                    this.Foward(tangibleGrid, this.CellDest, this.CallBackToEnd);
+                    this.Foward(gridStart, this.CellDest, this.CallBackToEnd);
                     return;
                 }
-                if (tangibleGrid == null)
+                if (gridStart == null)
                 {
-                    tangibleGrid = this.CellStart.ParentGrid;
+                    gridStart = this.CellStart.ParentGrid;
                 }
                 // When neither cell contains the other, the move zooms back out to the common
                 // ancestor first, and only then walks down to the destination.
-                ICell commonCell = tangibleGrid.GetCellCommon(this.CellDest);
+                ICell commonCell = gridStart.GetCellCommon(this.CellDest);
                 System.Action callBackToEnd = delegate
                 {
                     this.Foward(commonCell as TangibleGrid, this.CellDest, this.CallBackToEnd);
@@ -145,9 +145,9 @@ namespace TalraNia.Multitouch.core
 
         private void Foward(TangibleGrid grid, ICell cell, System.Action callback)
         {
-            ICell cell2 = null;
+            ICell cellNext = null;
             TangibleGrid tgNext = null;
-            double framerate = 10.0;
+            double frames = 10.0;
             System.Windows.Media.Animation.EasingFunctionBase easing = GridAnimationToCell.EasingCellToCell;
             System.Action cellContent = delegate
             {
@@ -156,7 +156,7 @@ namespace TalraNia.Multitouch.core
                 this.LoopFoward = 0;
                 this.ZoomLastGrid = grid;
                 grid.ParentGrid.GetCellContentRelative(grid, out int column, out int row);
-                grid.GridScale.GotoAnimationFrames = framerate;
+                grid.GridScale.GotoAnimationFrames = frames;
                 grid.GridScale.GotoEasing = easing;
                 grid.GridScale.GotoCell(grid, column, row, true, true, TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER, TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER, this.ZoomHaveBorder);
             };
@@ -201,19 +201,19 @@ namespace TalraNia.Multitouch.core
             }
             // The first descendant on the path is the next level down. It is null as a grid when
             // that level is a plain cell.
-            cell2 = cellDescendant[0];
-            tgNext = cell2 as TangibleGrid;
+            cellNext = cellDescendant[0];
+            tgNext = cellNext as TangibleGrid;
             // Only the first downward step gets the slower ease-in (15 frames). Later steps use 10
             // frames with no easing.
             if (this.First)
             {
-                framerate = 15.0;
+                frames = 15.0;
                 easing = GridAnimationToCell.EasingCellToCellStart;
                 this.First = false;
             }
             if (grid == cell)
             {
-                framerate = 15.0;
+                frames = 15.0;
                 easing = GridAnimationToCell.EasingCellToCellEnd;
             }
             // A grid that is showing its preview is zoomed into as content before the walk carries
@@ -230,7 +230,7 @@ namespace TalraNia.Multitouch.core
             // If the child cannot be brought into view, or the retries are used up, the code steps
             // straight down a level. The completion delegate retries this same level at most twice
             // more, while LoopFoward is 1 or 2; at 3 the walk steps down.
-            if (this.LoopFoward > 2 || !grid.GotoCellChildVisible(cell2, delegate
+            if (this.LoopFoward > 2 || !grid.GotoCellChildVisible(cellNext, delegate
             {
                 this.LoopFoward++;
                 this.Foward(grid, cell, callback);
@@ -239,10 +239,10 @@ namespace TalraNia.Multitouch.core
                 this.LoopFoward = 0;
                 // When the next step is the destination itself and ZoomInCell is set, its parent
                 // zooms onto it, and the callback fires when that zoom ends.
-                if (cell == cell2 && this.ZoomInCell)
+                if (cell == cellNext && this.ZoomInCell)
                 {
                     cell.ParentGrid.GetCellContentRelative(cell, out int column, out int row);
-                    cell.ParentGrid.GridScale.GotoAnimationFrames = framerate;
+                    cell.ParentGrid.GridScale.GotoAnimationFrames = frames;
                     cell.ParentGrid.GridScale.GotoEasing = easing;
                     cell.ParentGrid.GridScale.GotoCallBackEnd = callback;
                     cell.ParentGrid.GridScale.GotoCell(cell, column, row, true, true, TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER, TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER, this.ZoomHaveBorder);
