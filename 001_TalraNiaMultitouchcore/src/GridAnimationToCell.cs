@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows.Media.Animation;
 
 namespace TalraNia.Multitouch.core
 {
@@ -19,30 +20,30 @@ namespace TalraNia.Multitouch.core
 
         private const double FramesChildVisible = 10.0;
 
-        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCellStart = new System.Windows.Media.Animation.ExponentialEase
+        private static EasingFunctionBase EasingCellToCellStart = new ExponentialEase
         {
             Exponent = 5.0,
-            EasingMode = System.Windows.Media.Animation.EasingMode.EaseIn
+            EasingMode = EasingMode.EaseIn
         };
 
-        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCellEnd = new System.Windows.Media.Animation.ExponentialEase
+        private static EasingFunctionBase EasingCellToCellEnd = new ExponentialEase
         {
             Exponent = 5.0,
-            EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut
+            EasingMode = EasingMode.EaseOut
         };
 
-        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCell = null;
+        private static EasingFunctionBase EasingCellToCell = null;
 
-        private static System.Windows.Media.Animation.EasingFunctionBase EasingCellToCellBack = new System.Windows.Media.Animation.ExponentialEase
+        private static EasingFunctionBase EasingCellToCellBack = new ExponentialEase
         {
             Exponent = 5.0,
-            EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut
+            EasingMode = EasingMode.EaseInOut
         };
 
-        private static System.Windows.Media.Animation.EasingFunctionBase EasingChildVisible = new System.Windows.Media.Animation.ExponentialEase
+        private static EasingFunctionBase EasingChildVisible = new ExponentialEase
         {
             Exponent = 5.0,
-            EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut
+            EasingMode = EasingMode.EaseInOut
         };
 
         public ICell CellStart;
@@ -118,7 +119,7 @@ namespace TalraNia.Multitouch.core
                 // When neither cell contains the other, the move zooms back out to the common
                 // ancestor first, and only then walks down to the destination.
                 ICell commonCell = gridStart.GetCellCommon(this.CellDest);
-                System.Action callBackToEnd = delegate
+                Action callBackToEnd = delegate
                 {
                     this.Foward(commonCell as TangibleGrid, this.CellDest, this.CallBackToEnd);
                 };
@@ -127,7 +128,7 @@ namespace TalraNia.Multitouch.core
             }
         }
 
-        private void Back(TangibleGrid grid, ICell end, System.Action callback)
+        private void Back(TangibleGrid grid, ICell end, Action callback)
         {
             TangibleGrid tangibleGrid = end as TangibleGrid;
             if (tangibleGrid == null)
@@ -137,19 +138,19 @@ namespace TalraNia.Multitouch.core
             this.ZoomLastGrid = tangibleGrid;
             // The zoom-out uses 25 frames with ease-in-out, and it calls back once the ancestor is
             // centred.
-            tangibleGrid.GridScale.GotoEasing = GridAnimationToCell.EasingCellToCellBack;
-            tangibleGrid.GridScale.GotoAnimationFrames = 25.0;
+            tangibleGrid.GridScale.GotoEasing = EasingCellToCellBack;
+            tangibleGrid.GridScale.GotoAnimationFrames = FramesCellToCellBack;
             tangibleGrid.GridScale.GotoCallBackEnd = callback;
             tangibleGrid.GridScale.GotoCell(end, true, true, TangibleGrid.CELL_HORIZZONTAL_ALLIGN.CENTER, TangibleGrid.CELL_VERTICAL_ALLIGN.CENTER);
         }
 
-        private void Foward(TangibleGrid grid, ICell cell, System.Action callback)
+        private void Foward(TangibleGrid grid, ICell cell, Action callback)
         {
             ICell cellNext = null;
             TangibleGrid tgNext = null;
-            double frames = 10.0;
-            System.Windows.Media.Animation.EasingFunctionBase easing = GridAnimationToCell.EasingCellToCell;
-            System.Action cellContent = delegate
+            double frames = FramesCellToCell;
+            EasingFunctionBase easing = EasingCellToCell;
+            Action cellContent = delegate
             {
                 // A zoom into cell content starts a new level, so the retry count for the previous
                 // level is cleared.
@@ -207,14 +208,14 @@ namespace TalraNia.Multitouch.core
             // frames with no easing.
             if (this.First)
             {
-                frames = 15.0;
-                easing = GridAnimationToCell.EasingCellToCellStart;
+                frames = FramesCellToCellStart;
+                easing = EasingCellToCellStart;
                 this.First = false;
             }
             if (grid == cell)
             {
-                frames = 15.0;
-                easing = GridAnimationToCell.EasingCellToCellEnd;
+                frames = FramesCellToCellEnd;
+                easing = EasingCellToCellEnd;
             }
             // A grid that is showing its preview is zoomed into as content before the walk carries
             // on from the next level.
