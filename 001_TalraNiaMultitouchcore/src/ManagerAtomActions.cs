@@ -50,13 +50,13 @@ namespace TalraNia.Multitouch.core
         /// <summary>
         /// The second argument is a count, not an end index.
         /// </summary>
-        private static void RemoveRange(int start, int end)
+        private static void RemoveRange(int start, int count)
         {
-            for (int i = start; i < start + end; i++)
+            for (int i = start; i < start + count; i++)
             {
                 History[i].Dispose();
             }
-            History.RemoveRange(start, end);
+            History.RemoveRange(start, count);
         }
 
         public static void Undo()
@@ -74,8 +74,7 @@ namespace TalraNia.Multitouch.core
             if (CurrentIndex >= History.Count)
                 return;
 
-            var temp = History[CurrentIndex];
-            temp.ExecuteUndo();
+            History[CurrentIndex].ExecuteUndo();
         }
 
         public static void Foward()
@@ -88,8 +87,7 @@ namespace TalraNia.Multitouch.core
             if (!IsInUndo) CurrentIndex++;
             IsInUndo = false;
 
-            var temp = History[CurrentIndex];
-            temp.Execute();
+            History[CurrentIndex].Execute();
         }
 
         public static void Clear()
@@ -212,12 +210,12 @@ namespace TalraNia.Multitouch.core
         {
             for (int i = 0; i < Tabs.Length; i++)
             {
-                TabAction temp = Tabs[i];
+                TabAction ta = Tabs[i];
                 // Copies are assigned, so the stored positions stay unchanged when the tab moves
                 // later.
-                temp.Tab.PositionInit = temp.EndPosition.GetDuplicate();
+                ta.Tab.PositionInit = ta.EndPosition.GetDuplicate();
 
-                var grid = temp.Tab.ParentTangible as Multitouch.core.TangibleGrid;
+                var grid = ta.Tab.ParentTangible as TangibleGrid;
                 // Tabs inside a grid flag the grid root to refresh its child layout.
                 if (grid != null) grid.GridRoot.InvalidateUpdateContentChild = true;
             }
@@ -227,10 +225,10 @@ namespace TalraNia.Multitouch.core
         {
             for (int i = 0; i < Tabs.Length; i++)
             {
-                TabAction temp = Tabs[i];
-                temp.Tab.PositionInit = temp.StartPosition.GetDuplicate();
+                TabAction ta = Tabs[i];
+                ta.Tab.PositionInit = ta.StartPosition.GetDuplicate();
 
-                var grid = temp.Tab.ParentTangible as Multitouch.core.TangibleGrid;
+                var grid = ta.Tab.ParentTangible as TangibleGrid;
                 if (grid != null) grid.GridRoot.InvalidateUpdateContentChild = true;
             }
         }
