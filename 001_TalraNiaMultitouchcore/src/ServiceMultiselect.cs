@@ -1,37 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace TalraNia.Multitouch.core
 {
     public class ServiceMultiselect : IService
     {
         public enum ACTION { NOTHING, MULTISELECT_DRAG_OUT, MULTISELECT_DRAG_IN }
-        Action<MultiselectTangibles> at;
-        public event Action<MultiselectTangibles> ExecuteAction
-        {
-            add
-            {
-                // The add and remove accessors retry until CompareExchange shows no other thread
-                // replaced the delegate between the read and the write, so concurrent
-                // subscriptions are never lost.
-                Action<MultiselectTangibles> nv, ov;
-                do
-                {
-                    ov = at;
-                    nv = (Action<MultiselectTangibles>)Delegate.Combine(ov, value);
-                } while (Interlocked.CompareExchange<Action<MultiselectTangibles>>(ref at, nv, ov) != ov);
-            }
-            remove
-            {
-                Action<MultiselectTangibles> nv, ov;
-                do
-                {
-                    ov = at;
-                    nv = (Action<MultiselectTangibles>)Delegate.Remove(ov, value);
-                } while (Interlocked.CompareExchange<Action<MultiselectTangibles>>(ref at, nv, ov) != ov);
-            }
-        }
+        public event Action<MultiselectTangibles> ExecuteAction;
         public class MultiselectTangibles
         {
             ServiceMultiselect Parent;
@@ -168,8 +143,8 @@ namespace TalraNia.Multitouch.core
                 // later events for this cursor id cannot change.
                 RemoveMultiselect(tp.IDCursor);
                 // The event field is null when there are no subscribers.
-                if (at != null)
-                    at(mst);
+                if (ExecuteAction != null)
+                    ExecuteAction(mst);
             }
         }
 
