@@ -1139,7 +1139,7 @@ namespace TalraNia.Multitouch.core
         /// <summary>
         /// Matrice del parent all'inizio della traslazione.
         /// </summary>
-        private Matrix oldTest = Matrix.Identity;
+        private Matrix GotoParentMatrix = Matrix.Identity;
 
         private MODE GotoOldModeHorizontal = MODE.LIMIT;
         private MODE GotoOldModeVertical = MODE.LIMIT;
@@ -1171,7 +1171,7 @@ namespace TalraNia.Multitouch.core
             GotoPositionOld = GotoPositionInit.GetDuplicate();
 
             // The parent's matrix at start is kept for the correction in UpdateGoto.
-            if (ParentGrid == null) oldTest = Matrix.Identity; else oldTest = ParentGrid.GridMatrix;
+            if (ParentGrid == null) GotoParentMatrix = Matrix.Identity; else GotoParentMatrix = ParentGrid.GridMatrix;
             // The modes are switched before IsInGoto is set, since while it is set the mode
             // setters only store the value for GotoStop. A goto started while one runs keeps the
             // modes that the first saved.
@@ -1395,11 +1395,11 @@ namespace TalraNia.Multitouch.core
                 trn.Center = posNew.Location;
 
                 // The step is corrected by how much the parent's matrix has changed since
-                // GotoStart captured it in oldTest.
+                // GotoStart captured it in GotoParentMatrix.
                 Matrix localMt = Matrix.Identity;
                 if (ParentGrid != null)
                 {
-                    localMt = this.oldTest * ParentGrid.GridMatrixInv;
+                    localMt = this.GotoParentMatrix * ParentGrid.GridMatrixInv;
                     localMt.Invert();
                 }
 
@@ -1467,9 +1467,9 @@ namespace TalraNia.Multitouch.core
             {
                 // The callback is cleared before it runs, so a callback that starts a new goto can
                 // register its own.
-                Action a = this.GotoCallBackEnd;
+                Action callback = this.GotoCallBackEnd;
                 this.GotoCallBackEnd = null;
-                a.Invoke();
+                callback.Invoke();
             }
         }
 
@@ -1671,8 +1671,8 @@ namespace TalraNia.Multitouch.core
                 TangibleGrid grid = itemCell as TangibleGrid;
                 if (grid != null)
                 {
-                    T item2 = grid.ForAllCell(prdEach);
-                    if (item2 != null) return item2;
+                    T found = grid.ForAllCell(prdEach);
+                    if (found != null) return found;
                 }
             }
             return null;
@@ -2046,10 +2046,10 @@ namespace TalraNia.Multitouch.core
                 TangibleGrid childGrid = LastCellHit as TangibleGrid;
                 if (childGrid != null)
                 {
-                    TangibleGrid childGrid2 = childGrid.HitTest(point, ignoreUntouchable) as TangibleGrid;
+                    TangibleGrid childHit = childGrid.HitTest(point, ignoreUntouchable) as TangibleGrid;
                     // A child grid showing its preview counts as a single cell of this grid and is
                     // not entered.
-                    if (childGrid2 != null && childGrid.PreviewState != PREVIEW_STATE.SHOW) return childGrid2;
+                    if (childHit != null && childGrid.PreviewState != PREVIEW_STATE.SHOW) return childHit;
                 }
                 return this;
             }
@@ -2078,16 +2078,16 @@ namespace TalraNia.Multitouch.core
             List<AvatarBase> avatarCollideNew = new List<AvatarBase>();
             foreach (TangibleBase child in Child)
             {
-                Tab tab2 = child as Tab;
-                if (tab2 == null || tab2 == tab || !tab2.Avatar.IsCreate) continue;
+                Tab tabOther = child as Tab;
+                if (tabOther == null || tabOther == tab || !tabOther.Avatar.IsCreate) continue;
 
                 //disegno geometria del collider
-                Geometry geometryColliderTab = new RectangleGeometry(new Rect(new Point(-tab2.Avatar.Size.Width / 2, -tab2.Avatar.Size.Height / 2), tab2.Avatar.Size));
-                geometryColliderTab.Transform = new MatrixTransform(tab2.PositionInit.Matrix);
+                Geometry geometryColliderTab = new RectangleGeometry(new Rect(new Point(-tabOther.Avatar.Size.Width / 2, -tabOther.Avatar.Size.Height / 2), tabOther.Avatar.Size));
+                geometryColliderTab.Transform = new MatrixTransform(tabOther.PositionInit.Matrix);
 
                 IntersectionDetail detail = geometryTab.FillContainsWithDetail(geometryColliderTab);
                 if (detail == IntersectionDetail.Intersects || detail == IntersectionDetail.FullyContains || detail == IntersectionDetail.FullyInside)
-                    avatarCollideNew.Add(tab2.Avatar);
+                    avatarCollideNew.Add(tabOther.Avatar);
             }
 
             // Collisions are split into started and ended since the last call, and the list is
@@ -2140,8 +2140,7 @@ namespace TalraNia.Multitouch.core
                 case CELL_VERTICAL_ALLIGN.CENTER: y += size.Height / 2; break;
                 case CELL_VERTICAL_ALLIGN.BOTTOM: y += size.Height; break;
             }
-            Point point = new Point(x, y);
-            return point;
+            return new Point(x, y);
         }
 
         public Point GetPointLocalFromRealCell(int col, int row, CELL_HORIZZONTAL_ALLIGN horiz = CELL_HORIZZONTAL_ALLIGN.CENTER, CELL_VERTICAL_ALLIGN vert = CELL_VERTICAL_ALLIGN.CENTER)
@@ -3818,15 +3817,15 @@ namespace TalraNia.Multitouch.core
             if (trn.Scale == 1) trn.Scale = null;
             if (trn.Rotation == 0) trn.Rotation = null;
 
-            GridTransform trn2 = new GridTransform();
+            GridTransform trnNext = new GridTransform();
             // Offsets compose with what is already pending: translation is added, scale multiplied
             // and rotation subtracted. Pending translation keeps adding up until
             // UpdateContentOffset resets it to zero.
-            trn2.Translate = GridTranslation.ContentTransformNew.Translate + trn.Translate;
-            trn2.Scale = GridScale.ContentTransformNew.Scale * trn.Scale;
-            trn2.Rotation = GridRotate.ContentTransformNew.Rotation - trn.Rotation;
-            trn2.Center = trn.Center;
-            SetNextTransformContent(trn2);
+            trnNext.Translate = GridTranslation.ContentTransformNew.Translate + trn.Translate;
+            trnNext.Scale = GridScale.ContentTransformNew.Scale * trn.Scale;
+            trnNext.Rotation = GridRotate.ContentTransformNew.Rotation - trn.Rotation;
+            trnNext.Center = trn.Center;
+            SetNextTransformContent(trnNext);
         }
 
         public GridTransform GetTransformContent()
@@ -4001,13 +4000,13 @@ namespace TalraNia.Multitouch.core
             // them in the same frame.
             UpdateAtRest();
             UpdateGoto();
-            // UpdateContent2 renders without applying any pending transform.
+            // UpdateContentNoOffset renders without applying any pending transform.
             if (InvalidateUpdateContent)
             {
                 UpdateContent();
                 InvalidateUpdateContent = false;
             }
-            else UpdateContent2();
+            else UpdateContentNoOffset();
 
             UpdateEnd();
         }
@@ -4036,7 +4035,7 @@ namespace TalraNia.Multitouch.core
             UpdateEnd();
         }
 
-        private void UpdateContent2()
+        private void UpdateContentNoOffset()
         {
             if (!UpdateContentPrewiev()) return;
             if (IsVisible) UpdateContentCellsToRender();
@@ -4487,9 +4486,9 @@ namespace TalraNia.Multitouch.core
                 //Contenuto
                 GridTransform cpos = ContentTransform;
                 Vector cposVector = cpos.Translate ?? new Vector(0, 0);
-                Vector cposVector2 = new Vector(cposVector.X % GridSize.Width, cposVector.Y % GridSize.Height);
-                double norCX = cposVector2.X < 0 ? GridSize.Width + cposVector2.X : cposVector2.X;
-                double norCY = cposVector2.Y < 0 ? GridSize.Height + cposVector2.Y : cposVector2.Y;
+                Vector cposVectorWrapped = new Vector(cposVector.X % GridSize.Width, cposVector.Y % GridSize.Height);
+                double norCX = cposVectorWrapped.X < 0 ? GridSize.Width + cposVectorWrapped.X : cposVectorWrapped.X;
+                double norCY = cposVectorWrapped.Y < 0 ? GridSize.Height + cposVectorWrapped.Y : cposVectorWrapped.Y;
 
                 // Whole grid periods are removed from the offset: with GridSize width 400 and
                 // translate 900, Truncate(2.25) = 2 gives -800, leaving 100.
@@ -4507,25 +4506,25 @@ namespace TalraNia.Multitouch.core
                         // A tab that would pass the far edge of the wrapped content is moved one
                         // period back, so it reappears on the near side. With a remainder of 100,
                         // a tab at x 350 is moved by -400.
-                        if (cposVector2.X > 0)
+                        if (cposVectorWrapped.X > 0)
                         {
                             if ((norCX > GridSize.Width - tab.PositionInit.Location.X))
                                 movDelta.X = movDelta.X + (-GridSize.Width);
                         }
                         else
-                            if (cposVector2.X < 0)
+                            if (cposVectorWrapped.X < 0)
                             {
                                 if ((norCX < GridSize.Width - tab.PositionInit.Location.X))
                                     movDelta.X = movDelta.X + (GridSize.Width);
                             }
 
-                        if (cposVector2.Y > 0)
+                        if (cposVectorWrapped.Y > 0)
                         {
                             if ((norCY > GridSize.Height - tab.PositionInit.Location.Y))
                                 movDelta.Y = movDelta.Y + (-GridSize.Height);
                         }
                         else
-                            if (cposVector2.Y < 0)
+                            if (cposVectorWrapped.Y < 0)
                             {
                                 if ((norCY < GridSize.Height - tab.PositionInit.Location.Y))
                                     movDelta.Y = movDelta.Y + (GridSize.Height);
@@ -4668,8 +4667,8 @@ namespace TalraNia.Multitouch.core
                     {
                         if (IsCrop)
                         {
-                            CellAvatar ct2 = cell as CellAvatar;
-                            if (ct2 != null && ct2.Avatar != null) ct2.Avatar.Crop = CalculateCrop(cell, cropTranslationCell);
+                            CellAvatar cellAvatar = cell as CellAvatar;
+                            if (cellAvatar != null && cellAvatar.Avatar != null) cellAvatar.Avatar.Crop = CalculateCrop(cell, cropTranslationCell);
                         }
                         cell.Depth = Depth + DEPTH_CELL_AVATAR;
                     }
@@ -4707,12 +4706,12 @@ namespace TalraNia.Multitouch.core
             Rect rectCell = GetCellRect(col, row);
             if (rectCell.IsEmpty) return Rect.Empty;
 
-            Vector ConTrn1 = ContentTransform.Translate.Value;
-            Double ConTrn2 = ContentTransform.Scale ?? 1;
+            Vector contentTranslate = ContentTransform.Translate.Value;
+            Double contentScale = ContentTransform.Scale ?? 1;
             Rect rectBoundBox = Rect.Empty;
 
-            if (!local) rectBoundBox = new Rect(new Point(VisibleRect.X / ConTrn2 - ConTrn1.X, VisibleRect.Y / ConTrn2 - ConTrn1.Y), new Size(VisibleRect.Width / ConTrn2, VisibleRect.Height / ConTrn2));
-            else rectBoundBox = new Rect(new Point(-ConTrn1.X, -ConTrn1.Y), new Size(Size.Width / ConTrn2, Size.Height / ConTrn2));
+            if (!local) rectBoundBox = new Rect(new Point(VisibleRect.X / contentScale - contentTranslate.X, VisibleRect.Y / contentScale - contentTranslate.Y), new Size(VisibleRect.Width / contentScale, VisibleRect.Height / contentScale));
+            else rectBoundBox = new Rect(new Point(-contentTranslate.X, -contentTranslate.Y), new Size(Size.Width / contentScale, Size.Height / contentScale));
 
             rectCell.Intersect(rectBoundBox);
 
@@ -4745,10 +4744,10 @@ namespace TalraNia.Multitouch.core
         private Rect CalculateCrop(Vector translate, double scale, Size size)
         {
             scale = Math.Abs(scale);
-            Double ConTrn2 = ContentTransform.Scale ?? 1;
+            Double contentScale = ContentTransform.Scale ?? 1;
             Rect rectBoundBox =
-                new Rect(new Point((VisibleRect.X / ConTrn2 - translate.X) / scale, (VisibleRect.Y / ConTrn2 - translate.Y) / scale),
-                         new Size(VisibleRect.Width / (ConTrn2 * scale), VisibleRect.Height / (ConTrn2 * scale)));
+                new Rect(new Point((VisibleRect.X / contentScale - translate.X) / scale, (VisibleRect.Y / contentScale - translate.Y) / scale),
+                         new Size(VisibleRect.Width / (contentScale * scale), VisibleRect.Height / (contentScale * scale)));
             Rect rectCell = new Rect(new Point(0, 0), size);
             rectBoundBox.Intersect(rectCell);
             return rectBoundBox;
@@ -4790,9 +4789,9 @@ namespace TalraNia.Multitouch.core
             }
             foreach (ICell c in cellsMirrors)
                 if (!c.VisibilityTemp) return c;
-            ICell cellNew2 = cell.CreateMirror();
-            if (cellNew2 != null) cellsMirrors.Add(cellNew2);
-            return cellNew2;
+            ICell cellMirror = cell.CreateMirror();
+            if (cellMirror != null) cellsMirrors.Add(cellMirror);
+            return cellMirror;
         }
 
         private void AllCellsBufferInvisible()
