@@ -431,27 +431,27 @@ namespace TalraNia.Multitouch.core
             Double sen_z2 = Math.Sin(delta_x2);
             Double cc = cos_x2*cos_y2;
             Double ss = sen_x2*sen_y2;
-            Double x = cc*cos_z2 - ss*sen_z2;
-            Double y = cc*sen_z2 + ss*cos_z2;
-            Double zz = sen_x2*cos_y2*cos_z2 + cos_x2*sen_y2*sen_z2;
-            Double ww = cos_x2*sen_y2*cos_z2 - sen_x2*cos_y2*sen_z2;
-            Double angle = 2*Math.Acos(x);
-            Double length = y*y + zz*zz + ww*ww;
+            Double w = cc*cos_z2 - ss*sen_z2;
+            Double x = cc*sen_z2 + ss*cos_z2;
+            Double y = sen_x2*cos_y2*cos_z2 + cos_x2*sen_y2*sen_z2;
+            Double z = cos_x2*sen_y2*cos_z2 - sen_x2*cos_y2*sen_z2;
+            Double angle = 2*Math.Acos(w);
+            Double length = x*x + y*y + z*z;
             // A near-zero vector part means a near-zero rotation. A fixed X axis is used here to
             // avoid dividing by about zero.
             if (length < 0.001)
                {
-               y = 1;
-               zz = ww = 0;
+               x = 1;
+               y = z = 0;
             }
             else
                {
                length = Math.Sqrt(length);
+               x /= length;
                y /= length;
-               zz /= length;
-               ww /= length;
+               z /= length;
             }
-            return new AxisAngleRotation3D(new Vector3D(y, zz, ww), ConvertRadiansToDegrees(angle));
+            return new AxisAngleRotation3D(new Vector3D(x, y, z), ConvertRadiansToDegrees(angle));
          }
 
       /// <summary>
@@ -677,35 +677,33 @@ namespace TalraNia.Multitouch.core
       /// <returns></returns>
          public static Matrix3D ConvertQuaternionToMatrix(Quaternion q)
        {
-         // The variable names do not match their contents: xx holds W², and xy, xz, xw hold X²,
-         // Y², Z².
-         double xx = q.W*q.W;
-         double xy = q.X*q.X;
-         double xz = q.Y*q.Y;
-         double xw = q.Z*q.Z;
+         double sqW = q.W*q.W;
+         double sqX = q.X*q.X;
+         double sqY = q.Y*q.Y;
+         double sqZ = q.Z*q.Z;
 
          var ret = new Matrix3D();
          // Dividing by the squared norm makes the matrix correct for a quaternion that is not
          // normalized.
-         Double s = 1.0/(xy + xz + xw + xx);
-         ret.M11 = (xy - xz - xw + xx)*s;
-         ret.M22 = (-xy + xz - xw + xx)*s;
-         ret.M33 = (-xy - xz + xw + xx)*s;
+         Double s = 1.0/(sqX + sqY + sqZ + sqW);
+         ret.M11 = (sqX - sqY - sqZ + sqW)*s;
+         ret.M22 = (-sqX + sqY - sqZ + sqW)*s;
+         ret.M33 = (-sqX - sqY + sqZ + sqW)*s;
 
-         double yy = q.X*q.Y;
-         double zz = q.Z*q.W;
-         ret.M21 = 2.0*(yy + zz)*s;
-         ret.M12 = 2.0*(yy - zz)*s;
+         double tmp1 = q.X*q.Y;
+         double tmp2 = q.Z*q.W;
+         ret.M21 = 2.0*(tmp1 + tmp2)*s;
+         ret.M12 = 2.0*(tmp1 - tmp2)*s;
 
-         yy = q.X*q.Z;
-         zz = q.Y*q.W;
-         ret.M31 = 2.0*(yy - zz)*s;
-         ret.M13 = 2.0*(yy + zz)*s;
+         tmp1 = q.X*q.Z;
+         tmp2 = q.Y*q.W;
+         ret.M31 = 2.0*(tmp1 - tmp2)*s;
+         ret.M13 = 2.0*(tmp1 + tmp2)*s;
 
-         yy = q.Y*q.Z;
-         zz = q.X*q.W;
-         ret.M32 = 2.0*(yy + zz)*s;
-         ret.M23 = 2.0*(yy - zz)*s;
+         tmp1 = q.Y*q.Z;
+         tmp2 = q.X*q.W;
+         ret.M32 = 2.0*(tmp1 + tmp2)*s;
+         ret.M23 = 2.0*(tmp1 - tmp2)*s;
        return ret;
        }
       #endregion
