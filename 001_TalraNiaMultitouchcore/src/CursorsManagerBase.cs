@@ -360,7 +360,7 @@ namespace TalraNia.Multitouch.core
 		/// <param name="id">Point id</param>
 		/// <param name="position">New location of the point.</param>
 		/// <returns></returns>
-		public void UpdateTangiblePointNoRefresh(int id, System.Windows.Point position)
+		public void UpdateTangiblePointNoRefresh(int id, Point position)
 		{
 			TangiblePoint tangiblePCursor;
 			if (!TangiblePoints.TryGetValue(id, out tangiblePCursor)) { return; }

@@ -11,7 +11,7 @@ namespace TalraNia.util
 {
 	public class XMLHelper
 	{
-		public static void VectorWrite(string att, Vector vector, System.Xml.XmlWriter writer)
+		public static void VectorWrite(string att, Vector vector, XmlWriter writer)
 		{
 			// The invariant culture keeps the dot as decimal mark, so the ';' separator never
 			// clashes with a decimal comma.
@@ -53,7 +53,7 @@ namespace TalraNia.util
 		
 		
 		
-		public static void Vector3DWrite(string att, Vector3D vector, System.Xml.XmlWriter writer)
+		public static void Vector3DWrite(string att, Vector3D vector, XmlWriter writer)
 		{
 			writer.WriteAttributeString(
 				att, string.Format(CultureInfo.InvariantCulture, "{0};{1};{2}", vector.X, vector.Y, vector.Z
@@ -198,7 +198,7 @@ namespace TalraNia.util
 		}
 
 		
-		public static void QuaternionWrite(string att, Quaternion quaternion, System.Xml.XmlWriter writer)
+		public static void QuaternionWrite(string att, Quaternion quaternion, XmlWriter writer)
 		{
 			writer.WriteAttributeString(
 				att, string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3}", quaternion.X, quaternion.Y, quaternion.Z, quaternion.W
@@ -240,7 +240,7 @@ namespace TalraNia.util
 		
 		
 		
-		public static void PointWrite(string att, Point point, System.Xml.XmlWriter writer)
+		public static void PointWrite(string att, Point point, XmlWriter writer)
 		{
 			writer.WriteAttributeString(
 				att, string.Format(CultureInfo.InvariantCulture, "{0};{1}", point.X, point.Y
@@ -280,7 +280,7 @@ namespace TalraNia.util
 		
 		
 		
-		public static void ColorWrite(string att, Color color, System.Xml.XmlWriter writer)
+		public static void ColorWrite(string att, Color color, XmlWriter writer)
 		{
 			// Written with Color.ToString, which gives a '#AARRGGBB' style string that
 			// ColorConverter reads back.
@@ -313,7 +313,7 @@ namespace TalraNia.util
 		
 		
 		
-		public static void SizeWrite(string att, Size size, System.Xml.XmlWriter writer)
+		public static void SizeWrite(string att, Size size, XmlWriter writer)
 		{
 			// An empty Size writes no attribute; reading it back then gives Size.Empty or the
 			// default.
@@ -358,7 +358,7 @@ namespace TalraNia.util
 		/// <summary>
 		/// Exemplo: b:1;d:0.432;s:a
 		/// </summary>
-		public static void ArrayWrite(string att, object[] da, System.Xml.XmlWriter writer)
+		public static void ArrayWrite(string att, object[] da, XmlWriter writer)
 		{
 			// An empty array writes nothing, so reading it returns null or the default.
 			if (da.Length > 0)
@@ -426,11 +426,11 @@ namespace TalraNia.util
 					}
 					else if (ds[0] == "d")
 					{
-						double temp = 0;
+						double number = 0;
 						// A failed parse leaves 0, so bad doubles read as zero rather than
 						// failing.
-						StringToDouble(ds[1], out temp);
-						value[i] = temp;
+						StringToDouble(ds[1], out number);
+						value[i] = number;
 					}
 					else if (ds[0] == "s")
 					{
@@ -443,7 +443,7 @@ namespace TalraNia.util
 		}
 		
 		
-		public static void IntWrite(string att, int? value, System.Xml.XmlWriter writer)
+		public static void IntWrite(string att, int? value, XmlWriter writer)
 		{
 			if (value == null) return;
 			// int.MaxValue is stored as "max" and read back the same way.
@@ -484,7 +484,7 @@ namespace TalraNia.util
 		/// <summary>
 		/// Utilizar 3 casas decimais
 		/// </summary>
-		public static void DoubleWrite(string att, double value, System.Xml.XmlWriter writer)
+		public static void DoubleWrite(string att, double value, XmlWriter writer)
 		{
 			writer.WriteAttributeString(att, DoubleToString(value));
 		}
@@ -536,7 +536,7 @@ namespace TalraNia.util
 		/// <summary>
 		/// Guarda o booleano em string
 		/// </summary>
-		public static void BoolWrite(string att, bool? value, System.Xml.XmlWriter writer)
+		public static void BoolWrite(string att, bool? value, XmlWriter writer)
 		{
 			if (value == null) return;
 			// A bool ignores the numeric format, so this writes "True" or "False", which
@@ -569,7 +569,7 @@ namespace TalraNia.util
 		}
 		
 		
-		public static void StringWrite(string att, string value, System.Xml.XmlWriter writer)
+		public static void StringWrite(string att, string value, XmlWriter writer)
 		{
 			writer.WriteAttributeString(att, value);
 		}
@@ -620,19 +620,19 @@ namespace TalraNia.util
 			return new Typeface(font, fTypeface.Style, fTypeface.Weight, fTypeface.Stretch);
 		}
 		
-		public static void FontWrite(string att, Typeface typeface, System.Xml.XmlWriter writer)
+		public static void FontWrite(string att, Typeface typeface, XmlWriter writer)
 		{
-			var c1 = new System.Windows.Media.FontFamilyConverter();
-			string str1 = c1.ConvertToString(typeface.FontFamily);
+			var familyConverter = new FontFamilyConverter();
+			string family = familyConverter.ConvertToString(typeface.FontFamily);
 
-			var c2 = new System.Windows.FontStyleConverter();
-			string str2 = c2.ConvertToString(typeface.Style);
+			var styleConverter = new FontStyleConverter();
+			string style = styleConverter.ConvertToString(typeface.Style);
 
-			var c3 = new System.Windows.FontWeightConverter();
-			string str3 = c3.ConvertToString(typeface.Weight);
+			var weightConverter = new FontWeightConverter();
+			string weight = weightConverter.ConvertToString(typeface.Weight);
 
-			var c4 = new System.Windows.FontStretchConverter();
-			string str4 = c4.ConvertToString(typeface.Stretch);
+			var stretchConverter = new FontStretchConverter();
+			string stretch = stretchConverter.ConvertToString(typeface.Stretch);
 
 
 			writer.WriteAttributeString(
@@ -640,7 +640,7 @@ namespace TalraNia.util
 				string.Format(
 					CultureInfo.InvariantCulture,
 					"{0};{1};{2};{3}",
-					str1, str2, str3, str4
+					family, style, weight, stretch
 				)
 			);
 		}
@@ -662,19 +662,19 @@ namespace TalraNia.util
 				// and return false.
 				if (strings.Length == 4)
 				{
-					var c1 = new System.Windows.Media.FontFamilyConverter();
-					FontFamily font1 = (FontFamily)c1.ConvertFromString(strings[0]);
+					var familyConverter = new FontFamilyConverter();
+					FontFamily family = (FontFamily)familyConverter.ConvertFromString(strings[0]);
 
-					var c2 = new System.Windows.FontStyleConverter();
-					FontStyle font2 = (FontStyle)c2.ConvertFromString(strings[1]);
+					var styleConverter = new FontStyleConverter();
+					FontStyle style = (FontStyle)styleConverter.ConvertFromString(strings[1]);
 
-					var c3 = new System.Windows.FontWeightConverter();
-					FontWeight font3 = (FontWeight)c3.ConvertFromString(strings[2]);
+					var weightConverter = new FontWeightConverter();
+					FontWeight weight = (FontWeight)weightConverter.ConvertFromString(strings[2]);
 
-					var c4 = new System.Windows.FontStretchConverter();
-					FontStretch font4 = (FontStretch)c4.ConvertFromString(strings[3]);
+					var stretchConverter = new FontStretchConverter();
+					FontStretch stretch = (FontStretch)stretchConverter.ConvertFromString(strings[3]);
 
-					typeface = new Typeface(font1, font2, font3, font4);
+					typeface = new Typeface(family, style, weight, stretch);
 					return true;
 				}
 			}
