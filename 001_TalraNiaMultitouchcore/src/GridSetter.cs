@@ -128,9 +128,9 @@ namespace TalraNia.Multitouch.core
             TabParallax = grid.TabParallax;
             // Smooth is read only when the grid has a GestureSmoothMovement gesture; otherwise the
             // earlier value of Smooth is kept.
-            var t = grid.GetGesture<GestureSmoothMovement>();
-            if (t != null)
-                Smooth = t.Smooth;
+            var gesture = grid.GetGesture<GestureSmoothMovement>();
+            if (gesture != null)
+                Smooth = gesture.Smooth;
             // Without a GestureEvent the flip thresholds keep whatever values this setter already
             // held.
             if (grid.GestureEvent != null)
@@ -202,9 +202,9 @@ namespace TalraNia.Multitouch.core
             // silently dropped when the grid has no such gesture.
             if (Smooth != null)
             {
-                var t = grid.GetGesture<GestureSmoothMovement>();
-                if (t != null)
-                    t.Smooth = (double)Smooth;
+                var gesture = grid.GetGesture<GestureSmoothMovement>();
+                if (gesture != null)
+                    gesture.Smooth = (double)Smooth;
             }
             // Flip thresholds belong to GestureEvent; with no GestureEvent they are not applied
             // even when set here.
@@ -386,18 +386,18 @@ namespace TalraNia.Multitouch.core
             InertiaSmooth = util.XMLHelper.DoubleReadNullable("InertiaSmooth", reader);
             DragCoefficient = util.XMLHelper.VectorReadNullable("DragCoefficient", reader);
             {
-                var t = util.XMLHelper.IntReadNullable("PreviewMode", reader);
+                var stored = util.XMLHelper.IntReadNullable("PreviewMode", reader);
                 // The stored integer is cast back to the enum without a range check, so a number
                 // outside the declared members still becomes a PREVIEW_MODE value.
-                PreviewMode = t == null ? null : (TangibleGrid.PREVIEW_MODE?)((TangibleGrid.PREVIEW_MODE)t);
+                PreviewMode = stored == null ? null : (TangibleGrid.PREVIEW_MODE?)((TangibleGrid.PREVIEW_MODE)stored);
             }
             {
-                var t = util.XMLHelper.IntReadNullable("ModeHorizontal", reader);
-                ModeHorizontal = t == null ? null : (TangibleGrid.MODE?)((TangibleGrid.MODE)t);
+                var stored = util.XMLHelper.IntReadNullable("ModeHorizontal", reader);
+                ModeHorizontal = stored == null ? null : (TangibleGrid.MODE?)((TangibleGrid.MODE)stored);
             }
             {
-                var t = util.XMLHelper.IntReadNullable("ModeVertical", reader);
-                ModeVertical = t == null ? null : (TangibleGrid.MODE?)((TangibleGrid.MODE)t);
+                var stored = util.XMLHelper.IntReadNullable("ModeVertical", reader);
+                ModeVertical = stored == null ? null : (TangibleGrid.MODE?)((TangibleGrid.MODE)stored);
             }
             MinScale = util.XMLHelper.DoubleReadNullable("MinScale", reader);
             MaxScale = util.XMLHelper.DoubleReadNullable("MaxScale", reader);
