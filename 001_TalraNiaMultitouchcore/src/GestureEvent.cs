@@ -279,8 +279,8 @@ namespace TalraNia.Multitouch.core
                         // so the direction is measured in the grid's own unrotated axes.
                         if (Parent is TangibleGrid)
                         {
-                            TangibleGrid gg = Parent as TangibleGrid;
-                            v1 = gg.GridMatrixInv.Transform(v1);
+                            TangibleGrid grid = Parent as TangibleGrid;
+                            v1 = grid.GridMatrixInv.Transform(v1);
                         }
 
                         // The signed angle is taken from the positive X axis, in the range -180 to

@@ -67,7 +67,7 @@ namespace TalraNia.Multitouch.core
 			{
 				// The line runs from the second point to the first, so swapping the points changes
 				// the reported angle.
-				FuncLine2D line;   line = new FuncLine2D();
+				FuncLine2D line = new FuncLine2D();
 				line.Define(PointSecond, PointFirst);
 				return line.AngleDegrees; 
 			}

@@ -364,10 +364,10 @@ namespace TalraNia.util
 			if (da.Length > 0)
 			{
 				StringBuilder data = new StringBuilder();
-				bool isF = true;
+				bool isFirst = true;
 				foreach (object o in da)
 				{
-					if (isF) isF = false; else data.Append(";");
+					if (isFirst) isFirst = false; else data.Append(";");
 					if (o is bool)
 					{
 						data.Append("b:");
