@@ -302,8 +302,7 @@ namespace TalraNia.Multitouch.core {
 			mtx.Rotate(-_Rotation);
 			p0 = mtx.Transform(new Point(0 , 0));
 			var p2 = mtx.Transform(new Point(1 , 1));
-			var d = p2.X - p0.X;
-			_ScaleX = d;
+			_ScaleX = p2.X - p0.X;
 			_ScaleY = p2.Y - p0.Y;
 
 			IsInvalidatePosition = false;
@@ -321,8 +320,7 @@ namespace TalraNia.Multitouch.core {
 				m.Rotate(Rotation);
 			}
 			if ( IsLocationDefined ) {
-				var p = Location;
-				m.OffsetX = p.X;
+				m.OffsetX = Location.X;
 				m.OffsetY = Location.Y;
 			}
 			return m;

@@ -206,8 +206,7 @@ namespace TalraNia.Multitouch.core
             if (!ignoreRotation) res.RotateAt(Rotation, Center ?? new Point3D(0, 0, 0));
             if (!ignoreTranslation)
             {
-                var r = Location;
-                res.Translate(new Vector3D(r.X, Location.Y, Location.Z));
+                res.Translate(new Vector3D(Location.X, Location.Y, Location.Z));
             }
 
             return res;
