@@ -386,7 +386,7 @@ namespace TalraNia.util {
         #region JSON
         public object GetJson() {
             // Like WriteXml, this exports only the items flagged IsUsed.
-            return new u<IEnumerable<object>>(Library.Values.Where(r=>r.IsUsed).Select(r=>r.GetJson()));
+            return new { resources = Library.Values.Where(r=>r.IsUsed).Select(r=>r.GetJson()) };
         }
 
         public void SetJson(object j) {
