@@ -75,7 +75,7 @@ namespace TalraNia.util
         public CntFile()
         {
             // Data context changed.
-            this.DataContextChanged += new DependencyPropertyChangedEventHandler(CntNumber_DataContextChanged);
+            this.DataContextChanged += new DependencyPropertyChangedEventHandler(CntFile_DataContextChanged);
         }
 
         #endregion
@@ -83,7 +83,7 @@ namespace TalraNia.util
 
         #region Content Changed
 
-        private void CntNumber_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void CntFile_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Before the template is applied there is no button to label; OnApplyTemplate labels it.
             if (null != BttFile) { BttFile.Content = GetDisplayableNameFile(DataFile); }

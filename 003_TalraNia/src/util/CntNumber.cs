@@ -92,16 +92,16 @@ namespace TalraNia.util
             // EVENTS ***********************************
 
             // Preview key down.
-            this.PreviewKeyDown += new KeyEventHandler(CntInteger_PreviewKeyDown);
+            this.PreviewKeyDown += new KeyEventHandler(CntNumber_PreviewKeyDown);
 
             // Preview text input.
             this.PreviewTextInput += new TextCompositionEventHandler(CntNumber_PreviewTextInput);
 
             // Preview mouse wheel.
-            this.PreviewMouseWheel += new MouseWheelEventHandler(CntInteger_MouseWheel);
+            this.PreviewMouseWheel += new MouseWheelEventHandler(CntNumber_MouseWheel);
 
             // Preview enter.
-            this.PreviewGotKeyboardFocus += new KeyboardFocusChangedEventHandler(CntInteger_PreviewGotKeyboardFocus);
+            this.PreviewGotKeyboardFocus += new KeyboardFocusChangedEventHandler(CntNumber_PreviewGotKeyboardFocus);
 
             // Preview exit.
             this.PreviewLostKeyboardFocus += new KeyboardFocusChangedEventHandler(CntNumber_PreviewLostKeyboardFocus);
@@ -267,7 +267,7 @@ namespace TalraNia.util
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The arguments of the event.</param>
-        private void CntInteger_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void CntNumber_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Up and Down are handled so they do not move the caret or focus. Selecting all
             // afterwards lets the next typed digits replace the whole value.
@@ -311,7 +311,7 @@ namespace TalraNia.util
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The arguments of the event.</param>
-        private void CntInteger_MouseWheel(object sender, MouseWheelEventArgs e)
+        private void CntNumber_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             // A delta of zero counts as a decrement. Each wheel event is one step, whatever its
             // magnitude.
@@ -325,7 +325,7 @@ namespace TalraNia.util
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The arguments of the event.</param>
-        private void CntInteger_PreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        private void CntNumber_PreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             if (null != this.TxtValue) { this.TxtValue.SelectAll(); }
         }

@@ -27,7 +27,7 @@ namespace TalraNia.util
             DblY.UpdateValue += Dbl_UpdateIncrement;
 
             // Changes to DataContext push X and Y down into the two inputs; null shows as 0,0.
-            DataContextChanged += CntVector_DataContextChanged;
+            DataContextChanged += CntPoint_DataContextChanged;
         }
 
         private void Dbl_UpdateIncrement()
@@ -43,7 +43,7 @@ namespace TalraNia.util
         /// <summary>
         /// Commits only when focus leaves the whole control, not when it moves between X and Y.
         /// </summary>
-        private void CntVector_LostFocus(object sender, RoutedEventArgs e)
+        private void CntPoint_LostFocus(object sender, RoutedEventArgs e)
         {
             var focus = Keyboard.FocusedElement as FrameworkElement;
             if(focus == null || !focus.IsDescendantOf(this))
@@ -56,7 +56,7 @@ namespace TalraNia.util
         #endregion
         #region 値変更
 
-        private void CntVector_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void CntPoint_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (Point == null)
             {

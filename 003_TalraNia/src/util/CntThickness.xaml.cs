@@ -49,7 +49,7 @@ namespace TalraNia.util
             DblRight.LostFocus += Int_LostFocus;
             DblRight.UpdateValue += Int_UpdateIncrement;
 
-            DataContextChanged += CntSize_DataContextChanged;
+            DataContextChanged += CntThickness_DataContextChanged;
         }
 
         private void Int_UpdateIncrement()
@@ -62,7 +62,7 @@ namespace TalraNia.util
             UpdateDataContext();
         }
 
-        private void CntSize_LostFocus(object sender, RoutedEventArgs e)
+        private void CntThickness_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!(Keyboard.FocusedElement is FrameworkElement) || !((FrameworkElement)Keyboard.FocusedElement).IsDescendantOf(this))
             {
@@ -70,7 +70,7 @@ namespace TalraNia.util
             }
         }
 
-        private void CntSize_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void CntThickness_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Null, or a DataContext of any other type, shows all four sides as 0.
             if (Thickness == null)
