@@ -24,18 +24,18 @@ namespace TalraNia.util
         void Position_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             {
-                TalraNia.Multitouch.core.Position _p = e.OldValue as TalraNia.Multitouch.core.Position;
-                if (_p != null)
+                TalraNia.Multitouch.core.Position position = e.OldValue as TalraNia.Multitouch.core.Position;
+                if (position != null)
                 {
-                    _p.PropertyChanged -= new PropertyChangedEventHandler(pos_PropertyChanged);
+                    position.PropertyChanged -= new PropertyChangedEventHandler(pos_PropertyChanged);
                 }
             }
 
             {
-                TalraNia.Multitouch.core.Position _p = e.NewValue as TalraNia.Multitouch.core.Position;
-                if (_p != null)
+                TalraNia.Multitouch.core.Position position = e.NewValue as TalraNia.Multitouch.core.Position;
+                if (position != null)
                 {
-                    _p.PropertyChanged += new PropertyChangedEventHandler(pos_PropertyChanged);
+                    position.PropertyChanged += new PropertyChangedEventHandler(pos_PropertyChanged);
                 }
             }
         }

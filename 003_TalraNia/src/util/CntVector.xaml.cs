@@ -39,8 +39,8 @@ namespace TalraNia.util
         /// </summary>
         void CntVector_LostFocus(object sender, RoutedEventArgs e)
         {
-            FrameworkElement _f = Keyboard.FocusedElement as FrameworkElement;
-            if (_f == null || !_f.IsDescendantOf(this))
+            FrameworkElement focus = Keyboard.FocusedElement as FrameworkElement;
+            if (focus == null || !focus.IsDescendantOf(this))
                 UpdateDataContext();
         }
 

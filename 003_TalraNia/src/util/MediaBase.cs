@@ -120,18 +120,18 @@ namespace TalraNia.util
         {
             get
             {
-                Rect _r = new Rect(Size);
+                Rect rect = new Rect(Size);
 
                 switch (Stretch)
                 {
                     case STRETCH.NONE:
                         {
-                            _r = new Rect(new Point((Size.Width - SizeMedia.Width) / 2, (Size.Height - SizeMedia.Height) / 2), SizeMedia);
+                            rect = new Rect(new Point((Size.Width - SizeMedia.Width) / 2, (Size.Height - SizeMedia.Height) / 2), SizeMedia);
                             break;
                         }
                     case STRETCH.FILL:
                         {
-                            _r = new Rect(Size);
+                            rect = new Rect(Size);
                             break;
                         }
                     // BORDER fits the whole media inside the frame, NO_BORDER covers the frame and
@@ -165,11 +165,11 @@ namespace TalraNia.util
                             else
                                 s = new Size(Size.Height / SizeMedia.Height * SizeMedia.Width, Size.Height);
 
-                            _r = new Rect(new Point((Size.Width - s.Width) / 2, (Size.Height - s.Height) / 2), s);
+                            rect = new Rect(new Point((Size.Width - s.Width) / 2, (Size.Height - s.Height) / 2), s);
                             break;
                         }
                 }
-                return _r;
+                return rect;
             }
         }
 

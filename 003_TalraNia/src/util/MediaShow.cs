@@ -290,9 +290,9 @@ namespace TalraNia.util
             if (MediaInShow != null) MediaInShow();
             if (CallBackSwap != null)
             {
-                System.Action tmpcd = CallBackSwap;
+                System.Action callBack = CallBackSwap;
                 CallBackSwap = null;
-                tmpcd();
+                callBack();
             }
         }
 

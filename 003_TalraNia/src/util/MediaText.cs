@@ -118,15 +118,15 @@ namespace TalraNia.util
             if (GDrawing == null)
                 return;
 
-            Typeface _ftf = null;
+            Typeface typeface = null;
             // Without a chosen typeface only the family name is used, with default style, weight
             // and stretch.
             if (FontTypeface == null)
-                _ftf = new Typeface(Font.Source);
+                typeface = new Typeface(Font.Source);
             else
-                _ftf = new Typeface(Font, FontTypeface.Style, FontTypeface.Weight, FontTypeface.Stretch);
+                typeface = new Typeface(Font, FontTypeface.Style, FontTypeface.Weight, FontTypeface.Stretch);
 
-            FormattedText ft = new FormattedText(Text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, _ftf, FontSize, new SolidColorBrush(Color));
+            FormattedText ft = new FormattedText(Text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, FontSize, new SolidColorBrush(Color));
             ft.TextAlignment = Alignment;
             // SizeMedia must come from the unwrapped text before RectMedia is read, since NONE,
             // BORDER and NO_BORDER size the rectangle from it; MaxTextWidth then wraps the text to
