@@ -196,8 +196,8 @@ namespace TalraNia.Multitouch.WPF
         /// <returns></returns>
         public static Viewport3DVisual GetViewport3D(Visual3D child)
         {
-            Visual3D foo = null;
-            return GetViewport3D(child, out foo);
+            Visual3D firstParent = null;
+            return GetViewport3D(child, out firstParent);
         }
 
         /// <summary>

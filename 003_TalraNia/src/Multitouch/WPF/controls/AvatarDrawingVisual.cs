@@ -156,10 +156,10 @@ namespace TalraNia.Multitouch.WPF.controls
         protected override void OnGetPositionOfVisualElement()
         {
             // An existing MatrixTransform is copied into the position as is.
-            MatrixTransform _test = DrawingVisual.Transform as MatrixTransform;
-            if (_test!=null)
+            MatrixTransform matrixTransform = DrawingVisual.Transform as MatrixTransform;
+            if (matrixTransform!=null)
             {
-                _Position.Matrix=_test.Matrix;
+                _Position.Matrix=matrixTransform.Matrix;
                 return;
             }
 

@@ -76,11 +76,11 @@ namespace TalraNia.Multitouch.WPF.controls
                     }
                     #endregion
 
-                    TangibleAvatar _old_t = _Tangible;
+                    TangibleAvatar old = _Tangible;
                     _Tangible = value;
                     // Overrides see the new value in the field and get the previous one as a
                     // parameter; at this point no handlers are attached to either avatar.
-                    OnChangeTangible(_Tangible, _old_t);
+                    OnChangeTangible(_Tangible, old);
 
                     #region Add Tangible Events
                     // Subscribing after OnChangeTangible means gesture events from the new avatar
@@ -193,8 +193,8 @@ namespace TalraNia.Multitouch.WPF.controls
             // Cursors whose add hit nothing were never stored, so their removal sends no release.
             if (Touchables.ContainsKey(tp.IDCursor))
             {
-                ITouchable t_old = Touchables[tp.IDCursor];
-                t_old.OnRelease(tp, result, this);
+                ITouchable touchable = Touchables[tp.IDCursor];
+                touchable.OnRelease(tp, result, this);
                 // Removing the entry lets the same cursor id press again later.
                 Touchables.Remove(tp.IDCursor);
             }
