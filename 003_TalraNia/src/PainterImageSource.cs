@@ -239,7 +239,7 @@ namespace TalraNia {
             int stride = (int)(ImageBrush.PixelWidth * pixelStep);
             int totalSize = stride * ImageBrush.PixelHeight;
             int outStride = WriteableBitmap.BackBufferStride;
-            byte* pData = (byte*)((IntPtr)WriteableBitmap.BackBuffer + (yStart * outStride) + (xStart * 4));
+            byte* pData = (byte*)(WriteableBitmap.BackBuffer + (yStart * outStride) + (xStart * 4));
             byte* pStart = pData;
             for (int k = 0, x = 0; k < totalSize; x += 4) {
                 // At the end of a brush row, pData moves on to the same column of the next target
@@ -250,7 +250,7 @@ namespace TalraNia {
                 }
                 // Blend weight per pixel: brush alpha times AMMONTARE_SU_PRECEDENTE, so
                 // transparent brush pixels leave the canvas unchanged.
-                float v = ((float)ImageBrushData[k + 3] / 255f) * AMMONTARE_SU_PRECEDENTE;
+                float v = (ImageBrushData[k + 3] / 255f) * AMMONTARE_SU_PRECEDENTE;
                 byte bd = *(pData), gd = *(pData + 1), rd = *(pData + 2);
                 int db_b = (int)(bd + (ImageBrushData[k] - bd) * v);
                 *pData = (byte)db_b;
@@ -279,7 +279,7 @@ namespace TalraNia {
             int stride = (int)(ImageBrush.PixelWidth * pixelStep);
             int totalSize = stride * ImageBrush.PixelHeight;
             int outStride = WriteableBitmap.BackBufferStride;
-            byte* pData = (byte*)((IntPtr)WriteableBitmap.BackBuffer + (yStart * outStride) + (xStart * 4));
+            byte* pData = (byte*)(WriteableBitmap.BackBuffer + (yStart * outStride) + (xStart * 4));
             byte* pStart = pData;
             for (int k = 0, x = 0; k < totalSize; x += 4) {
                 if (x == stride) {

@@ -122,7 +122,7 @@ namespace TalraNia.util {
         /// </summary>
         public double random() {
             if (_valMax != null && _valMin != null) {
-                double range = (double)(_valMax.Value - _valMin.Value);
+                double range = _valMax.Value - _valMin.Value;
                 return Rnd.NextDouble() * range + _valMin.Value;
             }
             return 0;

@@ -300,7 +300,7 @@ namespace TalraNia.Multitouch.WPF
             // Canvas.Left/Top read as NaN when they were never set, and that is treated as 0. An
             // unset element of 200x80 then gets an offset of (100, 40). Adding the half size
             // matches RenderTransformOrigin (0.5, 0.5) set on load.
-            OffsetLayout = new Point((double)Canvas.GetLeft(VisualElement), (double)Canvas.GetTop(VisualElement));
+            OffsetLayout = new Point(Canvas.GetLeft(VisualElement), Canvas.GetTop(VisualElement));
             if (Double.IsNaN(OffsetLayout.X) || Double.IsNaN(OffsetLayout.Y))
                 OffsetLayout = new Point(0, 0);
             OffsetLayout.Offset(size.Width/2, size.Height/2);
@@ -426,7 +426,7 @@ namespace TalraNia.Multitouch.WPF
             CursorsManagerWPF mgr = (Parent.Manager as CursorsManagerWPF);
             PointHitTestResult pht = mgr.LastHitTestResult as PointHitTestResult;
             if (pht != null)
-                if (mgr.LastHitElement != null && (VisualElement).IsAncestorOf(mgr.LastHitElement))
+                if (mgr.LastHitElement != null && VisualElement.IsAncestorOf(mgr.LastHitElement))
                     return true;
             return false;
         }
@@ -468,7 +468,7 @@ namespace TalraNia.Multitouch.WPF
         }
         public override Matrix TransformFromThisParentToOther(AvatarBase to)
         {
-            Visual other = (to as AvatarVisual).VisualElement as Visual;
+            Visual other = (to as AvatarVisual).VisualElement;
             // An avatar without an element yields identity, so callers get no conversion rather
             // than an exception.
             if (other == null)
@@ -478,7 +478,7 @@ namespace TalraNia.Multitouch.WPF
         }
         public override Matrix TransformFromOtherParentToThis(AvatarBase from)
         {
-            Visual other = (from as AvatarVisual).VisualElement as Visual;
+            Visual other = (from as AvatarVisual).VisualElement;
             if (other == null)
                 return Matrix.Identity;
             Transform t = other.TransformToVisual(VisualElement.Parent as Visual) as Transform;
@@ -486,7 +486,7 @@ namespace TalraNia.Multitouch.WPF
         }
         public override Matrix TransformFromThisToOther(AvatarBase to)
         {
-            Visual other = (to as AvatarVisual).VisualElement as Visual;
+            Visual other = (to as AvatarVisual).VisualElement;
             if (other == null)
                 return Matrix.Identity;
             Transform t = VisualElement.TransformToVisual(other) as Transform;
@@ -494,7 +494,7 @@ namespace TalraNia.Multitouch.WPF
         }
         public override Matrix TransformFromOtherToThis(AvatarBase from)
         {
-            Visual other = (from as AvatarVisual).VisualElement as Visual;
+            Visual other = (from as AvatarVisual).VisualElement;
             if (other == null)
                 return Matrix.Identity;
             Transform t = other.TransformToVisual(VisualElement) as Transform;

@@ -157,8 +157,8 @@ namespace TalraNia.Multitouch.WPF
                     radius_intern = 0d;
                 }
 
-                double angle_start = (double)this.AngleStart * DegreesToRadian,
-                    angle_end = (double)this.AngleEnd * DegreesToRadian;
+                double angle_start = this.AngleStart * DegreesToRadian,
+                    angle_end = this.AngleEnd * DegreesToRadian;
 
                 Point center = new Point(width * 0.5d, height * 0.5d);
 

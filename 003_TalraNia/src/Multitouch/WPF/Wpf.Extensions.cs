@@ -176,7 +176,7 @@ namespace TalraNia.Multitouch.WPF
             // Non-Visual starts, such as content elements, return null because
             // VisualTreeHelper.GetParent accepts only visuals.
             if (start == null || !(start is Visual))
-                return default(T);
+                return null;
 
             while (start != null && !(start is T))
             {
