@@ -401,7 +401,7 @@ namespace TalraNia {
 
             // A symmetric matrix means the angle is either 0 or 180 degrees. Both cases make the
             // antisymmetric parts used below vanish, so they must be handled first.
-            if ((System.Math.Abs(m3d.M12 - m3d.M21) < epsilon)
+            if ((Math.Abs(m3d.M12 - m3d.M21) < epsilon)
               && (Math.Abs(m3d.M13 - m3d.M31) < epsilon)
               && (Math.Abs(m3d.M23 - m3d.M32) < epsilon)) {
                 // singularity found

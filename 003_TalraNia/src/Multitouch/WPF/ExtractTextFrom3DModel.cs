@@ -70,7 +70,7 @@ namespace TalraNia.Multitouch.WPF
             {
                 // Only BitmapImage sources loaded from a URI contribute. Other image sources, and
                 // bitmaps made from streams, are skipped.
-                System.Windows.Media.Imaging.BitmapImage img = imageBrush.ImageSource as System.Windows.Media.Imaging.BitmapImage;
+                BitmapImage img = imageBrush.ImageSource as BitmapImage;
                 if (img != null)
                 {
                     if (img.UriSource != null)

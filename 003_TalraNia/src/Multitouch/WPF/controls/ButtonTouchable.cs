@@ -31,7 +31,7 @@ namespace TalraNia.Multitouch.WPF.controls
         /// </summary>
         /// <param name="tp"></param>
         /// <param name="source"></param>
-        public void OnTap(TalraNia.Multitouch.core.TangiblePoint tp, ITangibleElement source)
+        public void OnTap(TangiblePoint tp, ITangibleElement source)
         {
             // Disabled or collapsed buttons ignore touch entirely, so no events fire and no click
             // is raised.
@@ -74,7 +74,7 @@ namespace TalraNia.Multitouch.WPF.controls
         /// <param name="tp"></param>
         /// <param name="hitTouchable"></param>
         /// <param name="source"></param>
-        public void OnRelease(TalraNia.Multitouch.core.TangiblePoint tp, ITouchable hitTouchable, ITangibleElement source)
+        public void OnRelease(TangiblePoint tp, ITouchable hitTouchable, ITangibleElement source)
         {
             if (this.IsEnabled == false || this.Visibility == Visibility.Collapsed)
             { return; }
