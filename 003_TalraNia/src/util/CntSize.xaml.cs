@@ -42,19 +42,16 @@ namespace TalraNia.util
                     // MaxValue the minimum wins. A null value is stored without clamping.
                     if (size.Width > MaxValue.Width)
                     {
-                        Size temp = MaxValue;
-                        size.Width = temp.Width;
+                        size.Width = MaxValue.Width;
                     }
                     if (size.Height > MaxValue.Height)
                     {
-                        Size temp = MaxValue;
-                        size.Height = temp.Height;
+                        size.Height = MaxValue.Height;
                     }
 
                     if (size.Width < MinValue.Width)
                     {
-                        Size temp = MinValue;
-                        size.Width = temp.Width;
+                        size.Width = MinValue.Width;
                     }
                     if (size.Height < MinValue.Height)
                     {
