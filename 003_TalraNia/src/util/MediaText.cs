@@ -83,12 +83,10 @@ namespace TalraNia.util
             add
             {
                 _OnShowComplete += value;
-                return;
             }
             remove
             {
                 _OnShowComplete -= value;
-                return;
             }
         }
 

@@ -150,7 +150,6 @@ namespace TalraNia.Multitouch.WPF.controls
                 MatrixTransform.Matrix = m;
                 DrawingVisual.Transform = MatrixTransform;
             }));
-            return;
         }
 
         protected override void OnGetPositionOfVisualElement()
