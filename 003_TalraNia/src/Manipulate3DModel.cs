@@ -95,8 +95,7 @@ namespace TalraNia
             double a = Vector3D.AngleBetween(vn, vo);
             if (cp == new Vector3D(0, 0, 0))
                 cp = new Vector3D(0, 0, 1);
-            Quaternion q = new Quaternion(cp, -a);
-            return q;
+            return new Quaternion(cp, -a);
         }
         private Vector3D GetVector3DInSphere(Point p2d)
         {
@@ -106,8 +105,7 @@ namespace TalraNia
             double y =  ((p2d.Y - Area.Top)/Area.Height - .5);            
             double z2 = 1 - x*x - y*y;
             double z = z2 > 0 ? Math.Sqrt(z2) : 0;
-            Vector3D vn = new Vector3D(x, y, z);
-            return vn;
+            return new Vector3D(x, y, z);
         }        
     }
 
@@ -201,8 +199,7 @@ namespace TalraNia
             // as the axis.
             rotationA = Easy3D.NormalizeDegrees(rotationA);
             if (rotationV == new Vector3D(0, 0, 0)) rotationV = direction;
-            Quaternion result = new Quaternion(rotationV, -rotationA);
-            return result;
+            return new Quaternion(rotationV, -rotationA);
         }
     }
 }

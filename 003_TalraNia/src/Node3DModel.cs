@@ -42,8 +42,7 @@ namespace TalraNia
         {
             get
             {
-                Rect3D bounds = VisualTreeHelper.GetDescendantBounds(this);
-                return bounds;
+                return VisualTreeHelper.GetDescendantBounds(this);
             }
             // Assigning does nothing here; subclasses may override.
             set { }

@@ -43,8 +43,7 @@ namespace TalraNia.util {
                     break;
                 }
             }
-            double val = GetLinearValue(adapted, aPos[index], aValues[index], aPos[index - 1], aValues[index - 1]);
-            return val;
+            return GetLinearValue(adapted, aPos[index], aValues[index], aPos[index - 1], aValues[index - 1]);
 
         }
     }

@@ -29,8 +29,7 @@ namespace TalraNia.Multitouch.WPF
         /// </summary>
         private static double GetSemicercleAngle(double diameter, double length)
         {
-            double angle = length * 360.0 / (diameter * Math.PI);
-            return angle;
+            return length * 360.0 / (diameter * Math.PI);
         }
 
         #region dependency property stuff

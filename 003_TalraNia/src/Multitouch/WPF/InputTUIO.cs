@@ -51,8 +51,7 @@ namespace TalraNia.Multitouch.WPF
         {
             // TUIO positions are normalized, so they are scaled by the hit-test root's current
             // size; a root not yet laid out has zero size and maps every cursor to the origin.
-            Point point = new Point(tp.getScreenX((int)ParentWPF.VisualRootForHitTest.ActualWidth), tp.getScreenY((int)ParentWPF.VisualRootForHitTest.ActualHeight));
-            return point;
+            return new Point(tp.getScreenX((int)ParentWPF.VisualRootForHitTest.ActualWidth), tp.getScreenY((int)ParentWPF.VisualRootForHitTest.ActualHeight));
         }
         /// <summary>
         /// Start method

@@ -117,9 +117,7 @@ namespace TalraNia.Multitouch.WPF
 
 		private static System.Windows.Point GetTextureCoordinate(double theta, double phi)
 		{
-			System.Windows.Point ret = new System.Windows.Point(theta / (2 * Math.PI), phi / Math.PI);
-
-			return ret;
+			return new System.Windows.Point(theta / (2 * Math.PI), phi / Math.PI);
 		}
 
 

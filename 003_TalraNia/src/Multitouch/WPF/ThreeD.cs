@@ -20,7 +20,7 @@ namespace TalraNia.Multitouch.WPF
             double sy = rect.SizeY;
             double sz = rect.SizeZ;
 
-            Point3D[] points = new Point3D[] {
+            return new Point3D[] {
                 new Point3D(x + sx, y + sy, z + sz),
                 new Point3D(x + sx, y + sy, z     ),
                 new Point3D(x + sx, y     , z + sz),
@@ -29,8 +29,6 @@ namespace TalraNia.Multitouch.WPF
                 new Point3D(x     , y + sy, z + sz),
                 new Point3D(x     , y     , z + sz),
                 new Point3D(x     , y     , z     )};
-
-            return points;
         }
 
         /// <summary>
@@ -240,9 +238,7 @@ namespace TalraNia.Multitouch.WPF
 			//Create the DiffusematerialMaterial
             Material material = new DiffuseMaterial(new SolidColorBrush(Colors.Red));
 
-            GeometryModel3D model = new GeometryModel3D(mesh, material);
-
-			return model;
+            return new GeometryModel3D(mesh, material);
 		}
 
 

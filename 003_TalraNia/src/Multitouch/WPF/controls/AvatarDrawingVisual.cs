@@ -56,17 +56,13 @@ namespace TalraNia.Multitouch.WPF.controls
             BitmapImage src = new BitmapImage(uri);
             // BitmapImage Width and Height are device-independent units, not pixels. A bitmap
             // stored at 192 DPI therefore gets bounds half its pixel size.
-            ImageDrawing d = new ImageDrawing(src, new Rect(0, 0, src.Width, src.Height));
-
-            return  d;
+            return new ImageDrawing(src, new Rect(0, 0, src.Width, src.Height));
         }
 
         public static ImageDrawing CreateDrawingImage(Uri uri, Rect bounds)
         {
             BitmapImage src=new BitmapImage(uri);
-            ImageDrawing d=new ImageDrawing(src,bounds);
-            
-            return  d;
+            return new ImageDrawing(src,bounds);
         }
 
         public static VideoDrawing CreateDrawingVideo(Uri uri, out MediaPlayer player)
@@ -75,9 +71,7 @@ namespace TalraNia.Multitouch.WPF.controls
             player.Open(uri);
             // The video always fills a fixed 300 x 250 rectangle, whatever the media's own size.
             // The player is handed back so the caller controls playback.
-            VideoDrawing drawingVideo = new VideoDrawing() { Rect = new Rect(0, 0, 300, 250), Player = player };
-
-            return drawingVideo;
+            return new VideoDrawing() { Rect = new Rect(0, 0, 300, 250), Player = player };
         }
 
         public static VideoDrawing CreateDrawingVideo(Uri uri, bool repeat)
@@ -97,9 +91,7 @@ namespace TalraNia.Multitouch.WPF.controls
         public static GeometryDrawing CreateDrawingRectangle(Rect rect)
         {
             // No pen, so the drawing's bounds are exactly rect.
-            GeometryDrawing d = new GeometryDrawing(){ Brush = Brushes.Blue, Pen=null, Geometry=new RectangleGeometry(rect)};
-           
-            return d;
+            return new GeometryDrawing(){ Brush = Brushes.Blue, Pen=null, Geometry=new RectangleGeometry(rect)};
         }
 
         public DrawingVisual DrawingVisual
