@@ -627,8 +627,7 @@ namespace TalraNia.Multitouch.WPF
                         doc.LoadXml(CloningString);
                         try
                         {
-                            object obj = XamlReader.Load(new XmlNodeReader(doc));
-                            visual = (FrameworkElement)obj;
+                            visual = (FrameworkElement)XamlReader.Load(new XmlNodeReader(doc));
 
                         }
                         catch (Exception)

@@ -66,8 +66,7 @@ namespace TalraNia.Multitouch.WPF
             // A null or absolute Source leaves the current model in place.
             if (!string.IsNullOrEmpty(fileName))
             {
-                GeometryModel3D m_newModel3d = IIUtilWPF.LoadGeometryModel3dFromXaml(fileName);
-                Visual3DModel = m_newModel3d;
+                Visual3DModel = IIUtilWPF.LoadGeometryModel3dFromXaml(fileName);
             }
         }
     }
