@@ -90,9 +90,7 @@ namespace TalraNia {
 
             // Converted to Bgra32 because the stamp loops read bytes as B, G, R, A in groups of
             // four.
-            FormatConvertedBitmap tmp = new FormatConvertedBitmap(renderBitmap, PixelFormats.Bgra32, null, 0);
-
-            ImageBrush = BitmapFrame.Create(tmp);
+            ImageBrush = BitmapFrame.Create(new FormatConvertedBitmap(renderBitmap, PixelFormats.Bgra32, null, 0));
         }
 
         public void SetBrush(Uri file) {
