@@ -176,7 +176,7 @@ namespace TalraNia.Multitouch.WPF
             // Non-Visual starts, such as content elements, return null because
             // VisualTreeHelper.GetParent accepts only visuals.
             if (start == null || !(start is Visual))
-                return default(T);
+                return null;
 
             while (start != null && !(start is T))
             {
@@ -196,8 +196,8 @@ namespace TalraNia.Multitouch.WPF
         /// <returns></returns>
         public static Viewport3DVisual GetViewport3D(Visual3D child)
         {
-            Visual3D foo = null;
-            return GetViewport3D(child, out foo);
+            Visual3D firstParent = null;
+            return GetViewport3D(child, out firstParent);
         }
 
         /// <summary>
