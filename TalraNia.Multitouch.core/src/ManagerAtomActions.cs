@@ -47,9 +47,6 @@ namespace TalraNia.Multitouch.core
             CurrentIndex = History.Count - 1;
         }
 
-        /// <summary>
-        /// The second argument is a count, not an end index.
-        /// </summary>
         private static void RemoveRange(int start, int count)
         {
             for (int i = start; i < start + count; i++)
